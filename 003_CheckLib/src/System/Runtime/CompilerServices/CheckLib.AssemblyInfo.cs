@@ -1,0 +1,11 @@
+#pragma warning disable CS0436, CS1061
+
+namespace System.Runtime.CompilerServices
+{
+    public sealed class SuppressIldasmAttribute : Attribute
+    {
+        public SuppressIldasmAttribute()
+        {
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using Avalonia;
+using Checker.UI;
+using System;
+using System.Diagnostics;
+using System.Linq;
+
+namespace Launcher;
+
+internal class Program2
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        // Single instance: an older copy with the same process name is killed so the new launch
+        // takes over.
+        var myPocess = Process.GetCurrentProcess();
+        // Only the first other match is killed; further copies keep running.
+        var currentProcess = Process.GetProcessesByName(myPocess.ProcessName).FirstOrDefault(m => m.Id != myPocess.Id);
+        if (currentProcess != null) {
+            currentProcess.Kill();
+        }
+		BuildAvaloniaApp()
+			.StartWithClassicDesktopLifetime(args);
+	}
+
+    // Avalonia configuration, don't remove; also used by visual designer.
+    public static AppBuilder BuildAvaloniaApp()
+        => AppBuilder.Configure<CheckerNative.App>()
+            .UsePlatformDetect()
+            .WithInterFont()
+            .LogToTrace();
+}

@@ -1,0 +1,8 @@
+namespace EditorCore {
+    /// <summary>
+    /// No members are defined here.
+    /// </summary>
+    public class EditorDefines {
+    }
+
+}

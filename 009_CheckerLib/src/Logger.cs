@@ -1,0 +1,56 @@
+using System;
+
+namespace Checker.Lib
+{
+	public class Logger
+	{
+		static public Logger Instance { get; set; } = new Logger();
+
+		public void LogError(string message)
+		{
+      
+    }
+
+    public void LogException(Exception exception)
+		{
+      
+    }
+
+    public void LogInfo(string message)
+		{
+      
+    }
+
+    public string CreateExecptionLog(Exception exception)
+    {
+      string log = "";
+
+      // Walks the InnerException chain from outermost to innermost, one block per exception.
+      for (Exception? e = exception; e != null; e = e.InnerException)
+      {
+        var name = e.GetType().Name;
+        var message = e.Message;
+        string site = "none";
+        if (null != e.TargetSite)
+        {
+          // Falls back to an empty string, not "none", if ToString returns null.
+          site = e.TargetSite.ToString() ?? "";
+        }
+        var stack = "none";
+        if (null != e.StackTrace)
+        {
+          stack = e.StackTrace.ToString();
+        }
+
+        // Each block is four labelled lines plus a blank line; a single exception with no inner
+        // one gives five lines.
+        log += $"name    : {name}" + Environment.NewLine;
+        log += $"message : {message}" + Environment.NewLine;
+        log += $"site    : {site}" + Environment.NewLine;
+        log += $"stack   : {stack}" + Environment.NewLine;
+        log += Environment.NewLine;
+      }
+      return log;
+    }
+  }
+}

@@ -1,0 +1,62 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+
+namespace AutoUpdater;
+
+public class App : Application
+{
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        // Flags are matched case-insensitively and in any order; an unknown argument is skipped
+        // without error.
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lIfetime)
+        {
+            var isNeedUIDownload = false;
+            var IsNeedUpdateSelf = false;
+            if (lIfetime.Args != null && lIfetime.Args.Length > 0)
+            {
+                for (int i = 0; i < lIfetime.Args.Length; i++)
+                {
+                    if (lIfetime.Args[i].ToLower() == "-downloadui")
+                    {
+                        // Setting MainWindow here means only the new-version window is shown and
+                        // no update check runs.
+                        lIfetime.MainWindow = new WindowNewVersion();
+                        isNeedUIDownload = true;
+                        continue;
+                    }
+                    if (lIfetime.Args[i].ToLower() == "-updateself")
+                    {
+                        IsNeedUpdateSelf = true;
+                        continue;
+                    }
+                    if (lIfetime.Args[i].ToLower() == "-product")
+                    {
+                        // A trailing "-product" with no value is ignored, leaving the default
+                        // product name in place.
+                        if (i + 1 < lIfetime.Args.Length)
+                        {
+                            Checker.Lib.Config.ConstDefine.ProductName = lIfetime.Args[i + 1];
+                            // Skip the value so it is not read as a flag.
+                            i++;
+                        }
+                    }
+                }
+            }
+            if (!isNeedUIDownload)
+            {                
+                DoUpdate update = new DoUpdate();
+                update.Init();
+                // Not awaited, so startup continues while the feed is checked.
+                update.UpdateAsync(IsNeedUpdateSelf);
+            }            
+        }
+        base.OnFrameworkInitializationCompleted();
+    }
+}
