@@ -363,21 +363,21 @@ namespace CheckerWord
 				if (rangeParagraph.End != range.End && rangeParagraph.End - 1 != range.End)
 					return;
 
-				commandName = CommandName.PredictKeyW;
+				commandName = CommandName.PredictPart;
 				string? endchar = range.Text;
 				// A carriage return means the caret follows a paragraph break.
 				if(string.IsNullOrEmpty(endchar) == false && endchar == "\x000D")
 				{
-					commandName = CommandName.PredictKeyNewLine;
+					commandName = CommandName.PredictParagraph;
 				}
 				else if(string.IsNullOrEmpty(endchar) == false && Sentence.SentenceEndings.Contains(endchar[endchar.Length - 1]))
 				{
-					commandName = CommandName.PredictKeyLast;
+					commandName = CommandName.PredictSentence;
                 }
 				// When word-level prediction is enabled, it takes the place of the sentence-end
 				// kind.
-				if (commandName == CommandName.PredictKeyLast && NeedPredictType.Contains(CommandName.PredictKeyW))
-					commandName = CommandName.PredictKeyW;
+				if (commandName == CommandName.PredictSentence && NeedPredictType.Contains(CommandName.PredictPart))
+					commandName = CommandName.PredictPart;
                 if (commandName != null && NeedPredictType.Contains(commandName.Value) == false)
                     return;
 

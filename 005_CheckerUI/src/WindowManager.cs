@@ -591,7 +591,7 @@ namespace Checker.UI
                 WindowPredict.Show();
                 // Auto-completion sits just below the caret's right edge. Other commands sit above
                 // and to the right of it.
-                if (LastTextCommandName.GetValueOrDefault() == CommandName.AutoComplete)
+                if (LastTextCommandName.GetValueOrDefault() == CommandName.PredictPart)
                 {
                     WindowPredict.SetPosition(new PixelPoint(caretRect.Value.Right, caretRect.Value.Bottom + 3));
                     return;

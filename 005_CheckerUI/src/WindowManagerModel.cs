@@ -104,7 +104,7 @@ public class WindowManagerModel : ReactiveModel
     /// 生成指令
     /// </summary>
 
-    CommandName? generateCommandName = CommandName.Rewite;
+    CommandName? generateCommandName = CommandName.Rewrite;
     public CommandName? GenerateCommandName
     {
         set => RaiseAndSetIfChanged(ref generateCommandName, value);
@@ -175,7 +175,7 @@ public class WindowManagerModel : ReactiveModel
     {
         InputPlaceholderText = Lang.获取用户输入内容;
         GenerateTextLength = 50;
-        generateCommandName = CommandName.Rewite;
+        generateCommandName = CommandName.Rewrite;
         predictRefrencePrevParagraph = true;
 
         // Lang.获取用户输入内容 is assigned through the property setter, so PropertyChanged fires here
@@ -224,15 +224,15 @@ public class WindowManagerModel : ReactiveModel
         // Order added is Word, Paragraph, Sentence regardless of the order of the properties.
         if (IsPredictPart)
         {
-            InspectHelper.NeedPredictType.Add(CommandName.Word);
+            InspectHelper.NeedPredictType.Add(CommandName.PredictPart);
         }
         if (IsPredictParagraph)
         {
-            InspectHelper.NeedPredictType.Add(CommandName.Paragraph);
+            InspectHelper.NeedPredictType.Add(CommandName.PredictParagraph);
         }
         if (IsPredictSentence)
         {
-            InspectHelper.NeedPredictType.Add(CommandName.Sentence);
+            InspectHelper.NeedPredictType.Add(CommandName.PredictSentence);
         }
         InspectHelper.PredictRefrencePrevParagraph = PredictRefrencePrevParagraph;
     }

@@ -5,4 +5,26 @@ namespace EditorCore {
     public class EditorDefines {
     }
 
+    /// <summary>
+    /// The three editor kinds; the other names are aliases that callers use for the same kind.
+    /// </summary>
+    public enum EditorType {
+        Text,
+        Rich,
+        Hex,
+        PlainText = Text,
+        PlainTextEditor = Text,
+        RichText = Rich,
+        HexEditor = Hex,
+        HexViewer = Hex,
+    }
+
+    public enum LineEnding {
+        LF,
+        CRLF,
+        CR,
+        Unix = LF,
+        Windows = CRLF,
+    }
+
 }

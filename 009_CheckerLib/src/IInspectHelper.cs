@@ -37,7 +37,7 @@ namespace Checker.Lib
 
     public bool PredictRefrencePrevParagraph { get; set; } = true;
 
-    public List<CommandName> NeedPredictType { get; set; } = new List<CommandName>() { CommandName.SmartPunctuation, CommandName.SmartTranslate, CommandName.SmartPolishing }; // 智慧标点 添加翻译 智慧润色
+    public List<CommandName> NeedPredictType { get; set; } = new List<CommandName>() { CommandName.PredictPart, CommandName.PredictSentence, CommandName.PredictParagraph };
 
     private Timer caretPositonChangedDelayProcessTimer;
 

@@ -1,4 +1,5 @@
 using System;
+using Checker.Lib.Config;
 
 namespace Checker.Lib
 {
@@ -8,17 +9,39 @@ namespace Checker.Lib
 
 		public void LogError(string message)
 		{
-      
+      Write("ERROR", message);
     }
 
     public void LogException(Exception exception)
 		{
-      
+      Write("EXCEPTION", Environment.NewLine + CreateExecptionLog(exception));
     }
 
     public void LogInfo(string message)
 		{
-      
+      Write("INFO", message);
+    }
+
+    /// <summary>
+    /// Appends one line to checker.log in the settings folder; a failed write is dropped.
+    /// </summary>
+    private void Write(string level, string message)
+    {
+      try
+      {
+        var folder = ConfigManager.Instance.ConfigSaveRootPath;
+        Directory.CreateDirectory(folder);
+        lock (this)
+        {
+          File.AppendAllText(Path.Combine(folder, "checker.log"), $"{DateTime.Now:yyyy-MM-dd HH:mm:ss} [{level}] {message}{Environment.NewLine}");
+        }
+      }
+      catch (IOException)
+      {
+      }
+      catch (UnauthorizedAccessException)
+      {
+      }
     }
 
     public string CreateExecptionLog(Exception exception)

@@ -2,7 +2,7 @@
 
 namespace System.Runtime.CompilerServices
 {
-    public sealed class SuppressIldasmAttribute : Attribute
+    internal sealed class SuppressIldasmAttribute : Attribute
     {
         public SuppressIldasmAttribute()
         {

@@ -1,0 +1,3 @@
+// Namespaces that the files name in their usings; nothing is missing from them.
+namespace Checker.Lib.Utils { }
+namespace Checker.Lib.Extension { }
