@@ -68,9 +68,9 @@ namespace AutoUpdater
             {
                 try
                 {
-                    // With version 1.2.0 the query becomes "?version= 1.2.0", keeping the space
+                    // With version 1.2.0 the query gains "&version= 1.2.0", keeping the space
                     // after the equals sign.
-                    Uri checkUrl = new Uri(UrlCheckUpdate + $"?version= {_sparkle?.Configuration.InstalledVersion}");
+                    Uri checkUrl = new Uri(UrlCheckUpdate + $"&version= {_sparkle?.Configuration.InstalledVersion}");
                     HttpClient client = new HttpClient();
                     client.GetAsync(checkUrl);
                 }
