@@ -57,8 +57,8 @@ public static class ConstDefine
     /// Static initialisers run in textual order. These roots must stay above every field built from
     /// them, or those fields would start from null.
     /// </summary>
-    private static readonly string _UrlWebRoot = "https://pribelor.pw";
-    private static readonly string _UrlApiRoot = "https://api.pribelor.pw";
+    private static readonly string _UrlWebRoot = CheckLib.ServerSetting.Root("https://pribelor.pw");
+    private static readonly string _UrlApiRoot = CheckLib.ServerSetting.Root("https://api.pribelor.pw");
     private static string _UrlHome = _UrlWebRoot + "/";
     public static string UrlHome
     {

@@ -16,9 +16,9 @@ public static class ConstDefineChecker
     };
     private static bool  _bitDiff = false;
     private static readonly string _urlWebRoot =
-        @"https://web.example";
+        CheckLib.ServerSetting.Root(@"https://web.example");
     private static readonly string _urlApiRoot =
-        @"https://api.example";
+        CheckLib.ServerSetting.Root(@"https://api.example");
     /// <summary>
     /// The setter accepts null, while ReferenceAssembly passes ProductName as a dictionary key, so
     /// it must not be null at that point.

@@ -101,7 +101,7 @@ namespace Checker.Lib
                         // The token is replaced and saved only on a reported success with a value;
                         // an error response is still returned as-is, leaving the old token in
                         // place.
-                        if (responseData.Error == CheckErrorMessage.NoError && responseData.ReturnValue != null)
+                        if (responseData.Error.IsNoError() && responseData.ReturnValue != null)
                         {
                             this.AuthResult = responseData.ReturnValue;
                             this.Save();
@@ -138,7 +138,7 @@ namespace Checker.Lib
                 var responseData = await response.Content.ReadFromJsonAsync<CheckResponse<AuthResult>>();
                 if (responseData != null)
                 {
-                    if (responseData.Error == CheckErrorMessage.NoError && responseData.ReturnValue != null)
+                    if (responseData.Error.IsNoError() && responseData.ReturnValue != null)
                     {
                         this.AuthResult = responseData.ReturnValue;
                         // LoginDate is set only here, not on token refresh; IsLogin needs both it

@@ -24,8 +24,8 @@ namespace Checker.Lib.Config
 
         private static bool _BitDiff = false;
 
-        private static readonly string _urlWebRoot = "https://eldevel.example";
-        private static readonly string _urlApiRoot = "https://api.eldevel.example/api/v1";
+        private static readonly string _urlWebRoot = ServerSetting.Root("https://eldevel.example");
+        private static readonly string _urlApiRoot = ServerSetting.Root("https://api.eldevel.example/api/v1");
 
         /// <summary>
         /// These URLs are built once, at type initialization, from the initial ProductName. Setting
