@@ -1,0 +1,148 @@
+using System.Reflection;
+using AutoUpdater;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using NetSparkleUpdater;
+using Xunit;
+using Res = AutoUpdater.Properties.Resource;
+
+namespace Tests.Updater;
+
+[CollectionDefinition("Updater", DisableParallelization = true)]
+public class UpdaterCollection;
+
+[Collection("Updater")]
+public class UpdaterTests
+{
+    readonly string _installed;
+
+    public UpdaterTests()
+    {
+        // The window icon is an asset of the entry assembly.
+        Assembly.SetEntryAssembly(typeof(App).Assembly);
+        UpdateServer.Start();
+        foreach (var file in Directory.GetFiles(UpdateServer.Folder)) File.Delete(file);
+        var update = new DoUpdate();
+        update.Init();
+        _installed = update._sparkle!.Configuration.InstalledVersion;
+    }
+
+    string Place(int majorStep, string marker = "")
+    {
+        var v = Version.Parse(_installed);
+        var name = $"KurumiChecker_{v.Major + majorStep}.{v.Minor}.{Math.Max(v.Build, 0)}.sh";
+        // An installer script, padded so that the download takes several pieces.
+        File.WriteAllText(Path.Combine(UpdateServer.Folder, name), $"#!/bin/sh\necho done > '{marker}'\nexit 0\n#{new string('x', 300_000)}\n");
+        return name;
+    }
+
+    static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+    static async Task Until(Func<bool> done)
+    {
+        for (var i = 0; i < 500 && !done(); i++) await Task.Delay(20);
+        Assert.True(done());
+    }
+
+    static (WindowNewVersion, Label, Button, Button, TextBlock) Open()
+    {
+        var window = new WindowNewVersion();
+        window.Show();
+        return (window, window.FindControl<Label>("versionLabel")!, window.FindControl<Button>("downloadButton")!,
+            window.FindControl<Button>("installButton")!, window.FindControl<TextBlock>("progressText")!);
+    }
+
+    // The first button of the window: the manual check.
+    static void Check(WindowNewVersion window) => Click(window.GetLogicalDescendants().OfType<Button>().First());
+
+    [AvaloniaFact]
+    public async Task NoUpdateWhenTheFolderHoldsTheCurrentVersion()
+    {
+        Place(0);
+        Place(-1);
+        var (window, versionLabel, download, _, _) = Open();
+        Check(window);
+        await Until(() => (string?)versionLabel.Content == Res.ThisIsLatestVersion);
+        Assert.False(download.IsEnabled);
+    }
+
+    [AvaloniaFact]
+    public async Task NewerVersionIsOfferedDownloadedWithProgressAndHandedToInstall()
+    {
+        Place(0);
+        var marker = Path.Combine(UpdateServer.Folder, "installed.txt");
+        var name = Place(1, marker);
+        var (window, versionLabel, download, install, progress) = Open();
+        var texts = new List<string?>();
+        progress.PropertyChanged += (_, e) => { if (e.Property == TextBlock.TextProperty) texts.Add(progress.Text); };
+
+        Check(window);
+        await Until(() => download.IsEnabled);
+        Assert.Equal(Res.WindowNewVersionHaveNew, versionLabel.Content);
+        Assert.False(install.IsEnabled);
+
+        Click(download);
+        await Until(() => install.IsEnabled);
+        Assert.Equal(Res.DownloadProgressStarted, texts[0]);
+        Assert.Contains(string.Format(Res.DownloadProgress, 100), texts);
+        Assert.True(texts.Count(t => t!.EndsWith('%')) > 2);
+        Assert.Equal(Res.DownloadProgressEnded, progress.Text);
+        var path = (string)typeof(WindowNewVersion).GetField("_filePath", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        Assert.Equal(name, Path.GetFileName(path));
+
+        // The install button's work, but with the close request caught here instead of ending the process.
+        var sparkle = (SparkleUpdater)typeof(WindowNewVersion).GetField("_sparkle", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var closeAsked = false;
+        sparkle.CloseApplication += () => closeAsked = true;
+        var info = (UpdateInfo)typeof(WindowNewVersion).GetField("_updateInfo", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        await sparkle.InstallUpdate(info.Updates.First(), path);
+        Assert.True(closeAsked);
+        await Until(() => File.Exists(marker));
+        File.Delete(path);
+    }
+
+    [AvaloniaFact]
+    public async Task DownloadWhoseSignatureDoesNotMatchIsRefused()
+    {
+        var name = Place(2);
+        var (window, _, download, install, progress) = Open();
+        Check(window);
+        await Until(() => download.IsEnabled);
+        // The file changes after the feed signed it.
+        File.AppendAllText(Path.Combine(UpdateServer.Folder, name), "echo changed\n");
+
+        Click(download);
+        await Until(() => progress.Text?.StartsWith(Res.DownloadProgressError) == true);
+        Assert.False(install.IsEnabled);
+        Assert.False(File.Exists(Path.Combine(Path.GetTempPath(), name)));
+    }
+
+    [AvaloniaFact]
+    public async Task FeedUnreachableGivesTheFailureStatus()
+    {
+        Place(3);
+        var (window, versionLabel, download, _, _) = Open();
+        UpdateServer.Stop();
+        try
+        {
+            Check(window);
+            await Until(() => (string?)versionLabel.Content == Res.CheckingUpdatesFail);
+            Assert.False(download.IsEnabled);
+        }
+        finally
+        {
+            UpdateServer.Start();
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task VersionPingReportsTheInstalledVersion()
+    {
+        var update = new DoUpdate();
+        update.Init();
+        update.CheckUpdate();
+        await Until(() => CheckServer.UpdateFeed.ReportedVersions.Values.Contains(_installed));
+    }
+}
