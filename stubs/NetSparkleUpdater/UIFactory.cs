@@ -57,8 +57,8 @@ public class UIFactory
         var window = NewWindow($"发现新版本 {item.Version}（当前版本 {sparkle.Configuration.InstalledVersion}）。", out _, out var buttons);
         AddButton(buttons, "安装", () =>
         {
-            window.Close();
             ShowDownload(sparkle, item);
+            window.Close();
         });
         AddButton(buttons, "跳过此版本", () =>
         {
