@@ -192,13 +192,13 @@ public class ReactiveModelTests
 {
     private class Model : ReactiveModel
     {
-        public ComboxNameValue<int>? field;
+        private ComboxNameValue<int>? selected;
         public ObservableCollection<ComboxNameValue<int>> List { get; } = [new() { Value = 1 }, new() { Value = 2 }];
 
         public ComboxNameValue<int>? Selected
         {
-            get => field;
-            set => RaiseAndSetIfChanged(ref field, value, List);
+            get => selected;
+            set => RaiseAndSetIfChanged(ref selected, value, List);
         }
     }
 
