@@ -10,6 +10,8 @@ public static class UpdateServer
     static WebApplication? _app;
     public static readonly string Folder = Directory.CreateTempSubdirectory("updates").FullName;
 
+    static UpdateServer() => AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Folder, true);
+
     public static void Start()
     {
         lock (Folder)
