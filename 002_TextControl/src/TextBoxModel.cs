@@ -33,6 +33,7 @@ public class TextBoxModel : ReactiveObject
 
     public void InitializeFileWatcher(string _fileName)
     {
+        _currentFileName = _fileName;
         // Any earlier watcher is disposed first, so at most one watcher raises events for this
         // model.
         if (watcher is not null)

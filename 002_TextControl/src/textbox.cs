@@ -30,6 +30,8 @@ using AvaloniaEdit.Editing;
 using System.Threading;
 using Avalonia.Threading;
 using Payload.Decoding;
+using TextControl.Main;
+using TextControl.Util;
 namespace TextControl
 {
     public partial class TextBox : EditorCoreCtrl
@@ -107,6 +109,7 @@ namespace TextControl
             editor.TextArea.TextView.PointerMoved += TextView_PointerMoved;
             editor.TextArea.Document.Changed += Document_Changed;
             editor.TextArea.LostFocus += TextArea_LostFocus;
+            BindKeyEvent();
 
             editor.FontSize = GetFontSize();
             editor.TextChanged += Editor_TextChanged;
@@ -704,6 +707,7 @@ namespace TextControl
             {
                 EditorInfo.TextEncoding = encoding;
                 editor.Encoding = encoding;
+                textDocument.Changed += Document_Changed;
                 editor.Document = textDocument;
                 // Replacing Document raises TextChanged, which sets IsModified. Both flags are
                 // reset afterwards so a freshly loaded file is not shown as modified.
@@ -722,6 +726,7 @@ namespace TextControl
                 // The language is derived from the lower-cased extension. Setting it raises the
                 // SyntaxLanguage change that applies the grammar.
                 EditorInfo.SyntaxLanguage = _registryOptions?.GetLanguageByExtension(ext);
+                UpdateFoldings(ext);
             });
         }
 
@@ -909,6 +914,7 @@ namespace TextControl
         {
             // Foldings are recalculated on every document change. UpdateFolding does nothing when
             // no manager or strategy is present.
+            UpdateBookmarksPosition(c);
             UpdateFolding();
         }
 
@@ -1180,7 +1186,6 @@ namespace TextControl
             Dispatcher.UIThread.InvokeAsync(() =>
             {
                 editor.SelectAll();
-                editor.Undo();
             });
         }
 
