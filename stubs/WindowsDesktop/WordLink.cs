@@ -1,6 +1,6 @@
 // Stand-in plumbing for the Windows desktop (no real library): how the stand-in Word program and the
 // stand-ins of User32, the accessibility hooks and the Word object model find and talk to each other.
-// Each running stand-in Word leaves <temp>/standin-word/<pid>.json ({"Pid","Port","Hwnd"}) and serves
+// Each running stand-in Word leaves <folder>/<pid>.json (folder: $STANDIN_WORD_DIR, else <temp>/standin-word) ({"Pid","Port","Hwnd"}) and serves
 // one JSON object a line on 127.0.0.1:<Port>: a request {"op":...} gets one reply; a connection that
 // starts with {"op":"subscribe"} receives the events instead ({"ev":...}; a "key" event is answered
 // with {"id":n,"handled":bool} when the subscriber asked for keys).
@@ -23,7 +23,8 @@ namespace StandInDesktop
         public const string EditorClass = "_WwG";
         public const long EditorOffset = 1L << 32;
 
-        public static string Folder => Path.Combine(Path.GetTempPath(), "standin-word");
+        public static string Folder =>
+            Environment.GetEnvironmentVariable("STANDIN_WORD_DIR") is { Length: > 0 } dir ? dir : Path.Combine(Path.GetTempPath(), "standin-word");
 
         public static void Register(WordEntry entry)
         {
@@ -57,6 +58,19 @@ namespace StandInDesktop
                 catch (Exception e) when (e is IOException or JsonException or UnauthorizedAccessException) { }
             }
             return list;
+        }
+
+        /// <summary>Waits until the stand-in Word of that process has opened its document window.</summary>
+        public static WordEntry? WaitFor(int pid, int timeoutMs)
+        {
+            var sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < timeoutMs)
+            {
+                if (Running().FirstOrDefault(e => e.Pid == pid) is { } entry)
+                    return entry;
+                Thread.Sleep(100);
+            }
+            return null;
         }
 
         public static WordEntry? FindByHwnd(nint hwnd) =>
