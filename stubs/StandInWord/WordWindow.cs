@@ -76,12 +76,7 @@ public class WordWindow : Window
             if (e.NameScope.Find<ScrollViewer>("PART_ScrollViewer") is { } scroll)
                 scroll.ScrollChanged += (_, _) => Moving(ref scrolling, scrollEnd, AccessibleEventType.EVENT_SYSTEM_SCROLLINGSTART, Editor);
         };
-        Activated += (_, _) =>
-        {
-            Send(new JsonObject { ["ev"] = "activate" });
-            Win(AccessibleEventType.EVENT_SYSTEM_FOREGROUND, Top, AccessibleObjectID.OBJID_WINDOW);
-            Win(AccessibleEventType.EVENT_OBJECT_FOCUS, Editor, AccessibleObjectID.OBJID_CLIENT);
-        };
+        Activated += (_, _) => ReportActive();
         Deactivated += (_, _) => Send(new JsonObject { ["ev"] = "deactivate" });
         PositionChanged += (_, _) => Moving(ref moving, moveEnd, AccessibleEventType.EVENT_SYSTEM_MOVESIZESTART, Top);
         Resized += (_, _) => Moving(ref moving, moveEnd, AccessibleEventType.EVENT_SYSTEM_MOVESIZESTART, Top);
@@ -96,6 +91,9 @@ public class WordWindow : Window
         {
             if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
                 Mouse("down", e);
+            // Where no window manager activates the window (xvfb), a click into it counts as taking the focus.
+            if (!IsActive)
+                ReportActive();
         }, RoutingStrategies.Tunnel, true);
         AddHandler(PointerMovedEvent, (_, e) => Mouse("move", e), RoutingStrategies.Tunnel, true);
         AddHandler(PointerWheelChangedEvent, (_, e) => Mouse("wheel", e, (int)(e.Delta.Y * 120)), RoutingStrategies.Tunnel, true);
@@ -143,6 +141,13 @@ public class WordWindow : Window
             try { s.Writer.WriteLine(line); }
             catch (Exception e) when (e is IOException or ObjectDisposedException) { subscribers.Remove(s); }
         }
+    }
+
+    void ReportActive()
+    {
+        Send(new JsonObject { ["ev"] = "activate" });
+        Win(AccessibleEventType.EVENT_SYSTEM_FOREGROUND, Top, AccessibleObjectID.OBJID_WINDOW);
+        Win(AccessibleEventType.EVENT_OBJECT_FOCUS, Editor, AccessibleObjectID.OBJID_CLIENT);
     }
 
     void Win(AccessibleEventType type, IntPtr hwnd, AccessibleObjectID obj) =>
@@ -346,6 +351,8 @@ public class WordWindow : Window
                     WindowState = WindowState.Normal;
                 Activate();
                 box.Focus();
+                if (!IsActive)
+                    ReportActive();
                 return new JsonObject();
             default:
                 throw new InvalidOperationException("unknown request " + req["op"]);
