@@ -45,7 +45,7 @@ public class WordWindow : Window
         box = new TextBox
         {
             Text = lastText, AcceptsReturn = true, AcceptsTab = true, TextWrapping = TextWrapping.Wrap,
-            FontSize = 16, Padding = new Thickness(48, 24), BorderThickness = new Thickness(0),
+            FontSize = 16, Padding = new Thickness(48, 24), BorderThickness = new Thickness(0), NewLine = "\n",
         };
         Content = box;
 
@@ -183,6 +183,12 @@ public class WordWindow : Window
     void TextChangedByUser()
     {
         var text = box.Text ?? "";
+        if (text.Contains('\r'))
+        {
+            // One character a line break, so that positions match those of the object model.
+            box.Text = text.Replace("\r\n", "\n").Replace('\r', '\n');
+            return;
+        }
         if (modelEdit || text == lastText)
         {
             lastText = text;
@@ -375,7 +381,8 @@ public class WordWindow : Window
             return new JsonObject { ["x"] = 0, ["y"] = 0, ["w"] = 0, ["h"] = 0 };
         var layout = presenter.TextLayout;
         var rects = e > s ? layout.HitTestTextRange(s, e - s).ToList() : [];
-        var r = rects.Count > 0 ? rects.Aggregate((u, x) => u.Union(x)) : layout.HitTestTextPosition(s);
+        var caret = layout.HitTestTextPosition(s);
+        var r = rects.Count > 0 ? rects.Aggregate((u, x) => u.Union(x)) : caret.WithWidth(0);
         var tl = presenter.PointToScreen(r.TopLeft);
         var br = presenter.PointToScreen(r.BottomRight);
         return new JsonObject { ["x"] = tl.X, ["y"] = tl.Y, ["w"] = br.X - tl.X, ["h"] = br.Y - tl.Y };
