@@ -14,9 +14,10 @@ namespace Tests.Updater;
 public class UpdaterCollection;
 
 [Collection("Updater")]
-public class UpdaterTests
+public class UpdaterTests : IDisposable
 {
     readonly string _installed;
+    readonly Assembly? _entry = Assembly.GetEntryAssembly();
 
     public UpdaterTests()
     {
@@ -28,6 +29,8 @@ public class UpdaterTests
         update.Init();
         _installed = update._sparkle!.Configuration.InstalledVersion;
     }
+
+    public void Dispose() => Assembly.SetEntryAssembly(_entry);
 
     string Place(int majorStep, string marker = "")
     {
