@@ -8,6 +8,11 @@ using Avalonia.Threading;
 using Avalonia.Interactivity;
 using Checker.Lib;
 using Ursa.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Markup.Xaml;
+using Avalonia.Platform;
+using Checker.Lib.Config;
+using Checker.UI.Properties;
 
 namespace Checker.UI;
 
@@ -44,5 +49,49 @@ public class WindowAboutModel : ReactiveModel
     {
         get => _appLogo;
         set => RaiseAndSetIfChanged(ref _appLogo, value);
+    }
+}
+
+public partial class WindowAbout : Window
+{
+    private WindowAboutModel mModel;
+    public WindowAboutModel Model
+    {
+        get => mModel;
+        set => mModel = value;
+    }
+
+    public string ProductName
+    {
+        get => Model.ProductName;
+        set => Model.ProductName = value;
+    }
+
+    public WindowAbout()
+    {
+        // The model must exist before ProductName or the bindings are touched, since both read
+        // through Model.
+        mModel = new WindowAboutModel();
+        // Version is null when the assembly has no version, so the version text is then left
+        // empty.
+        Model.Version = GetType().Assembly.GetName().Version?.ToString();
+        Model.ProductName = Resource.AlsaVioExcelAddin;
+        // The same icon asset feeds both the window icon and the logo bitmap.
+        Model.AppIcon = new WindowIcon(AssetLoader.Open(new Uri("avares://Checker.UI/Assets/App.ico")));
+        Model.AppLogo = new Avalonia.Media.Imaging.Bitmap(AssetLoader.Open(new Uri("avares://Checker.UI/Assets/App.ico")));
+        // DataContext is set before InitializeComponent so the compiled bindings resolve
+        // against this model on first load.
+        DataContext = Model;
+        InitializeComponent();
+    }
+
+    private void OnOk(object? sender, global::Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        Close();
+    }
+
+    private void OnUrlClick(object? sender, global::Avalonia.Interactivity.RoutedEventArgs e)
+    {
+        UtilLib.OpenUrl(ConstDefine.UrlHome);
     }
 }

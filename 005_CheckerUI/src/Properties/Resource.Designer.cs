@@ -137,6 +137,15 @@ namespace Checker.UI.Properties {
         }
         
         /// <summary>
+        ///   查詢類似 登入成功，歡迎  的當地語系化字串。
+        /// </summary>
+        public static string LoginSuccessfulTip {
+            get {
+                return ResourceManager.GetString("LoginSuccessfulTip", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   查詢類似 無資料 的當地語系化字串。
         /// </summary>
         public static string NoData {

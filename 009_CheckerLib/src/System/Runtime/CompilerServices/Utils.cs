@@ -70,7 +70,11 @@ namespace Checker.Lib
         /// <summary>
         /// 插入（追加到光标处）。
         /// </summary>
-        Insert
+        Insert,
+        Open,
+        Execute,
+        ApplyText,
+        NewLineInsert
     }
     /// <summary>
     /// 覆盖了标黄区域的状态。
