@@ -235,7 +235,7 @@ namespace CheckerWord
     {
       try
       {
-        int _left, _top, _width, _height;
+        int _left = 0, _top = 0, _width = 0, _height = 0;
         // 获取当前光标位置
         var range = wordApp.Selection.Range;
         var text = range.Text;
@@ -244,7 +244,7 @@ namespace CheckerWord
         range = range.Paragraphs[1].Range;
         // GetPoint reports the left, top, width and height of the range in screen coordinates. Any
         // failure there falls to the catch, which returns null.
-        wordApp.ActiveWindow.GetPoint(out _left, out _top, out _width, out _height, range);
+        wordApp.ActiveWindow.GetPoint(ref _left, ref _top, ref _width, ref _height, range);
         return new Rectangle(_left, _top, _width, _height);
       }
       catch (Exception ex)
@@ -258,12 +258,12 @@ namespace CheckerWord
     {
       try
       {
-        int _left, _top, _width, _height;
+        int _left = 0, _top = 0, _width = 0, _height = 0;
         // 获取当前光标位置
         var range = wordApp.Selection.Range;
         var start = range.Start;
         var end = range.End;
-        wordApp.ActiveWindow.GetPoint(out _left, out _top, out _width, out _height, range);
+        wordApp.ActiveWindow.GetPoint(ref _left, ref _top, ref _width, ref _height, range);
 
         // Only the top-left corner of the selection's rectangle is returned. Width and height are
         // discarded.

@@ -1,5 +1,4 @@
 // Namespaces that the files name in their usings; nothing is missing from them.
-namespace Checker.UI.Log { }
 namespace Checker.Lib.Extension { }
 namespace CheckLib.Config { }
 namespace WindowPredictModelNsp { }

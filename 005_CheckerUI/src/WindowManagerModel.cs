@@ -9,7 +9,7 @@ using System.Text.Json.Serialization;
 
 namespace Checker.UI;
 /// <summary>
-/// Lasting settings are saved under the WindowMain key; runtime-only state is marked [JsonIgnore].
+/// Lasting settings are saved under the checkerWindowManagerModel key; runtime-only state is marked [JsonIgnore].
 /// </summary>
 public class WindowManagerModel : ReactiveModel
 {
@@ -205,7 +205,7 @@ public class WindowManagerModel : ReactiveModel
 
     public void Save()
     {
-        ConfigManager.Instance.SaveUserSetting(nameof(WindowMain), this);
+        ConfigManager.Instance.SaveUserSetting("checkerWindowManagerModel", this);
     }
 
     /// <summary>

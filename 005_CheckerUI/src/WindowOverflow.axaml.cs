@@ -312,7 +312,7 @@ public class WindowOverflow : Window
         }
 
         _cuPosition = p;
-        var pPoint = new Avalonia.Point(p.x, p.y);
+        var pPoint = new Avalonia.Point(p.X, p.Y);
         foreach (var model in _model.MarkModels)
         {
             // Hover is tested against unscaled mark coordinates, matching the physical cursor
