@@ -461,7 +461,7 @@ namespace Checker.UI
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void ShowFloatWindow(Point pointLeftTop, nint hwnd)
         {
-            if (IsAppDisable || IsAppDisableOneHour) return;
+            if (IsAppDisable || IsAppDisableOneHour || !CheckerConfig.Instance.IsEnabled) return;
             Program.RunInUIThreadAsync(() =>
             {
                 if (WindowFloat is null)

@@ -51,6 +51,7 @@ namespace Checker.Lib.Config
         /// This is not stored in JSON. It reads the current user's Run key each time, so the
         /// setting reflects the registry even if it was changed outside the app.
         /// </summary>
+        [JsonIgnore]
         public bool AutoStartOnWindowsStart
         {
             get

@@ -1,0 +1,129 @@
+using System.Diagnostics;
+using System.Reflection;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Checker.Lib.Config;
+using Checker.UI;
+using CheckerNative;
+using CheckerWord;
+using StandInDesktop;
+using Xunit;
+
+namespace Tests.Checker;
+
+/// <summary>
+/// The Checker started as its launcher does (App with its lifetime, which makes the CheckerHost),
+/// beside a stand-in Word program (stubs/StandInWord, headless) over a small document. The Word
+/// programs are looked up in a temp folder of this session's own, so no other one is followed.
+/// </summary>
+public static class CheckerSession
+{
+    public static App App { get; private set; } = null!;
+    public static ClassicDesktopStyleApplicationLifetime Desktop { get; private set; } = null!;
+    public static WordEntry Word { get; private set; } = null!;
+    private static WordConnection? _word;
+
+    public static void EnsureStarted()
+    {
+        if (_word != null) return;
+        var temp = Directory.CreateTempSubdirectory("checker-session-").FullName;
+        Environment.SetEnvironmentVariable("TMPDIR", temp);
+        var doc = Path.Combine(temp, "doc.txt");
+        File.WriteAllText(doc, "这是第一段文字。\nThe quick brown fox jumps over the lazy dog.\n");
+
+        var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))!);
+        var exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/StandInWord/bin", config, "net10.0/winword"));
+        var psi = new ProcessStartInfo(exe) { ArgumentList = { "--headless", doc }, UseShellExecute = false };
+        psi.Environment["TMPDIR"] = temp;
+        var process = Process.Start(psi)!;
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { process.Kill(); } catch (InvalidOperationException) { } };
+        Assert.True(Pump(() => WordRegistry.Running().Any(e => e.Pid == process.Id), 30000), "the stand-in Word did not start");
+        Word = WordRegistry.Running().First(e => e.Pid == process.Id);
+        _word = new WordConnection(Word.Port);
+
+        App = new App();
+        App.Initialize();
+        Desktop = new ClassicDesktopStyleApplicationLifetime();
+        App.ApplicationLifetime = Desktop;
+        App.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>The Word window takes the focus (as a click on it would), until the condition holds.</summary>
+    public static bool FocusWordUntil(Func<bool> condition, int timeoutMs = 20000)
+    {
+        var next = 0L;
+        var clock = Stopwatch.StartNew();
+        return Pump(() =>
+        {
+            if (condition()) return true;
+            if (clock.ElapsedMilliseconds >= next)
+            {
+                _word!.Request("activate");
+                next = clock.ElapsedMilliseconds + 400;
+            }
+            return false;
+        }, timeoutMs);
+    }
+
+    /// <summary>Runs the UI thread's jobs until the condition holds or the time is over.</summary>
+    public static bool Pump(Func<bool> condition, int timeoutMs)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < timeoutMs)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (condition()) return true;
+            Thread.Sleep(50);
+        }
+        return false;
+    }
+
+    public static WindowFloat? FloatBar => (WindowFloat?)typeof(WindowManager).GetField("WindowFloat", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
+
+    public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
+}
+
+public class CheckerTests
+{
+    [AvaloniaFact]
+    public void InspectHelperAttachesToWordWhenItTakesFocusAndTheFloatBarShowsBesideIt()
+    {
+        CheckerSession.EnsureStarted();
+
+        Assert.True(CheckerSession.FocusWordUntil(() =>
+            WindowManager.Instance.InspectHelper?.HandledHwnd == (nint)CheckerSession.Word.Hwnd
+            && CheckerSession.FloatBar?.IsVisible == true), "the Checker did not follow the focused Word window");
+
+        var helper = Assert.IsType<WordInspectHelper>(WindowManager.Instance.InspectHelper);
+        Assert.NotNull(helper.Application);
+        Assert.Equal(CheckerSession.Word.Hwnd, (long)helper.Application!.ActiveWindow.Hwnd);
+        Assert.Equal("winword", global::Checker.Lib.CheckerApi.HostId);
+    }
+
+    [AvaloniaFact]
+    public void CheckingOffInTheTrayKeepsTheFloatBarAwayUntilItIsOnAgain()
+    {
+        CheckerSession.EnsureStarted();
+        var model = (AppModel)CheckerSession.App.DataContext!;
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        var helper = (WordInspectHelper)WindowManager.Instance.InspectHelper!;
+        CheckerSession.Pump(() => false, 1000);
+
+        model.IsEnabled = false;
+        try
+        {
+            Assert.False(CheckerSession.FloatBar!.IsVisible);
+            // What Word's activate and size events do: show the float bar beside the window.
+            helper.ShowFloatWindow();
+            Assert.False(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 1000));
+            Assert.False(ConfigManager.Instance.LoadUserSetting<CheckerConfig>(nameof(CheckerConfig))!.IsEnabled);
+        }
+        finally
+        {
+            model.IsEnabled = true;
+        }
+        helper.ShowFloatWindow();
+        Assert.True(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 5000));
+    }
+}
