@@ -49,6 +49,10 @@ public class CheckerHost
         if (!CheckerConfig.Instance.IsEnabled) return;
         if (eventType == AccessibleEventType.EVENT_SYSTEM_FOREGROUND || eventType == AccessibleEventType.EVENT_OBJECT_FOCUS)
             Attach(hwnd);
+        // A caret moving in a window means that window has the keyboard focus.
+        else if (eventType == AccessibleEventType.EVENT_OBJECT_LOCATIONCHANGE && objectID == AccessibleObjectID.OBJID_CARET
+                 && HandledHelper?.HandledHwnd != User32.GetAncestor(hwnd, User32.GetAncestorFlag.GA_ROOT).DangerousGetHandle())
+            Attach(hwnd);
 
         var helper = HandledHelper;
         if (helper == null) return;
