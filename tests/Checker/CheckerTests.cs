@@ -1,6 +1,10 @@
 using System.Diagnostics;
 using System.Reflection;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using Checker.Lib;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Checker.Lib.Config;
@@ -30,7 +34,7 @@ public static class CheckerSession
         var temp = Directory.CreateTempSubdirectory("checker-session-").FullName;
         Environment.SetEnvironmentVariable("TMPDIR", temp);
         var doc = Path.Combine(temp, "doc.txt");
-        File.WriteAllText(doc, "这是第一段文字。\nThe quick brown fox jumps over the lazy dog.\n");
+        File.WriteAllText(doc, "天气很好,我们去公园。\nThe quick brown fox jumps over the lazy dog.\n");
 
         var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))!);
         var exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/StandInWord/bin", config, "net10.0/winword"));
@@ -81,6 +85,10 @@ public static class CheckerSession
 
     public static WindowFloat? FloatBar => (WindowFloat?)typeof(WindowManager).GetField("WindowFloat", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
 
+    public static WindowOverflow? Marks => (WindowOverflow?)typeof(WindowManager).GetField("WindowOverflow", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
+
+    public static string WordText => (string)_word!.Request("text")["text"]!;
+
     public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
 }
 
@@ -125,5 +133,32 @@ public class CheckerTests
         }
         helper.ShowFloatWindow();
         Assert.True(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 5000));
+    }
+}
+
+/// <summary>The float bar's check on the followed Word text, against the stand-in server.</summary>
+[Collection("CheckServer")]
+public class CheckerCheckTests
+{
+    [AvaloniaFact]
+    public async Task CheckFromTheFloatBarMarksTheWordTextAndAcceptingAMarkMendsIt()
+    {
+        CheckerSession.EnsureStarted();
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        if (!User.Instance.IsLogin())
+        {
+            await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
+            Assert.True((await User.Instance.GetLoginCallback())!.Error.IsNoError());
+        }
+
+        var check = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("CheckButton"));
+        check.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        MarkModel? Comma() => CheckerSession.Marks?.Model.MarkModels?.FirstOrDefault(m => m.CheckResult?.Wrong == ",");
+        Assert.True(CheckerSession.Pump(() => Comma()?.IsVisible == true && !WindowManager.Instance.Model.IsChecking, 20000),
+            "no visible mark for the comma between Chinese characters");
+        Assert.True(CheckerSession.Marks!.IsVisible);
+
+        WindowManager.Instance.CheckAccept(Comma()!);
+        Assert.StartsWith("天气很好，我们去公园。", CheckerSession.WordText);
     }
 }
