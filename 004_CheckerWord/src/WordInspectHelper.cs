@@ -837,7 +837,7 @@ namespace CheckerWord
         {
             try
             {
-				if(action != GenerateTextAction.NewLineInsert && action != GenerateTextAction.Insert)
+				if(action != GenerateTextAction.NewLineInsert && action != GenerateTextAction.Insert && action != GenerateTextAction.ApplyText)
 					return;
 				if (this.Application == null || this.Application.ActiveDocument == null || string.IsNullOrEmpty(generatedText))
 					return;

@@ -118,7 +118,8 @@ public class CheckerTests
         var helper = (WordInspectHelper)WindowManager.Instance.InspectHelper!;
         CheckerSession.Pump(() => false, 1000);
 
-        model.IsEnabled = false;
+        var toggle = TrayIcon.GetIcons(CheckerSession.App)![0].Menu!.Items.OfType<NativeMenuItem>().Single(i => i.Header == "启用检查");
+        toggle.Command!.Execute(null);
         try
         {
             Assert.False(CheckerSession.FloatBar!.IsVisible);
@@ -129,8 +130,9 @@ public class CheckerTests
         }
         finally
         {
-            model.IsEnabled = true;
+            toggle.Command!.Execute(null);
         }
+        Assert.True(model.IsEnabled);
         helper.ShowFloatWindow();
         Assert.True(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 5000));
     }

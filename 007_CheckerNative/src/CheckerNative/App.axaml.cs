@@ -36,7 +36,7 @@ public class App : Application
             Task.Run(() =>
             {
                 // Setting read off the UI thread; the window itself must be created back on it.
-                if (!ConfigManager.Instance.LoadUserSetting<bool>("settings.FirstTip"))
+                if (!ConfigManager.Instance.LoadUserSetting<bool>("WindowTipDoNotShow"))
                 {
                     Avalonia.Threading.Dispatcher.UIThread.InvokeAsync(() => new WindowTip().Show());
                 }

@@ -61,6 +61,7 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
             // EnabledIcon and IdeaIcon are derived from IsEnabled; any new derived property needs
             // its own notification here.
             RaisePropertyChanged("EnabledIcon");
+            RaisePropertyChanged("IdeaIcon");
         }
     }
 
