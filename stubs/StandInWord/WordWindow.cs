@@ -45,7 +45,7 @@ public class WordWindow : Window
         box = new TextBox
         {
             Text = lastText, AcceptsReturn = true, AcceptsTab = true, TextWrapping = TextWrapping.Wrap,
-            FontSize = 16, Padding = new Thickness(48, 24), BorderThickness = new Thickness(0),
+            FontSize = 16, Padding = new Thickness(48, 24), BorderThickness = new Thickness(0), NewLine = "\n",
         };
         Content = box;
 
@@ -76,12 +76,7 @@ public class WordWindow : Window
             if (e.NameScope.Find<ScrollViewer>("PART_ScrollViewer") is { } scroll)
                 scroll.ScrollChanged += (_, _) => Moving(ref scrolling, scrollEnd, AccessibleEventType.EVENT_SYSTEM_SCROLLINGSTART, Editor);
         };
-        Activated += (_, _) =>
-        {
-            Send(new JsonObject { ["ev"] = "activate" });
-            Win(AccessibleEventType.EVENT_SYSTEM_FOREGROUND, Top, AccessibleObjectID.OBJID_WINDOW);
-            Win(AccessibleEventType.EVENT_OBJECT_FOCUS, Editor, AccessibleObjectID.OBJID_CLIENT);
-        };
+        Activated += (_, _) => ReportActive();
         Deactivated += (_, _) => Send(new JsonObject { ["ev"] = "deactivate" });
         PositionChanged += (_, _) => Moving(ref moving, moveEnd, AccessibleEventType.EVENT_SYSTEM_MOVESIZESTART, Top);
         Resized += (_, _) => Moving(ref moving, moveEnd, AccessibleEventType.EVENT_SYSTEM_MOVESIZESTART, Top);
@@ -96,6 +91,9 @@ public class WordWindow : Window
         {
             if (e.GetCurrentPoint(this).Properties.IsLeftButtonPressed)
                 Mouse("down", e);
+            // Where no window manager activates the window (xvfb), a click into it counts as taking the focus.
+            if (!IsActive)
+                ReportActive();
         }, RoutingStrategies.Tunnel, true);
         AddHandler(PointerMovedEvent, (_, e) => Mouse("move", e), RoutingStrategies.Tunnel, true);
         AddHandler(PointerWheelChangedEvent, (_, e) => Mouse("wheel", e, (int)(e.Delta.Y * 120)), RoutingStrategies.Tunnel, true);
@@ -145,6 +143,13 @@ public class WordWindow : Window
         }
     }
 
+    void ReportActive()
+    {
+        Send(new JsonObject { ["ev"] = "activate" });
+        Win(AccessibleEventType.EVENT_SYSTEM_FOREGROUND, Top, AccessibleObjectID.OBJID_WINDOW);
+        Win(AccessibleEventType.EVENT_OBJECT_FOCUS, Editor, AccessibleObjectID.OBJID_CLIENT);
+    }
+
     void Win(AccessibleEventType type, IntPtr hwnd, AccessibleObjectID obj) =>
         Send(new JsonObject { ["ev"] = "win", ["hwnd"] = (long)hwnd, ["type"] = (uint)type, ["obj"] = (uint)obj });
 
@@ -178,6 +183,12 @@ public class WordWindow : Window
     void TextChangedByUser()
     {
         var text = box.Text ?? "";
+        if (text.Contains('\r'))
+        {
+            // One character a line break, so that positions match those of the object model.
+            box.Text = text.Replace("\r\n", "\n").Replace('\r', '\n');
+            return;
+        }
         if (modelEdit || text == lastText)
         {
             lastText = text;
@@ -346,6 +357,8 @@ public class WordWindow : Window
                     WindowState = WindowState.Normal;
                 Activate();
                 box.Focus();
+                if (!IsActive)
+                    ReportActive();
                 return new JsonObject();
             default:
                 throw new InvalidOperationException("unknown request " + req["op"]);
@@ -368,7 +381,8 @@ public class WordWindow : Window
             return new JsonObject { ["x"] = 0, ["y"] = 0, ["w"] = 0, ["h"] = 0 };
         var layout = presenter.TextLayout;
         var rects = e > s ? layout.HitTestTextRange(s, e - s).ToList() : [];
-        var r = rects.Count > 0 ? rects.Aggregate((u, x) => u.Union(x)) : layout.HitTestTextPosition(s);
+        var caret = layout.HitTestTextPosition(s);
+        var r = rects.Count > 0 ? rects.Aggregate((u, x) => u.Union(x)) : caret.WithWidth(0);
         var tl = presenter.PointToScreen(r.TopLeft);
         var br = presenter.PointToScreen(r.BottomRight);
         return new JsonObject { ["x"] = tl.X, ["y"] = tl.Y, ["w"] = br.X - tl.X, ["h"] = br.Y - tl.Y };
