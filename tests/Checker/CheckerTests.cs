@@ -109,6 +109,24 @@ public class CheckerTests
         Assert.Equal("winword", global::Checker.Lib.CheckerApi.HostId);
     }
 
+    [AvaloniaTheory]
+    [InlineData("设置", typeof(WindowSetting))]
+    [InlineData("关于", typeof(WindowAbout))]
+    [InlineData("文字生成", typeof(WindowGenerate))]
+    public void TrayMenuItemOpensItsWindow(string header, Type windowType)
+    {
+        CheckerSession.EnsureStarted();
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        var item = TrayIcon.GetIcons(CheckerSession.App)![0].Menu!.Items.OfType<NativeMenuItem>().Single(i => i.Header == header);
+
+        item.Command!.Execute(null);
+
+        var window = Assert.Single(opened, w => w.GetType() == windowType);
+        Assert.True(window.IsVisible);
+        window.Close();
+    }
+
     [AvaloniaFact]
     public void CheckingOffInTheTrayKeepsTheFloatBarAwayUntilItIsOnAgain()
     {
