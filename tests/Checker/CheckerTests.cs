@@ -9,6 +9,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Checker.Lib.Config;
 using Checker.UI;
+using CheckLib;
 using CheckerNative;
 using CheckerWord;
 using StandInDesktop;
@@ -156,20 +157,44 @@ public class CheckerTests
     }
 }
 
-/// <summary>The float bar's check on the followed Word text, against the stand-in server.</summary>
+/// <summary>The Checker's jobs on the followed Word text, against the stand-in server.</summary>
 [Collection("CheckServer")]
-public class CheckerCheckTests
+public class CheckerServerTests
 {
+    private static async Task SignIn()
+    {
+        if (User.Instance.IsLogin()) return;
+        await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
+        Assert.True((await User.Instance.GetLoginCallback())!.Error.IsNoError());
+    }
+
+    [AvaloniaFact]
+    public async Task GenerateWindowSendsTheChosenCommandAndShowsTheStreamedText()
+    {
+        CheckerSession.EnsureStarted();
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        await SignIn();
+        WindowManager.Instance.ShowGenerateWindow();
+        var window = (WindowGenerate)typeof(WindowManager).GetField("WindowGenerate", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance)!;
+        var input = window.GetVisualDescendants().OfType<ControlInputMessage>().Single();
+        Assert.False(string.IsNullOrWhiteSpace(input.Model.ReferenceText));
+
+        input.Model.CommandName = CommandName.Summarize;
+        input.FindControl<Button>("SendButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.Equal(CommandName.Summarize, WindowManager.Instance.Model.GenerateCommandName);
+        Assert.True(CheckerSession.Pump(() => !WindowManager.Instance.Model.IsGenerating && WindowManager.Instance.Model.GeneratedText != "", 20000));
+        var shown = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "textbox");
+        Assert.Equal(WindowManager.Instance.Model.GeneratedText, shown.Text);
+        window.Hide();
+    }
+
     [AvaloniaFact]
     public async Task CheckFromTheFloatBarMarksTheWordTextAndAcceptingAMarkMendsIt()
     {
         CheckerSession.EnsureStarted();
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
-        if (!User.Instance.IsLogin())
-        {
-            await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
-            Assert.True((await User.Instance.GetLoginCallback())!.Error.IsNoError());
-        }
+        await SignIn();
 
         var check = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("CheckButton"));
         check.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
