@@ -42,7 +42,11 @@ public static class CheckerSession
         var psi = new ProcessStartInfo(exe) { ArgumentList = { "--headless", doc }, UseShellExecute = false };
         psi.Environment["TMPDIR"] = temp;
         var process = Process.Start(psi)!;
-        AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { process.Kill(); } catch (InvalidOperationException) { } };
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            try { process.Kill(); process.WaitForExit(5000); Directory.Delete(temp, true); }
+            catch (Exception e) when (e is InvalidOperationException or IOException) { }
+        };
         Assert.True(Pump(() => WordRegistry.Running().Any(e => e.Pid == process.Id), 30000), "the stand-in Word did not start");
         Word = WordRegistry.Running().First(e => e.Pid == process.Id);
         _word = new WordConnection(Word.Port);
