@@ -1,0 +1,213 @@
+using System.Diagnostics;
+using System.Reflection;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Interactivity;
+using Avalonia.VisualTree;
+using Checker.Lib;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using Checker.Lib.Config;
+using Checker.UI;
+using CheckLib;
+using CheckerNative;
+using CheckerWord;
+using StandInDesktop;
+using Xunit;
+
+namespace Tests.Checker;
+
+/// <summary>
+/// The Checker started as its launcher does (App with its lifetime, which makes the CheckerHost),
+/// beside a stand-in Word program (stubs/StandInWord, headless) over a small document. The Word
+/// programs are looked up in a temp folder of this session's own, so no other one is followed.
+/// </summary>
+public static class CheckerSession
+{
+    public static App App { get; private set; } = null!;
+    public static ClassicDesktopStyleApplicationLifetime Desktop { get; private set; } = null!;
+    public static WordEntry Word { get; private set; } = null!;
+    private static WordConnection? _word;
+
+    public static void EnsureStarted()
+    {
+        if (_word != null) return;
+        var temp = Directory.CreateTempSubdirectory("checker-session-").FullName;
+        Environment.SetEnvironmentVariable("TMPDIR", temp);
+        var doc = Path.Combine(temp, "doc.txt");
+        File.WriteAllText(doc, "天气很好,我们去公园。\nThe quick brown fox jumps over the lazy dog.\n");
+
+        var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))!);
+        var exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/StandInWord/bin", config, "net10.0/winword"));
+        var psi = new ProcessStartInfo(exe) { ArgumentList = { "--headless", doc }, UseShellExecute = false };
+        psi.Environment["TMPDIR"] = temp;
+        var process = Process.Start(psi)!;
+        AppDomain.CurrentDomain.ProcessExit += (_, _) =>
+        {
+            try { process.Kill(); process.WaitForExit(5000); Directory.Delete(temp, true); }
+            catch (Exception e) when (e is InvalidOperationException or IOException) { }
+        };
+        Assert.True(Pump(() => WordRegistry.Running().Any(e => e.Pid == process.Id), 30000), "the stand-in Word did not start");
+        Word = WordRegistry.Running().First(e => e.Pid == process.Id);
+        _word = new WordConnection(Word.Port);
+
+        App = new App();
+        App.Initialize();
+        Desktop = new ClassicDesktopStyleApplicationLifetime();
+        App.ApplicationLifetime = Desktop;
+        App.OnFrameworkInitializationCompleted();
+    }
+
+    /// <summary>The Word window takes the focus (as a click on it would), until the condition holds.</summary>
+    public static bool FocusWordUntil(Func<bool> condition, int timeoutMs = 20000)
+    {
+        var next = 0L;
+        var clock = Stopwatch.StartNew();
+        return Pump(() =>
+        {
+            if (condition()) return true;
+            if (clock.ElapsedMilliseconds >= next)
+            {
+                _word!.Request("activate");
+                next = clock.ElapsedMilliseconds + 400;
+            }
+            return false;
+        }, timeoutMs);
+    }
+
+    /// <summary>Runs the UI thread's jobs until the condition holds or the time is over.</summary>
+    public static bool Pump(Func<bool> condition, int timeoutMs)
+    {
+        var clock = Stopwatch.StartNew();
+        while (clock.ElapsedMilliseconds < timeoutMs)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (condition()) return true;
+            Thread.Sleep(50);
+        }
+        return false;
+    }
+
+    public static WindowFloat? FloatBar => (WindowFloat?)typeof(WindowManager).GetField("WindowFloat", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
+
+    public static WindowOverflow? Marks => (WindowOverflow?)typeof(WindowManager).GetField("WindowOverflow", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
+
+    public static string WordText => (string)_word!.Request("text")["text"]!;
+
+    public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
+}
+
+public class CheckerTests
+{
+    [AvaloniaFact]
+    public void InspectHelperAttachesToWordWhenItTakesFocusAndTheFloatBarShowsBesideIt()
+    {
+        CheckerSession.EnsureStarted();
+
+        Assert.True(CheckerSession.FocusWordUntil(() =>
+            WindowManager.Instance.InspectHelper?.HandledHwnd == (nint)CheckerSession.Word.Hwnd
+            && CheckerSession.FloatBar?.IsVisible == true), "the Checker did not follow the focused Word window");
+
+        var helper = Assert.IsType<WordInspectHelper>(WindowManager.Instance.InspectHelper);
+        Assert.NotNull(helper.Application);
+        Assert.Equal(CheckerSession.Word.Hwnd, (long)helper.Application!.ActiveWindow.Hwnd);
+        Assert.Equal("winword", global::Checker.Lib.CheckerApi.HostId);
+    }
+
+    [AvaloniaTheory]
+    [InlineData("设置", typeof(WindowSetting))]
+    [InlineData("关于", typeof(WindowAbout))]
+    [InlineData("文字生成", typeof(WindowGenerate))]
+    public void TrayMenuItemOpensItsWindow(string header, Type windowType)
+    {
+        CheckerSession.EnsureStarted();
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        var item = TrayIcon.GetIcons(CheckerSession.App)![0].Menu!.Items.OfType<NativeMenuItem>().Single(i => i.Header == header);
+
+        item.Command!.Execute(null);
+
+        var window = Assert.Single(opened, w => w.GetType() == windowType);
+        Assert.True(window.IsVisible);
+        window.Close();
+    }
+
+    [AvaloniaFact]
+    public void CheckingOffInTheTrayKeepsTheFloatBarAwayUntilItIsOnAgain()
+    {
+        CheckerSession.EnsureStarted();
+        var model = (AppModel)CheckerSession.App.DataContext!;
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        var helper = (WordInspectHelper)WindowManager.Instance.InspectHelper!;
+        CheckerSession.Pump(() => false, 1000);
+
+        var toggle = TrayIcon.GetIcons(CheckerSession.App)![0].Menu!.Items.OfType<NativeMenuItem>().Single(i => i.Header == "启用检查");
+        toggle.Command!.Execute(null);
+        try
+        {
+            Assert.False(CheckerSession.FloatBar!.IsVisible);
+            // What Word's activate and size events do: show the float bar beside the window.
+            helper.ShowFloatWindow();
+            Assert.False(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 1000));
+            Assert.False(ConfigManager.Instance.LoadUserSetting<CheckerConfig>(nameof(CheckerConfig))!.IsEnabled);
+        }
+        finally
+        {
+            toggle.Command!.Execute(null);
+        }
+        Assert.True(model.IsEnabled);
+        helper.ShowFloatWindow();
+        Assert.True(CheckerSession.Pump(() => CheckerSession.FloatBar!.IsVisible, 5000));
+    }
+}
+
+/// <summary>The Checker's jobs on the followed Word text, against the stand-in server.</summary>
+[Collection("CheckServer")]
+public class CheckerServerTests
+{
+    private static async Task SignIn()
+    {
+        if (User.Instance.IsLogin()) return;
+        await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
+        Assert.True((await User.Instance.GetLoginCallback())!.Error.IsNoError());
+    }
+
+    [AvaloniaFact]
+    public async Task GenerateWindowSendsTheChosenCommandAndShowsTheStreamedText()
+    {
+        CheckerSession.EnsureStarted();
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        await SignIn();
+        WindowManager.Instance.ShowGenerateWindow();
+        var window = (WindowGenerate)typeof(WindowManager).GetField("WindowGenerate", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance)!;
+        var input = window.GetVisualDescendants().OfType<ControlInputMessage>().Single();
+        Assert.False(string.IsNullOrWhiteSpace(input.Model.ReferenceText));
+
+        input.Model.CommandName = CommandName.Summarize;
+        input.FindControl<Button>("SendButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        Assert.Equal(CommandName.Summarize, WindowManager.Instance.Model.GenerateCommandName);
+        Assert.True(CheckerSession.Pump(() => !WindowManager.Instance.Model.IsGenerating && WindowManager.Instance.Model.GeneratedText != "", 20000));
+        var shown = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "textbox");
+        Assert.Equal(WindowManager.Instance.Model.GeneratedText, shown.Text);
+        window.Hide();
+    }
+
+    [AvaloniaFact]
+    public async Task CheckFromTheFloatBarMarksTheWordTextAndAcceptingAMarkMendsIt()
+    {
+        CheckerSession.EnsureStarted();
+        Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
+        await SignIn();
+
+        var check = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("CheckButton"));
+        check.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        MarkModel? Comma() => CheckerSession.Marks?.Model.MarkModels?.FirstOrDefault(m => m.CheckResult?.Wrong == ",");
+        Assert.True(CheckerSession.Pump(() => Comma()?.IsVisible == true && !WindowManager.Instance.Model.IsChecking, 20000),
+            "no visible mark for the comma between Chinese characters");
+        Assert.True(CheckerSession.Marks!.IsVisible);
+
+        WindowManager.Instance.CheckAccept(Comma()!);
+        Assert.StartsWith("天气很好，我们去公园。", CheckerSession.WordText);
+    }
+}
