@@ -84,7 +84,7 @@ public partial class EditorArea : UserControl
                 }
                 if (!File.Exists(fullFileName))
                 {
-                    _ = MessageBox.ShowAsync(Writer.UI.Properties.Resource.FileNotExist, Writer.UI.Properties.Resource.Error, MessageBoxIcon.Error, MessageBoxButton.OK);
+                    _ = MessageBox.ShowAsync(Writer.UI.Properties.Resource.FileNotExists, Writer.UI.Properties.Resource.Error, MessageBoxIcon.Error, MessageBoxButton.OK);
                     return null;
                 }
             }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Input;
@@ -27,6 +28,7 @@ public partial class FileExplorerControl : UserControl
         // parent window here.
         this.Model = new FileExplorerModel(this.VisualRoot as Window);
         this.InitializeComponent();
+        treeView.ItemTemplate = new FuncTreeDataTemplate<FileItemModel>((_, _) => BuildFileItemView(), e => e.Children);
     }
 
     /// <summary>

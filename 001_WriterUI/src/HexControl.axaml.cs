@@ -60,7 +60,7 @@ namespace Writer.UI
 
         private void EditorInfoOnPropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if(e.PropertyName==nameof(EditorInfo.FontSize))
+            if(e.PropertyName==nameof(EditorInfo.Scale))
             {
                 Editor.FontSize = GetFontSize();
             }else if(e.PropertyName==nameof(EditorInfo.IsInsertMode))

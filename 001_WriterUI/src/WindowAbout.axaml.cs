@@ -28,3 +28,24 @@ namespace Writer.UI
         public Bitmap AppLogo { get { return appLogo; } set { this.RaiseAndSetIfChanged(ref appLogo, value); } }
     }
 }
+
+namespace Writer.UI
+{
+    public partial class WindowAbout : Window
+    {
+        public WindowAboutModel Model { get; } = new WindowAboutModel();
+
+        public WindowAbout()
+        {
+            Model.ProductName = Properties.Resource.AppName;
+            Model.Version = GetType().Assembly.GetName().Version?.ToString();
+            DataContext = Model;
+            InitializeComponent();
+        }
+
+        private void OnOk(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
+        {
+            Close();
+        }
+    }
+}
