@@ -5,6 +5,7 @@ using Avalonia.Threading;
 using CheckLib;
 using System.Threading.Tasks;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Ursa.Controls;
 using Writer.UI.Properties;
 

@@ -41,14 +41,14 @@ public partial class ZoomControl : UserControl
         InitializeComponent();
         // GetObservable emits the current value on subscribe, so the box and buttons match the
         // initial Scale.
-        GetObservable(ScaleProperty).Subscribe(e =>
+        this.GetObservable(ScaleProperty).Subscribe(e =>
         {
             // The cast truncates rather than rounds, so a scale like 0.29 shows as 28. The
             // resulting ScaleToShow change feeds back into Scale, which then settles.
             SetValue(ScaleToShowProperty, (int)(e * 100));
             UpdateButtonStates(e);
         });
-        GetObservable(ScaleToShowProperty).Subscribe(e =>
+        this.GetObservable(ScaleToShowProperty).Subscribe(e =>
         {
             // Null, zero or negative input becomes 10, so Scale is 0.1 and the Scale observer then
             // writes 10 back into the box.
