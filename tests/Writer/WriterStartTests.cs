@@ -1,0 +1,58 @@
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
+using AvaloniaEdit;
+using Writer.UI;
+using Xunit;
+
+namespace Tests.Writer;
+
+public class WriterStartTests
+{
+    static WriterStartTests()
+    {
+        // The Writer keeps its settings under the user's config folder: the tests use their own.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("writer-config").FullName);
+    }
+
+    /// <summary>Starts the Writer as the launcher does: its App, given the command line, creates the main window.</summary>
+    private static async Task<MainWindow> Start(params string[] args)
+    {
+        var app = new App { ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { Args = args } };
+        app.Initialize();
+        app.OnFrameworkInitializationCompleted();
+        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)app.ApplicationLifetime).MainWindow!;
+        window.Show();
+        var editorArea = window.GetLogicalDescendants().OfType<EditorArea>().Single();
+        for (var i = 0; i < 500 && editorArea.Model.SelectedItem?.EditorControl == null; i++)
+            await Task.Delay(10);
+        return window;
+    }
+
+    private static EditorArea EditorArea(MainWindow window) =>
+        window.GetLogicalDescendants().OfType<EditorArea>().Single();
+
+    [AvaloniaFact]
+    public async Task Started_without_arguments_shows_one_empty_tab()
+    {
+        var window = await Start();
+
+        var tab = Assert.Single(EditorArea(window).Model.Tabs);
+        Assert.Same(tab, EditorArea(window).Model.SelectedItem);
+        Assert.Equal("", tab.EditorControl.GetLogicalDescendants().OfType<TextEditor>().Single().Text);
+    }
+
+    [AvaloniaFact]
+    public async Task A_file_named_on_the_command_line_opens_in_the_selected_tab()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("writer").FullName, "note.txt");
+        await File.WriteAllTextAsync(file, "第一行\nsecond line");
+
+        var window = await Start(file);
+
+        var tab = EditorArea(window).Model.SelectedItem;
+        Assert.Equal(file, tab.FullFileName);
+        Assert.Equal("note.txt", tab.Header);
+        Assert.Contains("second line", tab.EditorControl.GetLogicalDescendants().OfType<TextEditor>().Single().Text);
+    }
+}
