@@ -1,14 +1,20 @@
+using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.Styling;
 using AvaloniaEdit;
 using Writer.UI;
 using Xunit;
 
 namespace Tests.Writer;
 
-public class WriterStartTests
+public class WriterStartTests : IDisposable
 {
+    private readonly List<IStyle> _styles = new();
+    private IResourceDictionary? _resources;
+
     static WriterStartTests()
     {
         // The Writer keeps its settings under the user's config folder: the tests use their own.
@@ -16,21 +22,39 @@ public class WriterStartTests
     }
 
     /// <summary>Starts the Writer as the launcher does: its App, given the command line, creates the main window.</summary>
-    private static async Task<MainWindow> Start(params string[] args)
+    private async Task<MainWindow> Start(params string[] args)
     {
         var app = new App { ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { Args = args } };
         app.Initialize();
+        // The test application is not the Writer's: it takes the themes and resources of the Writer's App until the test ends.
+        _styles.AddRange(app.Styles);
+        app.Styles.Clear();
+        Application.Current!.Styles.AddRange(_styles);
+        _resources = app.Resources;
+        app.Resources = new ResourceDictionary();
+        Application.Current.Resources.MergedDictionaries.Add(_resources);
+
         app.OnFrameworkInitializationCompleted();
         var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)app.ApplicationLifetime).MainWindow!;
         window.Show();
-        var editorArea = window.GetLogicalDescendants().OfType<EditorArea>().Single();
-        for (var i = 0; i < 500 && editorArea.Model.SelectedItem?.EditorControl == null; i++)
+        for (var i = 0; i < 500 && EditorArea(window).Model.SelectedItem?.EditorControl == null; i++)
             await Task.Delay(10);
         return window;
     }
 
+    public void Dispose()
+    {
+        foreach (var style in _styles)
+            Application.Current!.Styles.Remove(style);
+        if (_resources != null)
+            Application.Current!.Resources.MergedDictionaries.Remove(_resources);
+    }
+
     private static EditorArea EditorArea(MainWindow window) =>
         window.GetLogicalDescendants().OfType<EditorArea>().Single();
+
+    private static string EditorText(TabInfo tab) =>
+        tab.EditorControl.GetLogicalDescendants().OfType<TextEditor>().Single().Text;
 
     [AvaloniaFact]
     public async Task Started_without_arguments_shows_one_empty_tab()
@@ -39,7 +63,7 @@ public class WriterStartTests
 
         var tab = Assert.Single(EditorArea(window).Model.Tabs);
         Assert.Same(tab, EditorArea(window).Model.SelectedItem);
-        Assert.Equal("", tab.EditorControl.GetLogicalDescendants().OfType<TextEditor>().Single().Text);
+        Assert.Equal("", EditorText(tab));
     }
 
     [AvaloniaFact]
@@ -53,6 +77,6 @@ public class WriterStartTests
         var tab = EditorArea(window).Model.SelectedItem;
         Assert.Equal(file, tab.FullFileName);
         Assert.Equal("note.txt", tab.Header);
-        Assert.Contains("second line", tab.EditorControl.GetLogicalDescendants().OfType<TextEditor>().Single().Text);
+        Assert.Contains("second line", EditorText(tab));
     }
 }
