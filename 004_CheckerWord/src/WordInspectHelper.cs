@@ -837,7 +837,7 @@ namespace CheckerWord
         {
             try
             {
-				if(action != GenerateTextAction.NewLineInsert && action != GenerateTextAction.Insert && action != GenerateTextAction.ApplyText)
+				if(action != GenerateTextAction.NewLineInsert && action != GenerateTextAction.Insert && action != GenerateTextAction.ApplyText && action != GenerateTextAction.Execute && action != GenerateTextAction.Replace)
 					return;
 				if (this.Application == null || this.Application.ActiveDocument == null || string.IsNullOrEmpty(generatedText))
 					return;
@@ -853,6 +853,14 @@ namespace CheckerWord
 					selection.Collapse(WdCollapseDirection.wdCollapseEnd);//插入到文本结尾处
 					enableSelectionChangeEvent = true;
                 }
+				else if (action == GenerateTextAction.Replace && rangeSelParagraph != null)
+				{
+					// The reference text is replaced; its paragraph mark stays.
+					enableSelectionChangeEvent = false;
+					if (rangeSelParagraph.Text.EndsWith("\r")) rangeSelParagraph.End -= 1;
+					rangeSelParagraph.Select();
+					enableSelectionChangeEvent = true;
+				}
 
 				if (isHtml)
 				{

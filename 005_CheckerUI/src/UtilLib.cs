@@ -25,7 +25,9 @@ public static class UtilLib
             }
             else if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
             {
-                System.Diagnostics.Process.Start("x-www-browser", url);
+                // A desktop without a browser opener opens nothing.
+                try { System.Diagnostics.Process.Start("x-www-browser", url); }
+                catch (System.ComponentModel.Win32Exception) { }
             }
             else if (System.Runtime.InteropServices.RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.OSX))
             {

@@ -75,7 +75,7 @@ public partial class WindowAbout : Window
         // Version is null when the assembly has no version, so the version text is then left
         // empty.
         Model.Version = GetType().Assembly.GetName().Version?.ToString();
-        Model.ProductName = Resource.AlsaVioExcelAddin;
+        Model.ProductName = App.Localizer.TitleName;
         // The same icon asset feeds both the window icon and the logo bitmap.
         Model.AppIcon = new WindowIcon(AssetLoader.Open(new Uri("avares://Checker.UI/Assets/App.ico")));
         Model.AppLogo = new Avalonia.Media.Imaging.Bitmap(AssetLoader.Open(new Uri("avares://Checker.UI/Assets/App.ico")));

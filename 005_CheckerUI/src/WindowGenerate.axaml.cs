@@ -96,6 +96,13 @@ public partial class WindowGenerate : Window
             // helper.
             Clipboard?.SetTextAsync(generatedText);
         }
+        if (action == GenerateTextAction.Open && !string.IsNullOrEmpty(generatedText))
+        {
+            // Opened as a document of its own by the desktop's opener.
+            var file = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), isHtml ? ".html" : ".txt");
+            System.IO.File.WriteAllText(file, generatedText);
+            UtilLib.OpenUrl(file);
+        }
         WindowManager.Instance?.InspectHelper?.DoGenerateTextAction(action, generatedText, isHtml);
     }
 

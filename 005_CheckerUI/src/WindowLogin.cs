@@ -71,7 +71,7 @@ public partial class WindowLogin : Window
                     // 防止多次触发
                     if (_windowClosed) return;
                     _windowClosed = true;
-                    Program.ShowErrorMessage(Properties.Resource.Tip,
+                    Program.ShowMessage(Properties.Resource.Tip,
                         Properties.Resource.LoginSuccessfulTip + task.Result.ReturnValue.UserName);
                     Close(true);
                 }

@@ -158,6 +158,7 @@ namespace Checker.UI
                 dictManager1 = new DictConfig();
                 var dir = GetUserConfigDir();
                 dictManager1.GoodWordDictFileName = Path.Combine(dir, "校对助手白名单.dic");
+                ConfigManager.Instance.SaveUserSetting("checkerDictManager", dictManager1);
             }
 
             if (dictManager1 != null)

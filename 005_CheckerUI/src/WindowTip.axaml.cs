@@ -29,13 +29,13 @@ public partial class WindowTip : Window
     {
         _tips.Add(new TipData()
         {
-            Title = "WindowTip_Title_1",
+            Title = Properties.Resource.WindowTip_Title_1,
             Image = new Bitmap(AssetLoader.Open(new Uri("avares://Checker.UI/Assets/anim1.jpg"))),
             GifUri = new Uri($"avares://Checker.UI/Assets/contact.gif")
         });
         _tips.Add(new TipData()
         {
-            Title = "WindowTip_Title_2",
+            Title = Properties.Resource.WindowTip_Title_2,
             GifUri = new Uri($"avares://Checker.UI/Assets/contact.gif")
         });
 

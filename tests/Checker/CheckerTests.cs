@@ -94,6 +94,8 @@ public static class CheckerSession
 
     public static string WordText => (string)_word!.Request("text")["text"]!;
 
+    public static System.Text.Json.Nodes.JsonObject Request(string op, System.Text.Json.Nodes.JsonObject? args = null) => _word!.Request(op, args);
+
     public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
 }
 

@@ -307,5 +307,9 @@ namespace Checker.UI.Properties {
                 return ResourceManager.GetString("WindowVipTip", resourceCulture);
             }
         }
+    
+        public static string WindowTip_Title_1 => ResourceManager.GetString("WindowTip_Title_1", resourceCulture);
+
+        public static string WindowTip_Title_2 => ResourceManager.GetString("WindowTip_Title_2", resourceCulture);
     }
 }

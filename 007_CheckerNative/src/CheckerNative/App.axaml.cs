@@ -30,7 +30,7 @@ public class App : Application
             // ExitCommand calls Shutdown.
             desktop.ShutdownMode = Avalonia.Controls.ShutdownMode.OnExplicitShutdown;
             _model.Desktop = desktop;
-            // Quiet check at startup; update.exe receives no "/ShowUI".
+            // Quiet check at startup; update.exe receives no "-updateself".
             _model.CheckUpdate(false);
 
             Task.Run(() =>

@@ -186,7 +186,7 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
                 if (string.IsNullOrEmpty(exeDir)) return;
                 var psi = new ProcessStartInfo
                 {
-                    Arguments = showUI ? "/ShowUI" : "",
+                    Arguments = showUI ? "-updateself" : "",
                     FileName = Path.Combine(exeDir, "update.exe"),
                     WorkingDirectory = exeDir
                 };
