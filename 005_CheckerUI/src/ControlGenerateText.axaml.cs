@@ -45,7 +45,7 @@ public partial class ControlGenerateText : UserControl {
         if (code != Model.CurrentGeneratedText) AddGeneratedText(code);
       }
     }
-    GenerateTextActionEvent?.Invoke(action, code, browser.IsVisible);
+    GenerateTextActionEvent?.Invoke(action, code, Model.IsHtml);
   }
 
   private void onTextPropertyChan(object? sender, PropertyChangedEventArgs e) {

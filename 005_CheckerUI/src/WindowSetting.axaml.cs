@@ -22,6 +22,12 @@ namespace Checker.UI
             Close();
         }
 
+        void OpenDisableApp(object? sender, RoutedEventArgs e) =>
+            CheckerConfig.Instance.OpenDisableAppExeFile((DisableApp)((Control)sender!).DataContext!);
+
+        void RemoveDisableApp(object? sender, RoutedEventArgs e) =>
+            CheckerConfig.Instance.RemoveDisableApp((DisableApp)((Control)sender!).DataContext!);
+
         public void Cancel(object? sender, RoutedEventArgs e)
         {
             Close();

@@ -71,18 +71,25 @@ public class TrayTests
         using var _ = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
         Opener.TrayItem("设置").Command!.Execute(null);
         var window = Assert.Single(opened.OfType<WindowSetting>());
-        window.GetVisualDescendants().OfType<TabControl>().Single().SelectedIndex = 1;
-        CheckerSession.Pump(() => false, 300);
-        var first = CheckerConfig.Instance.DisableApps[0];
-        var delete = window.GetVisualDescendants().OfType<Button>().First(b => ToolTip.GetTip(b) as string == "Delete");
+        try
+        {
+            window.GetVisualDescendants().OfType<TabControl>().Single().SelectedIndex = 1;
+            CheckerSession.Pump(() => false, 300);
+            var first = CheckerConfig.Instance.DisableApps[0];
+            var delete = window.GetVisualDescendants().OfType<Button>().First(b => ToolTip.GetTip(b) as string == "Delete");
 
-        delete.Command!.Execute(delete.CommandParameter);
-        window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "OK").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            delete.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "OK").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        Assert.False(window.IsVisible);
-        var saved = ConfigManager.Instance.LoadUserSetting<CheckerConfig>(nameof(CheckerConfig))!;
-        Assert.DoesNotContain(saved.DisableApps, a => a.ExeFilePath == first.ExeFilePath);
-        Assert.Equal(CheckerConfig.Instance.DisableApps.Count, saved.DisableApps.Count);
+            Assert.False(window.IsVisible);
+            var saved = ConfigManager.Instance.LoadUserSetting<CheckerConfig>(nameof(CheckerConfig))!;
+            Assert.DoesNotContain(saved.DisableApps, a => a.ExeFilePath == first.ExeFilePath);
+            Assert.Equal(CheckerConfig.Instance.DisableApps.Count, saved.DisableApps.Count);
+        }
+        finally
+        {
+            window.Close();
+        }
     }
 
     [AvaloniaFact]
@@ -236,8 +243,8 @@ public class GenerateWindowTests
     [AvaloniaFact]
     public async Task CopyInsertReplaceAndOpenPutTheGeneratedTextWhereTheySay()
     {
-        var original = CheckerSession.WordText;
         var at = SelectInSecondParagraph();
+        var original = CheckerSession.WordText;
         WindowManager.Instance.ShowGenerateWindow();
         var output = Window!.GetVisualDescendants().OfType<ControlGenerateText>().Single();
         output.ShowGeneratedText("新句子。");
@@ -249,6 +256,7 @@ public class GenerateWindowTests
         try
         {
             Press("Copy");
+            CheckerSession.Pump(() => false, 200);
             Assert.Equal("新句子。", await Window.Clipboard!.GetTextAsync());
 
             Press("Insert");
@@ -257,6 +265,7 @@ public class GenerateWindowTests
             Press("Replace");
             Assert.EndsWith("\r新句子。\r", CheckerSession.WordText.Replace('\n', '\r'));
 
+            _ = Opener.BrowserLog;
             Press("Open");
             Assert.True(Opener.Opened(l => l.EndsWith(".txt") && File.ReadAllText(l) == "新句子。"));
         }
@@ -267,3 +276,4 @@ public class GenerateWindowTests
         }
     }
 }
+
