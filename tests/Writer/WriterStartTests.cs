@@ -1,53 +1,33 @@
-using Avalonia;
-using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
-using Avalonia.Styling;
 using AvaloniaEdit;
 using Writer.UI;
 using Xunit;
 
 namespace Tests.Writer;
 
-public class WriterStartTests : IDisposable
+public class WriterStartTests
 {
-    private readonly List<IStyle> _styles = new();
-    private IResourceDictionary? _resources;
-
     static WriterStartTests()
     {
         // The Writer keeps its settings under the user's config folder: the tests use their own.
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("writer-config").FullName);
     }
 
-    /// <summary>Starts the Writer as the launcher does: its App, given the command line, creates the main window.</summary>
-    private async Task<MainWindow> Start(params string[] args)
+    /// <summary>
+    /// Starts the Writer as the launcher does: its App, given the command line, creates the main window.
+    /// The window is not shown: a shown window would stay with the shared test application.
+    /// </summary>
+    private static async Task<MainWindow> Start(params string[] args)
     {
         var app = new App { ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { Args = args } };
         app.Initialize();
-        // The test application is not the Writer's: it takes the themes and resources of the Writer's App until the test ends.
-        _styles.AddRange(app.Styles);
-        app.Styles.Clear();
-        Application.Current!.Styles.AddRange(_styles);
-        _resources = app.Resources;
-        app.Resources = new ResourceDictionary();
-        Application.Current.Resources.MergedDictionaries.Add(_resources);
-
         app.OnFrameworkInitializationCompleted();
         var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)app.ApplicationLifetime).MainWindow!;
-        window.Show();
         for (var i = 0; i < 500 && EditorArea(window).Model.SelectedItem?.EditorControl == null; i++)
             await Task.Delay(10);
         return window;
-    }
-
-    public void Dispose()
-    {
-        foreach (var style in _styles)
-            Application.Current!.Styles.Remove(style);
-        if (_resources != null)
-            Application.Current!.Resources.MergedDictionaries.Remove(_resources);
     }
 
     private static EditorArea EditorArea(MainWindow window) =>
