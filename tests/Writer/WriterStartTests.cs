@@ -7,8 +7,10 @@ using Xunit;
 
 namespace Tests.Writer;
 
-public class WriterStartTests
+public class WriterStartTests : IDisposable
 {
+    private readonly ClassicDesktopStyleApplicationLifetime _lifetime = new();
+
     static WriterStartTests()
     {
         // The Writer keeps its settings under the user's config folder: the tests use their own.
@@ -19,16 +21,20 @@ public class WriterStartTests
     /// Starts the Writer as the launcher does: its App, given the command line, creates the main window.
     /// The window is not shown: a shown window would stay with the shared test application.
     /// </summary>
-    private static async Task<MainWindow> Start(params string[] args)
+    private async Task<MainWindow> Start(params string[] args)
     {
-        var app = new App { ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { Args = args } };
+        _lifetime.Args = args;
+        var app = new App { ApplicationLifetime = _lifetime };
         app.Initialize();
         app.OnFrameworkInitializationCompleted();
-        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)app.ApplicationLifetime).MainWindow!;
+        var window = (MainWindow)_lifetime.MainWindow!;
         for (var i = 0; i < 500 && EditorArea(window).Model.SelectedItem?.EditorControl == null; i++)
             await Task.Delay(10);
         return window;
     }
+
+    /// <summary>The lifetime goes with the test, else it would follow the other tests' windows.</summary>
+    public void Dispose() => _lifetime.Dispose();
 
     private static EditorArea EditorArea(MainWindow window) =>
         window.GetLogicalDescendants().OfType<EditorArea>().Single();
