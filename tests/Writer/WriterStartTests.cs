@@ -1,9 +1,6 @@
-using Avalonia;
-using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
-using Avalonia.Styling;
 using AvaloniaEdit;
 using Writer.UI;
 using Xunit;
@@ -12,8 +9,7 @@ namespace Tests.Writer;
 
 public class WriterStartTests : IDisposable
 {
-    private readonly List<IStyle> _styles = new();
-    private IResourceDictionary? _resources;
+    private readonly ClassicDesktopStyleApplicationLifetime _lifetime = new();
 
     static WriterStartTests()
     {
@@ -21,34 +17,24 @@ public class WriterStartTests : IDisposable
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("writer-config").FullName);
     }
 
-    /// <summary>Starts the Writer as the launcher does: its App, given the command line, creates the main window.</summary>
+    /// <summary>
+    /// Starts the Writer as the launcher does: its App, given the command line, creates the main window.
+    /// The window is not shown: a shown window would stay with the shared test application.
+    /// </summary>
     private async Task<MainWindow> Start(params string[] args)
     {
-        var app = new App { ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime { Args = args } };
+        _lifetime.Args = args;
+        var app = new App { ApplicationLifetime = _lifetime };
         app.Initialize();
-        // The test application is not the Writer's: it takes the themes and resources of the Writer's App until the test ends.
-        _styles.AddRange(app.Styles);
-        app.Styles.Clear();
-        Application.Current!.Styles.AddRange(_styles);
-        _resources = app.Resources;
-        app.Resources = new ResourceDictionary();
-        Application.Current.Resources.MergedDictionaries.Add(_resources);
-
         app.OnFrameworkInitializationCompleted();
-        var window = (MainWindow)((IClassicDesktopStyleApplicationLifetime)app.ApplicationLifetime).MainWindow!;
-        window.Show();
+        var window = (MainWindow)_lifetime.MainWindow!;
         for (var i = 0; i < 500 && EditorArea(window).Model.SelectedItem?.EditorControl == null; i++)
             await Task.Delay(10);
         return window;
     }
 
-    public void Dispose()
-    {
-        foreach (var style in _styles)
-            Application.Current!.Styles.Remove(style);
-        if (_resources != null)
-            Application.Current!.Resources.MergedDictionaries.Remove(_resources);
-    }
+    /// <summary>The lifetime goes with the test, else it would follow the other tests' windows.</summary>
+    public void Dispose() => _lifetime.Dispose();
 
     private static EditorArea EditorArea(MainWindow window) =>
         window.GetLogicalDescendants().OfType<EditorArea>().Single();
