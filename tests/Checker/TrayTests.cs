@@ -137,7 +137,8 @@ public class TrayTests
     public void DictionaryConfigIsSavedUnderTheNameItIsLoadedBy()
     {
         CheckerSession.EnsureStarted();
-        var saved = ConfigManager.Instance.LoadUserSetting<DictConfig>("checkerDictManager");
+        var saved = System.Text.Json.JsonSerializer.Deserialize<DictConfig>(File.ReadAllText(
+            Path.Combine(CheckerSession.SettingsRoot, ConfigManager.Instance.UserSettingName, "checkerDictManager.json")));
         Assert.EndsWith(".dic", saved!.GoodWordDictFileName);
     }
 
@@ -246,6 +247,7 @@ public class GenerateWindowTests
         var at = SelectInSecondParagraph();
         var original = CheckerSession.WordText;
         WindowManager.Instance.ShowGenerateWindow();
+        Assert.True(CheckerSession.Pump(() => Window?.IsVisible == true, 5000));
         var output = Window!.GetVisualDescendants().OfType<ControlGenerateText>().Single();
         output.ShowGeneratedText("新句子。");
         void Press(string name)
