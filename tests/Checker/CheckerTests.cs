@@ -170,7 +170,7 @@ public class CheckerTests
 [Collection("CheckServer")]
 public class CheckerServerTests
 {
-    private static async Task SignIn()
+    internal static async Task SignIn()
     {
         if (User.Instance.IsLogin()) return;
         await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());

@@ -215,9 +215,10 @@ public class TraySignInTests
 [Collection("CheckServer")]
 public class GenerateWindowTests
 {
-    private static int SelectInSecondParagraph()
+    private static async Task<int> SelectInSecondParagraph()
     {
         CheckerSession.EnsureStarted();
+        await CheckerServerTests.SignIn();
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
         var at = CheckerSession.WordText.IndexOf("The quick", StringComparison.Ordinal) + 4;
         CheckerSession.Request("select", new JsonObject { ["s"] = at, ["e"] = at });
@@ -228,9 +229,9 @@ public class GenerateWindowTests
         .GetField("WindowGenerate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
 
     [AvaloniaFact]
-    public void FloatBarGenerateButtonOpensTheWindowWithTheWordParagraphAsReference()
+    public async Task FloatBarGenerateButtonOpensTheWindowWithTheWordParagraphAsReference()
     {
-        SelectInSecondParagraph();
+        await SelectInSecondParagraph();
         var button = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => ToolTip.GetTip(b) as string == "Generate");
 
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -244,7 +245,7 @@ public class GenerateWindowTests
     [AvaloniaFact]
     public async Task CopyInsertReplaceAndOpenPutTheGeneratedTextWhereTheySay()
     {
-        var at = SelectInSecondParagraph();
+        var at = await SelectInSecondParagraph();
         var original = CheckerSession.WordText;
         WindowManager.Instance.ShowGenerateWindow();
         Assert.True(CheckerSession.Pump(() => Window?.IsVisible == true, 5000));
