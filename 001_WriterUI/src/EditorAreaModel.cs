@@ -216,7 +216,7 @@ public class EditorAreaModel : ReactiveObject
 		if (tabInfo != null && !string.IsNullOrWhiteSpace(tabInfo.FullFileName) && File.Exists(tabInfo.FullFileName))
 		{
 			var argument = "/select, " + tabInfo.FullFileName;
-			Process.Start(new ProcessStartInfo("explorer.exe", argument) { UseShellExecute = true });
+			Process.Start(new ProcessStartInfo("explorer.exe", argument) { UseShellExecute = true, WorkingDirectory = AppContext.BaseDirectory });
 		}
 	}
 
@@ -243,7 +243,8 @@ public class EditorAreaModel : ReactiveObject
 		};
 		// ArgumentList quotes the path, so file names containing spaces reach the new process as
 		// one argument.
-		startInfo.ArgumentList.Add("--filename=" + fileName);
+		startInfo.ArgumentList.Add(fileName);
+		startInfo.ArgumentList.Add(App.ArgNewWindow);
 		try
 		{
 			Process.Start(startInfo);

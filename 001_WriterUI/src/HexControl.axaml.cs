@@ -96,6 +96,7 @@ namespace Writer.UI
                 byte[] bytes = await File.ReadAllBytesAsync(fullFileName);
                 var document = new DynamicBinaryDocument(bytes);
                 Editor.Document = document;
+                FullFileName = fullFileName;
                 // Loaded files open in overwrite mode, so typing replaces bytes and keeps the file
                 // length. The ModeChanged handler copies this into EditorInfo.IsInsertMode.
                 Editor.Caret.Mode = EditingMode.Overwrite;
