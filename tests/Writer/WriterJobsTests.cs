@@ -8,6 +8,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
 using AvaloniaEdit;
@@ -405,14 +406,26 @@ public class WriterJobsTests : IDisposable
         var b = NewFile("b.txt", "b");
         var (window, model) = await StartWith(a, b);
         var tabA = model.Tabs[1];
+        window.Show();
+        await Task.Delay(50);
+        // The tab's context menu, as a right click on its header opens it.
+        var header = window.GetVisualDescendants().OfType<DragTabItem>().Single(t => t.DataContext == tabA);
+        var menu = header.ContextMenu!;
+        ((ISetLogicalParent)menu).SetParent(header);
+        void Run(string item)
+        {
+            var menuItem = menu.Items.OfType<MenuItem>().Single(m => m.Header as string == item);
+            Assert.True(menuItem.IsEffectivelyEnabled);
+            menuItem.Command!.Execute(menuItem.CommandParameter);
+        }
 
         model.PinItem(new TabItem { DataContext = tabA });
         Assert.Equal([tabA], model.PinnedTabs);
         Assert.True(model.IsPinnedTabVisible);
 
-        model.AddToFavorite(tabA);
+        Run(Resource.TabMenuAddToFavorite);
         Assert.Equal(a, WriterConfig.Instance.HistoryViewModel.Favorites[0].Path);
-        model.OpenPath(tabA);
+        Run(Resource.TabMenuOpenPath);
         Assert.Equal(_dir, Find<FileExplorerControl>(window).Model.CurrentPath);
 
         // The file manager stand-in hands the folder to the platform's opener.
@@ -424,7 +437,7 @@ public class WriterJobsTests : IDisposable
         Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
         try
         {
-            model.OpenPathInExplorer(tabA);
+            Run(Resource.TabMenuOpenPathInExplorer);
             await Until(() => File.Exists(log) && File.ReadAllText(log).Trim() == _dir);
         }
         finally
@@ -432,12 +445,15 @@ public class WriterJobsTests : IDisposable
             Environment.SetEnvironmentVariable("PATH", path);
         }
 
-        await model.CloseOtherTabs(tabA);
-        Assert.Equal([tabA], model.Tabs);
-        await model.CloseAllTabs();
-        Assert.Empty(model.Tabs);
+        Run(Resource.TabMenuCloseOthers);
+        await Until(() => model.Tabs.Count == 1);
+        Assert.Same(tabA, model.Tabs[0]);
+        Run(Resource.TabMenuCloseAll);
+        await Until(() => model.Tabs.Count == 0);
         Assert.Empty(model.PinnedTabs);
+        ((ISetLogicalParent)menu).SetParent(null);
         window.Model.ShowFolderView = false;
+        await CloseShown(window);
     }
 
     [AvaloniaFact]
@@ -560,7 +576,7 @@ public class WriterJobsTests : IDisposable
         Assert.True(hex.EditorInfo.IsModified);
         window.OnMenuSave(null, NoArgs);
         await Until(() => File.ReadAllBytes(file).SequenceEqual(new byte[] { 0x00, 0xAB, 0x02 }));
-        Assert.False(hex.EditorInfo.IsModified);
+        await Until(() => !hex.EditorInfo.IsModified);
     }
 
     [AvaloniaTheory]
