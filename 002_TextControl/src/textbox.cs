@@ -425,8 +425,7 @@ namespace TextControl
                             // IndexInsert is an absolute position, and IndexBegin is where Wrong
                             // starts. Their difference is the insert point inside Wrong. For
                             // example, with IndexBegin 10, IndexInsert 12 and Wrong "abcd",
-                            // inserting "x" gives "abxd". An index equal to Wrong.Length fails the
-                            // length check below, so nothing is inserted at the very end.
+                            // inserting "x" gives "abxd"; an index equal to Wrong.Length appends.
                             var index = checkResult.IndexInsert;
                             if (index != null &&
                                 index >= checkResult.Pos?.IndexBegin)
@@ -434,7 +433,7 @@ namespace TextControl
                                 index = index - checkResult.Pos?.IndexBegin;
                                 if (index != null &&
                                     checkResult.Wrong != null &&
-                                    checkResult.Wrong.Length > index.Value)
+                                    checkResult.Wrong.Length >= index.Value)
                                 {
                                     var replacement = checkResult.SuggestList?.FirstOrDefault()?.Words?.FirstOrDefault()?.Word;
                                     if (replacement == null)

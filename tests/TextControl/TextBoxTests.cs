@@ -153,7 +153,7 @@ public class TextBoxTests : IDisposable
         window.Close();
     }
 
-    private static void EnsureTheme()
+    internal static void EnsureTheme()
     {
         var styles = Application.Current!.Styles;
         if (styles.OfType<FluentTheme>().Any())
