@@ -5,7 +5,8 @@ namespace Writer.UI;
 public static class UtilLib
 {
     /// <summary>
-    /// Opens the page with the platform's own opener; a failure is only traced.
+    /// Opens the page with the platform's own opener; without one, the address is written to the error
+    /// output so it can be opened by hand.
     /// </summary>
     public static void OpenUrl(string url)
     {
@@ -18,7 +19,7 @@ public static class UtilLib
         }
         catch (Exception e)
         {
-            Trace.TraceError(e.ToString());
+            Console.Error.WriteLine($"{url} ({e.Message})");
         }
     }
 }
