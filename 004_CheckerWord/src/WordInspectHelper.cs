@@ -577,8 +577,9 @@ namespace CheckerWord
 
 				foreach (var pos in allCheckResult.AllCheckResults)
 				{
-					// Results with no snippet or no wrong text cannot be located and are skipped.
-					if (string.IsNullOrEmpty(pos.WrongSnippet) || string.IsNullOrEmpty(pos.Wrong))
+					// Results with no snippet or no wrong text cannot be located and are skipped, as are
+					// snippets rejected before (the white list).
+					if (string.IsNullOrEmpty(pos.WrongSnippet) || string.IsNullOrEmpty(pos.Wrong) || CheckLib.Checker.DictManager.Instance.GoodWordDict?.HasWord(pos.WrongSnippet) == true)
 						continue;
 					CreateMarkModel(win, doc, Zoom, range, pos, markModels);
                 }

@@ -94,6 +94,13 @@ public static class CheckerSession
 
     public static string WordText => (string)_word!.Request("text")["text"]!;
 
+    /// <summary>Replaces the whole Word text (paragraphs end with "\r") and puts the caret at <paramref name="caret"/>.</summary>
+    public static void SetWordText(string text, int caret = 0)
+    {
+        _word!.Request("set", new System.Text.Json.Nodes.JsonObject { ["s"] = 0, ["e"] = int.MaxValue, ["text"] = text });
+        _word.Request("select", new System.Text.Json.Nodes.JsonObject { ["s"] = caret, ["e"] = caret });
+    }
+
     public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
 }
 
@@ -165,7 +172,7 @@ public class CheckerTests
 [Collection("CheckServer")]
 public class CheckerServerTests
 {
-    private static async Task SignIn()
+    internal static async Task SignIn()
     {
         if (User.Instance.IsLogin()) return;
         await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
@@ -199,6 +206,7 @@ public class CheckerServerTests
         CheckerSession.EnsureStarted();
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
         await SignIn();
+        CheckerSession.SetWordText("天气很好,我们去公园。\rThe quick brown fox jumps over the lazy dog.\r");
 
         var check = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("CheckButton"));
         check.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
