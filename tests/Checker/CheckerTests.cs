@@ -214,6 +214,9 @@ public class CheckerServerTests
         Assert.True(CheckerSession.Pump(() => Comma()?.IsVisible == true && !WindowManager.Instance.Model.IsChecking, 20000),
             "no visible mark for the comma between Chinese characters");
         Assert.True(CheckerSession.Marks!.IsVisible);
+        var drawn = CheckerSession.Marks.GetVisualDescendants().OfType<ControlMark>().First(c => c.Model == Comma() && c.IsVisible);
+        var underline = drawn.GetVisualDescendants().OfType<Border>().Single(b => b.Height == 2);
+        Assert.Equal(Comma()!.Width!.Value, underline.Bounds.Width, 1);
 
         WindowManager.Instance.CheckAccept(Comma()!);
         Assert.StartsWith("天气很好，我们去公园。", CheckerSession.WordText);
