@@ -94,6 +94,33 @@ public class CheckerWordTests
     }
 
     [AvaloniaFact]
+    public async Task ATextOverTheSetLengthIsCheckedOnlyWhenTheUserConfirms()
+    {
+        await Ready("我的的书。");
+        var limit = CheckerConfig.Instance.TipForMaxCheck;
+        CheckerConfig.Instance.TipForMaxCheck = 3;
+        try
+        {
+            foreach (var answer in new[] { "No", "Yes" })
+            {
+                var opened = new List<Window>();
+                using (Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w)))
+                {
+                    ClickCheck();
+                    Assert.True(CheckerSession.Pump(() => opened.Count > 0, 5000));
+                }
+                Click(opened[0].GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == answer));
+                CheckDone(() => answer == "No" || Marks.Any());
+                Assert.Equal(answer == "Yes", Marks.Any());
+            }
+        }
+        finally
+        {
+            CheckerConfig.Instance.TipForMaxCheck = limit;
+        }
+    }
+
+    [AvaloniaFact]
     public async Task ResultsOfAllChunksAreMergedAndASnippetFoundTwiceIsMarkedAtEachPlaceOnce()
     {
         await Ready(ThreeChunks);
