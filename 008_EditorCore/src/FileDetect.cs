@@ -98,7 +98,7 @@ namespace EditorCore {
                         // An unknown charset name falls back to UTF-8.
                         detectedEncoding = Encoding.UTF8;
                     }
-                    if (detectedEncoding is ASCIIEncoding || detectedEncoding is UTF8Encoding && !(length >= 3 && buffer[0] == 0xEF && buffer[1] == 0xBB && buffer[2] == 0xBF)) {
+                    if (detectedEncoding is ASCIIEncoding || detectedEncoding is UTF8Encoding && !buffer.AsSpan(0, length).StartsWith(Encoding.UTF8.Preamble)) {
                         // Plain ASCII and UTF-8 without a BOM are treated as UTF-8 without a BOM, so
                         // non-ASCII text added later can still be saved and no BOM is added.
                         detectedEncoding = new UTF8Encoding(false);
