@@ -163,9 +163,6 @@ namespace Checker.UI
             if (dictManager1 != null)
             {
                 DictManager.Instance.SetDictConfig(dictManager1);
-                // The saved white list is read now, so findings rejected before stay unmarked.
-                DictManager.Instance.GoodWordDict ??= new WordDict();
-                DictManager.Instance.GoodWordDict.LoadFromFile(dictManager1.GoodWordDictFileName);
             }
 
             // 监听需要更新标记事件

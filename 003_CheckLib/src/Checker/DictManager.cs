@@ -46,6 +46,9 @@ namespace CheckLib.Checker
         public void SetDictConfig(DictConfig dictConfig)
         {
             _dictConfig = dictConfig;
+            // The saved white list is read now, so findings rejected before stay unmarked.
+            GoodWordDict ??= new WordDict();
+            GoodWordDict.LoadFromFile(dictConfig?.GoodWordDictFileName);
         }
 
         /// <summary>
