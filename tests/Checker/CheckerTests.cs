@@ -35,14 +35,13 @@ public static class CheckerSession
     {
         if (_word != null) return;
         var temp = Directory.CreateTempSubdirectory("checker-session-").FullName;
-        Environment.SetEnvironmentVariable("TMPDIR", temp);
+        Environment.SetEnvironmentVariable("STANDIN_WORD_DIR", temp);
         var doc = Path.Combine(temp, "doc.txt");
         File.WriteAllText(doc, "天气很好,我们去公园。\nThe quick brown fox jumps over the lazy dog.\n");
 
         var config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/'))!);
         var exe = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/StandInWord/bin", config, "net10.0/winword"));
         var psi = new ProcessStartInfo(exe) { ArgumentList = { "--headless", doc }, UseShellExecute = false };
-        psi.Environment["TMPDIR"] = temp;
         var process = Process.Start(psi)!;
         AppDomain.CurrentDomain.ProcessExit += (_, _) =>
         {
@@ -99,6 +98,13 @@ public static class CheckerSession
 
     public static System.Text.Json.Nodes.JsonObject Request(string op, System.Text.Json.Nodes.JsonObject? args = null) => _word!.Request(op, args);
 
+    /// <summary>Replaces the whole Word text (paragraphs end with "\r") and puts the caret at <paramref name="caret"/>.</summary>
+    public static void SetWordText(string text, int caret = 0)
+    {
+        _word!.Request("set", new System.Text.Json.Nodes.JsonObject { ["s"] = 0, ["e"] = int.MaxValue, ["text"] = text });
+        _word.Request("select", new System.Text.Json.Nodes.JsonObject { ["s"] = caret, ["e"] = caret });
+    }
+
     public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
 }
 
@@ -134,7 +140,7 @@ public class CheckerTests
 
         var window = Assert.Single(opened, w => w.GetType() == windowType);
         Assert.True(window.IsVisible);
-        window.Close();
+        window.Hide(); // as the windows' own close buttons do: the generate window is shown again later
     }
 
     [AvaloniaFact]
@@ -204,6 +210,7 @@ public class CheckerServerTests
         CheckerSession.EnsureStarted();
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
         await SignIn();
+        CheckerSession.SetWordText("天气很好,我们去公园。\rThe quick brown fox jumps over the lazy dog.\r");
 
         var check = CheckerSession.FloatBar!.GetVisualDescendants().OfType<Button>().Single(b => b.Classes.Contains("CheckButton"));
         check.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -211,6 +218,9 @@ public class CheckerServerTests
         Assert.True(CheckerSession.Pump(() => Comma()?.IsVisible == true && !WindowManager.Instance.Model.IsChecking, 20000),
             "no visible mark for the comma between Chinese characters");
         Assert.True(CheckerSession.Marks!.IsVisible);
+        var drawn = CheckerSession.Marks.GetVisualDescendants().OfType<ControlMark>().First(c => c.Model == Comma() && c.IsVisible);
+        var underline = drawn.GetVisualDescendants().OfType<Border>().Single(b => b.Height == 2);
+        Assert.Equal(Comma()!.Width!.Value, underline.Bounds.Width, 1);
 
         WindowManager.Instance.CheckAccept(Comma()!);
         Assert.StartsWith("天气很好，我们去公园。", CheckerSession.WordText);

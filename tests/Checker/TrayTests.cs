@@ -32,15 +32,16 @@ public static class Opener
     public static bool Opened(Func<string, bool> line, int timeoutMs = 10000) =>
         CheckerSession.Pump(() => File.Exists(BrowserLog) && File.ReadAllLines(BrowserLog).Any(line), timeoutMs);
 
-    /// <summary>The arguments of a program started from the given file, which is then ended.</summary>
+    /// <summary>The arguments of a program started from the given file by <paramref name="start"/>, which is then ended.</summary>
     public static string[]? Started(string file, Action start, int timeoutMs = 15000)
     {
+        var before = Directory.GetDirectories("/proc").ToHashSet();
         start();
         var clock = Stopwatch.StartNew();
         while (clock.ElapsedMilliseconds < timeoutMs)
         {
             Avalonia.Threading.Dispatcher.UIThread.RunJobs();
-            foreach (var dir in Directory.GetDirectories("/proc"))
+            foreach (var dir in Directory.GetDirectories("/proc").Where(d => !before.Contains(d)))
             {
                 try
                 {
