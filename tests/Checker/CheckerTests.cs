@@ -27,8 +27,6 @@ public static class CheckerSession
     public static App App { get; private set; } = null!;
     public static ClassicDesktopStyleApplicationLifetime Desktop { get; private set; } = null!;
     public static WordEntry Word { get; private set; } = null!;
-    /// <summary>The settings folder when the Checker started (other tests may point XDG_CONFIG_HOME elsewhere later).</summary>
-    public static string SettingsRoot { get; private set; } = "";
     private static WordConnection? _word;
 
     public static void EnsureStarted()
@@ -52,7 +50,6 @@ public static class CheckerSession
         Word = WordRegistry.Running().First(e => e.Pid == process.Id);
         _word = new WordConnection(Word.Port);
 
-        SettingsRoot = ConfigManager.Instance.ConfigSaveRootPath;
         App = new App();
         App.Initialize();
         Desktop = new ClassicDesktopStyleApplicationLifetime();

@@ -139,7 +139,7 @@ public class TrayTests
     {
         CheckerSession.EnsureStarted();
         var saved = System.Text.Json.JsonSerializer.Deserialize<DictConfig>(File.ReadAllText(
-            Path.Combine(CheckerSession.SettingsRoot, ConfigManager.Instance.UserSettingName, "checkerDictManager.json")));
+            Path.Combine(ConfigManager.Instance.ConfigSaveRootPath, ConfigManager.Instance.UserSettingName, "checkerDictManager.json")));
         Assert.EndsWith(".dic", saved!.GoodWordDictFileName);
     }
 

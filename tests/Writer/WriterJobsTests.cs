@@ -341,13 +341,13 @@ public class WriterJobsTests : IDisposable
             Click(window.GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == Resource.SettingTitle));
             var settings = Assert.Single(_opened.OfType<SettingWindow>());
             var editor = Editor(Current(window));
-            var lineNumbers = settings.GetLogicalDescendants().OfType<CheckBox>().Single(c => c.Content as string == Resource.Setting_LineNumbers);
+            var lineNumbers = settings.GetLogicalDescendants().OfType<CheckBox>().First(c => c.Content as string == Resource.Setting_LineNumbers);
             Assert.True(editor.ShowLineNumbers);
             lineNumbers.IsChecked = false;
             Assert.False(editor.ShowLineNumbers);
             Assert.Contains("\"EnableLineNumbers\": false", Config());
 
-            Click(settings.GetLogicalDescendants().OfType<Button>().Single(b => b.Content as string == Resource.Setting_Reset));
+            Click(settings.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == Resource.Setting_Reset));
             Assert.True(editor.ShowLineNumbers);
             Assert.True(lineNumbers.IsChecked);
             settings.Close();

@@ -11,12 +11,6 @@ public class WriterStartTests : IDisposable
 {
     private readonly ClassicDesktopStyleApplicationLifetime _lifetime = new();
 
-    static WriterStartTests()
-    {
-        // The Writer keeps its settings under the user's config folder: the tests use their own.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("writer-config").FullName);
-    }
-
     /// <summary>
     /// Starts the Writer as the launcher does: its App, given the command line, creates the main window.
     /// The window is not shown: a shown window would stay with the shared test application.
