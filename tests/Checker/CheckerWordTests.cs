@@ -121,6 +121,25 @@ public class CheckerWordTests
     }
 
     [AvaloniaFact]
+    public async Task ACheckSignedOutAsksToSignInAndOkOpensTheSignInWindowThatSignsIn()
+    {
+        await Ready("我的的书。");
+        User.Instance.Logout();
+        var opened = new List<Window>();
+        using (Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w)))
+        {
+            ClickCheck();
+            Assert.True(CheckerSession.Pump(() => opened.Count > 0, 5000));
+            Assert.False(Manager.Model.IsChecking);
+            Click(opened[0].GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "Ok"));
+            Assert.True(CheckerSession.Pump(() => opened.OfType<WindowLogin>().Any(), 5000));
+        }
+        await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
+        Assert.True(CheckerSession.Pump(User.Instance.IsLogin, 10000));
+        Assert.Empty(Marks);
+    }
+
+    [AvaloniaFact]
     public async Task ResultsOfAllChunksAreMergedAndASnippetFoundTwiceIsMarkedAtEachPlaceOnce()
     {
         await Ready(ThreeChunks);
