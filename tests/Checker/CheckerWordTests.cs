@@ -194,32 +194,15 @@ public class CheckerWordTests
         Assert.False(CheckerSession.Marks!.IsVisible);
     }
 
-    private static string[] CommandLine(int pid)
-    {
-        try { return File.ReadAllText($"/proc/{pid}/cmdline").Split('\0'); }
-        catch (IOException) { return []; }
-    }
-
     [AvaloniaFact]
     public async Task OpenInTheCheckerStartsItWithAFileOfTheWordText()
     {
         var helper = await Ready("我的的书。\r天气好。\r");
-        var before = Process.GetProcesses().Select(p => p.Id).ToHashSet();
 
-        ClickMenuItem("在校对工具中打开");
+        var args = Opener.Started(Path.Combine(AppContext.BaseDirectory, "Checker.UI.exe"), () => ClickMenuItem("在校对工具中打开"));
 
-        var viewer = Process.GetProcesses().Where(p => !before.Contains(p.Id))
-            .Select(p => (p, args: CommandLine(p.Id)))
-            .Single(x => x.args.Any(a => a.EndsWith("Checker.UI.exe")));
-        try
-        {
-            var file = viewer.args[Array.IndexOf(viewer.args, "-f") + 1];
-            Assert.Equal(helper.GetCheckText(), File.ReadAllText(file));
-        }
-        finally
-        {
-            try { viewer.p.Kill(); } catch (InvalidOperationException) { }
-        }
+        Assert.Equal("-f", args![1]);
+        Assert.Equal(helper.GetCheckText(), File.ReadAllText(args[2]));
     }
 
     [AvaloniaFact]

@@ -109,6 +109,29 @@ public class WriterJobsTests : IDisposable
     }
 
     [AvaloniaFact]
+    public async Task Started_without_arguments_shows_one_empty_tab()
+    {
+        var window = await Start();
+
+        var tab = Assert.Single(Area(window).Model.Tabs);
+        Assert.Same(tab, Current(window));
+        Assert.Equal("", Editor(tab).Text);
+    }
+
+    [AvaloniaFact]
+    public async Task A_file_named_on_the_command_line_opens_in_the_selected_tab()
+    {
+        var file = NewFile("note.txt", "第一行\nsecond line");
+
+        var window = await Start(file);
+
+        var tab = Current(window);
+        Assert.Equal(file, tab.FullFileName);
+        Assert.Equal("note.txt", tab.Header);
+        Assert.Contains("second line", Editor(tab).Text);
+    }
+
+    [AvaloniaFact]
     public async Task Job01_New_file_from_the_menu_and_the_add_button()
     {
         var window = await Start();
