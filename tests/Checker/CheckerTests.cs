@@ -91,6 +91,8 @@ public static class CheckerSession
 
     public static WindowOverflow? Marks => (WindowOverflow?)typeof(WindowManager).GetField("WindowOverflow", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
 
+    public static WindowGenerate? GenerateWindow => (WindowGenerate?)typeof(WindowManager).GetField("WindowGenerate", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
+
     public static string WordText => (string)_word!.Request("text")["text"]!;
 
     public static System.Text.Json.Nodes.JsonObject Request(string op, System.Text.Json.Nodes.JsonObject? args = null) => _word!.Request(op, args);
@@ -101,8 +103,6 @@ public static class CheckerSession
         _word!.Request("set", new System.Text.Json.Nodes.JsonObject { ["s"] = 0, ["e"] = int.MaxValue, ["text"] = text });
         _word.Request("select", new System.Text.Json.Nodes.JsonObject { ["s"] = caret, ["e"] = caret });
     }
-
-    public static CheckerHost Host => (CheckerHost)typeof(App).GetField("_checkerHost", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(App)!;
 }
 
 public class CheckerTests
@@ -187,7 +187,7 @@ public class CheckerServerTests
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
         await SignIn();
         WindowManager.Instance.ShowGenerateWindow();
-        var window = (WindowGenerate)typeof(WindowManager).GetField("WindowGenerate", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(WindowManager.Instance)!;
+        var window = CheckerSession.GenerateWindow!;
         var input = window.GetVisualDescendants().OfType<ControlInputMessage>().Single();
         Assert.False(string.IsNullOrWhiteSpace(input.Model.ReferenceText));
 

@@ -226,9 +226,6 @@ public class GenerateWindowTests
         return at;
     }
 
-    private static WindowGenerate? Window => (WindowGenerate?)typeof(WindowManager)
-        .GetField("WindowGenerate", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(WindowManager.Instance);
-
     [AvaloniaFact]
     public async Task FloatBarGenerateButtonOpensTheWindowWithTheWordParagraphAsReference()
     {
@@ -237,10 +234,10 @@ public class GenerateWindowTests
 
         button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        Assert.True(CheckerSession.Pump(() => Window?.IsVisible == true, 5000));
-        var input = Window!.GetVisualDescendants().OfType<ControlInputMessage>().Single();
+        Assert.True(CheckerSession.Pump(() => CheckerSession.GenerateWindow?.IsVisible == true, 5000));
+        var input = CheckerSession.GenerateWindow!.GetVisualDescendants().OfType<ControlInputMessage>().Single();
         Assert.StartsWith("The quick brown fox", input.Model.ReferenceText);
-        Window.Hide();
+        CheckerSession.GenerateWindow.Hide();
     }
 
     [AvaloniaFact]
@@ -249,8 +246,8 @@ public class GenerateWindowTests
         var at = await SelectInSecondParagraph();
         var original = CheckerSession.WordText;
         WindowManager.Instance.ShowGenerateWindow();
-        Assert.True(CheckerSession.Pump(() => Window?.IsVisible == true, 5000));
-        var output = Window!.GetVisualDescendants().OfType<ControlGenerateText>().Single();
+        Assert.True(CheckerSession.Pump(() => CheckerSession.GenerateWindow?.IsVisible == true, 5000));
+        var output = CheckerSession.GenerateWindow!.GetVisualDescendants().OfType<ControlGenerateText>().Single();
         output.ShowGeneratedText("新句子。");
         void Press(string name)
         {
@@ -261,7 +258,7 @@ public class GenerateWindowTests
         {
             Press("Copy");
             CheckerSession.Pump(() => false, 200);
-            Assert.Equal("新句子。", await Window.Clipboard!.GetTextAsync());
+            Assert.Equal("新句子。", await CheckerSession.GenerateWindow.Clipboard!.GetTextAsync());
 
             Press("Insert");
             Assert.Equal(original.Insert(at, "新句子。"), CheckerSession.WordText);
@@ -276,7 +273,7 @@ public class GenerateWindowTests
         finally
         {
             CheckerSession.Request("set", new JsonObject { ["s"] = 0, ["e"] = CheckerSession.WordText.Length, ["text"] = original });
-            Window.Hide();
+            CheckerSession.GenerateWindow.Hide();
         }
     }
 }
