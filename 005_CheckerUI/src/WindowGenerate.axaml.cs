@@ -99,7 +99,7 @@ public partial class WindowGenerate : Window
         if (action == GenerateTextAction.Open && !string.IsNullOrEmpty(generatedText))
         {
             // Opened as a document of its own by the desktop's opener.
-            var file = System.IO.Path.ChangeExtension(System.IO.Path.GetTempFileName(), isHtml ? ".html" : ".txt");
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.ChangeExtension(System.IO.Path.GetRandomFileName(), isHtml ? ".html" : ".txt"));
             System.IO.File.WriteAllText(file, generatedText);
             UtilLib.OpenUrl(file);
         }
