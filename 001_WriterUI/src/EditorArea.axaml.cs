@@ -65,8 +65,7 @@ public partial class EditorArea : UserControl
 
     /// <summary>
     /// Opening a path that is already open selects the existing tab instead of adding a duplicate.
-    /// The path is recorded in history before the existence test, so a missing file still enters
-    /// the history. Returns null when the file is missing, when no editor could be built, or on any
+    /// Only a path that exists is recorded in history. Returns null when the file is missing, when no editor could be built, or on any
     /// exception; the exception is reported in a message box rather than rethrown.
     /// </summary>
     public async Task<TabInfo> CreateNewEditor(string? fullFileName, EditorCore.EditorType? editorType)
@@ -75,7 +74,10 @@ public partial class EditorArea : UserControl
         {
             if (!string.IsNullOrWhiteSpace(fullFileName))
             {
-                WriterConfig.Instance.HistoryViewModel.AddHistoryFile(fullFileName);
+                if (File.Exists(fullFileName))
+                {
+                    WriterConfig.Instance.HistoryViewModel.AddHistoryFile(fullFileName);
+                }
                 var ti = Model.GetTabInfo(fullFileName);
                 if (ti != null)
                 {
@@ -532,6 +534,7 @@ public partial class EditorArea : UserControl
             // Starts from an empty result set, so the merge in AddAllCheckResult only adds to this
             // run's results.
             selectedTabInfo.AllCheckResult = new AllCheckResult();
+            checkingSet.Clear();
 
             // If TipForMaxCheck is null, the lifted comparison is false and no prompt is shown.
             // For example, with a limit of 5000, a 6000-character text asks the user for
@@ -669,8 +672,8 @@ public partial class EditorArea : UserControl
     /// <summary>
     /// Merges one chunk's issues into the tab's result list. An issue whose WrongSnippet has
     /// already been recorded is skipped, so the same wrong text is reported once. Issues with an
-    /// empty snippet are always added and never recorded. checkingSet belongs to the control and is
-    /// never cleared here, so a snippet seen in an earlier pass is also skipped in later passes.
+    /// empty snippet are always added and never recorded. checkingSet belongs to one check and is
+    /// cleared when a check starts.
     /// </summary>
     private void AddAllCheckResult(TabInfo? tabInfo, AllCheckResult? allCheckResult)
     {

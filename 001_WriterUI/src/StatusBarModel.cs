@@ -221,10 +221,16 @@ public class StatusBarModel : ReactiveObject
     
     public  void AttachEditorInfo(EditorInfo editorInfo)
     {
+        if (CurrentEditorInfo != null)
+        {
+            CurrentEditorInfo.PropertyChanged -= OnEditorInfoChanged;
+        }
         CurrentEditorInfo = editorInfo;
         UpdateEditorInfo(editorInfo);
-        // Any property change on the editor re-runs the full update. Each call adds another
-        // handler, and none is removed here.
-        editorInfo.PropertyChanged += (sender, e) => UpdateEditorInfo(editorInfo);
+        // Any property change on the current editor re-runs the full update; the previous
+        // editor's handler is removed above.
+        editorInfo.PropertyChanged += OnEditorInfoChanged;
     }
+
+    private void OnEditorInfoChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e) => UpdateEditorInfo((EditorInfo)sender!);
 }

@@ -43,7 +43,19 @@ namespace Writer.UI
             set => this.RaiseAndSetIfChanged(ref editorInfo, value);
         }
         public string Header { get => header; set => this.RaiseAndSetIfChanged(ref header, value); }
-        public string FullFileName { get => fullFileName; set => this.RaiseAndSetIfChanged(ref fullFileName, value); }
+        public string FullFileName
+        {
+            get => fullFileName;
+            set
+            {
+                // A new path (a save to another file) renames the tab after it.
+                if (!string.IsNullOrEmpty(value) && value != fullFileName)
+                {
+                    Header = Path.GetFileName(value);
+                }
+                this.RaiseAndSetIfChanged(ref fullFileName, value);
+            }
+        }
         public bool? IsSelected 
         {
             get => isSelected; 

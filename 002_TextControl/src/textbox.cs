@@ -846,7 +846,8 @@ namespace TextControl
         /// </summary>
         private void BindKeyEvent()
         {
-            editor.KeyDown += (s, c) =>
+            // Handled events too: the editor's own Ctrl+I binding marks that key handled.
+            editor.AddHandler(InputElement.KeyDownEvent, (s, c) =>
             {
                 if (c.Key == Key.B && c.KeyModifiers == KeyModifiers.Control)
                 {
@@ -903,7 +904,7 @@ namespace TextControl
                     IndentSelection();
                     c.Handled = true;
                 }
-            };
+            }, handledEventsToo: true);
         }
 
         /// <summary>
@@ -965,9 +966,9 @@ namespace TextControl
                 return;
             int currentLine = editor.TextArea.Caret.Line;
             // If no bookmark lies above the caret, this wraps to the highest bookmarked line.
-            // Otherwise it takes the last key below the caret in the collection's enumeration
-            // order. The early return keeps Max() from running on an empty set.
-            int toLine = Model.Bookmarks.Keys.Where(c => c < currentLine).DefaultIfEmpty(Model.Bookmarks.Keys.Max()).Last();
+            // Otherwise it takes the nearest bookmarked line above the caret. The early return
+            // keeps Max() from running on an empty set.
+            int toLine = Model.Bookmarks.Keys.Where(c => c < currentLine).DefaultIfEmpty(Model.Bookmarks.Keys.Max()).Max();
             editor.TextArea.Caret.Line = toLine;
             editor.TextArea.Caret.Column = 1;
             editor.ScrollTo(toLine, 0);
@@ -982,8 +983,8 @@ namespace TextControl
                 return;
             int currentLine = editor.TextArea.Caret.Line;
             // If no bookmark lies below the caret, this wraps to the lowest bookmarked line.
-            // Otherwise it takes the first key above the caret in enumeration order.
-            int toLine = Model.Bookmarks.Keys.Where(c => c > currentLine).DefaultIfEmpty(Model.Bookmarks.Keys.Min()).First();
+            // Otherwise it takes the nearest bookmarked line below the caret.
+            int toLine = Model.Bookmarks.Keys.Where(c => c > currentLine).DefaultIfEmpty(Model.Bookmarks.Keys.Min()).Min();
             editor.TextArea.Caret.Line = toLine;
             editor.TextArea.Caret.Column = 1;
             editor.ScrollTo(toLine, 0);

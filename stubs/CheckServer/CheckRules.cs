@@ -84,7 +84,7 @@ internal static class CheckRules
     /// <summary>Digits of a chemical formula written as subscripts: H2O → H₂O.</summary>
     static IEnumerable<CheckResult> FormulaSubscript(string text)
     {
-        foreach (Match m in Regex.Matches(text, @"\b(?=[A-Za-z]*\d)(?:[A-Z][a-z]?\d*){2,}\b"))
+        foreach (Match m in Regex.Matches(text, @"(?<![A-Za-z0-9])(?=[A-Za-z]*\d)(?:[A-Z][a-z]?\d*){2,}(?![A-Za-z0-9])"))
             yield return Finding(text, m.Index, m.Length, ActionType.Replace, string.Concat(m.Value.Select(c => char.IsDigit(c) ? (char)('₀' + c - '0') : c)), "分子式中的数字应为下标", "formula-subscript");
     }
 }

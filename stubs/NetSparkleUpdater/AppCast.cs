@@ -74,8 +74,21 @@ public class Configuration
         }
         if (string.IsNullOrEmpty(InstalledVersion))
             InstalledVersion = Assembly.GetEntryAssembly()?.GetName().Version?.ToString() ?? "0.0.0.0";
+        _skippedFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
+            "NetSparkleUpdater", Path.GetFileNameWithoutExtension(referenceAssembly) + ".skipped");
     }
 
+    // The skipped version is kept in a file of its own under the user's settings folder, so it lasts to the next start.
+    private readonly string _skippedFile;
+
     public string InstalledVersion { get; set; }
-    public string? SkippedVersion { get; set; }
+    public string? SkippedVersion
+    {
+        get => File.Exists(_skippedFile) ? File.ReadAllText(_skippedFile) : null;
+        set
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(_skippedFile)!);
+            File.WriteAllText(_skippedFile, value ?? "");
+        }
+    }
 }

@@ -143,6 +143,8 @@ public class ClientTests
         var found = await CheckerClient.Instance.CheckTextAsync(Faulty, [CommandName.修正标点]);
         Assert.True(found.Error.IsNoError());
         Assert.Equal("今天天气很好，我们去公园。\nthe the cat sat. it was happy", Apply(Faulty, found.ReturnValue!.AllCheckResults));
+        var formula = await CheckerClient.Instance.CheckTextAsync("水的分子式是H2O。", [CommandName.分子式修正]);
+        Assert.Equal("水的分子式是H₂O。", Apply("水的分子式是H2O。", formula.ReturnValue!.AllCheckResults));
 
         var clean = await CheckerClient.Instance.CheckTextAsync(Fixed, [CommandName.Check]);
         Assert.True(clean.Error.IsNoError());

@@ -106,6 +106,19 @@ public class TextBoxTests : IDisposable
 
         Press(editor, Key.B, KeyModifiers.Control);
         Assert.Empty(box.Model.Bookmarks);
+
+        // Set out of order, the nearest one is still taken.
+        foreach (var line in new[] { 4, 5, 2 })
+        {
+            editor.TextArea.Caret.Line = line;
+            Press(editor, Key.B, KeyModifiers.Control);
+        }
+        editor.TextArea.Caret.Line = 1;
+        Press(editor, Key.F2, KeyModifiers.None);
+        Assert.Equal(2, editor.TextArea.Caret.Line);
+        editor.TextArea.Caret.Line = 5;
+        Press(editor, Key.F2, KeyModifiers.Shift);
+        Assert.Equal(4, editor.TextArea.Caret.Line);
     }
 
     [AvaloniaFact]

@@ -141,11 +141,41 @@ public class UpdaterTests : IDisposable
     }
 
     [AvaloniaFact]
-    public async Task VersionPingReportsTheInstalledVersion()
+    public async Task SkippedVersionIsNotOfferedAgainAtTheNextStart()
+    {
+        Place(4);
+        var (window, _, download, _, _) = Open();
+        Check(window);
+        await Until(() => download.IsEnabled);
+        var sparkle = (SparkleUpdater)typeof(WindowNewVersion).GetField("_sparkle", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var info = (UpdateInfo)typeof(WindowNewVersion).GetField("_updateInfo", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        // The offer's second button: skip this version.
+        Click(sparkle.UIFactory!.ShowUpdateAvailable(sparkle, info.Updates).GetLogicalDescendants().OfType<Button>().ElementAt(1));
+
+        var (next, versionLabel, nextDownload, _, _) = Open();
+        Check(next);
+        await Until(() => (string?)versionLabel.Content == Res.CheckingUpdatesFail);
+        Assert.False(nextDownload.IsEnabled);
+    }
+
+    [AvaloniaFact]
+    public async Task VersionPingReportsTheInstalledVersionUnderTheCurrentProduct()
     {
         var update = new DoUpdate();
         update.Init();
         update.CheckUpdate();
         await Until(() => CheckServer.UpdateFeed.ReportedVersions.Values.Contains(_installed));
+
+        // "-product NAME" sets the product after the URL class was first used.
+        global::Checker.Lib.Config.ConstDefine.ProductName = "Other";
+        try
+        {
+            update.Init();
+            Assert.Contains("/clients/Other/versions/", update.UrlCheckUpdate);
+        }
+        finally
+        {
+            global::Checker.Lib.Config.ConstDefine.ProductName = "KurumiChecker";
+        }
     }
 }

@@ -184,12 +184,14 @@ public class WriterCheckTests : IDisposable
 
     /// <summary>A wrong snippet is reported once: both lines are marked by the one result.</summary>
     [AvaloniaFact]
-    public async Task The_merge_skips_a_repeated_snippet()
+    public async Task The_merge_skips_a_repeated_snippet_within_one_check()
     {
         await Start();
 
         await Check("天气很好,真的很好。\n天气很好,真的很好。");
-
+        Assert.Single(Area().Model.SelectedItem.AllCheckResult.AllCheckResults);
+        // A second check finds the snippet again.
+        await Check("天气很好,真的很好。\n天气很好,真的很好。");
         Assert.Single(Area().Model.SelectedItem.AllCheckResult.AllCheckResults);
         var document = Editor().Document;
         Assert.All(document.Lines, line => Assert.Single(SpellErrorManager.Instance.ContainSpellError(document.GetText(line))));

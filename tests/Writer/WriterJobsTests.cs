@@ -162,6 +162,7 @@ public class WriterJobsTests : IDisposable
         await Answer(Resource.Error, MessageBoxResult.OK);
         await missing;
         Assert.Equal(2, area.Model.Tabs.Count);
+        Assert.DoesNotContain(WriterConfig.Instance.HistoryViewModel.HistoryFiles, h => h.Path.EndsWith("none.txt"));
     }
 
     [AvaloniaFact]
@@ -210,7 +211,8 @@ public class WriterJobsTests : IDisposable
         Directory.CreateDirectory(Path.Combine(folder, "sub"));
         var file = NewFile("p/t.txt", "tree");
         var window = await Start();
-        window.OpenFolder(folder);
+        // As the folder picker gives it.
+        window.OpenFolder(folder + Path.DirectorySeparatorChar);
 
         Assert.True(window.Model.ShowFolderView);
         Assert.Equal(folder, WriterConfig.Instance.HistoryViewModel.HistoryFolders[0].Path);
@@ -248,6 +250,12 @@ public class WriterJobsTests : IDisposable
         window.OnMenuSaveAll(null, NoArgs);
         await Until(() => File.ReadAllText(a) == "a1");
         Assert.All(tabs.Skip(1), t => Assert.False(t.EditorInfo.IsModified));
+
+        // A save to the path the save-as picker gives renames the tab.
+        tabs[2].EditorControl.FullFileName = Path.Combine(_dir, "b2.txt");
+        window.OnMenuSave(null, NoArgs);
+        await Until(() => tabs[2].Header == "b2.txt");
+        Assert.Equal("b2", File.ReadAllText(Path.Combine(_dir, "b2.txt")));
     }
 
     [AvaloniaTheory]
@@ -309,6 +317,12 @@ public class WriterJobsTests : IDisposable
         editor.TextArea.Caret.Line = 2;
         editor.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Up, KeyModifiers = KeyModifiers.Alt });
         Assert.Equal("two\none", editor.Text);
+
+        // Ctrl+I as the editor's own binding of that key leaves it: handled. The line is indented like the one above.
+        editor.Text = "    one\ntwo";
+        editor.TextArea.Caret.Line = 2;
+        editor.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.I, KeyModifiers = KeyModifiers.Control, Handled = true });
+        Assert.Equal("    one\n    two", editor.Text);
     }
 
     [AvaloniaFact]
@@ -420,6 +434,13 @@ public class WriterJobsTests : IDisposable
         Assert.Equal(Resource.Insert, bar.IsInsertMode);
         bar.Scale = 2;
         Assert.Equal(28, Find<HexEditor>(hex).FontSize);
+
+        // A tab that is not shown no longer reaches the bar.
+        await Area(window).OpenFile(NewFile("t.txt", "xyz"));
+        await Until(() => bar.CharCount == "[ 3 ");
+        var zoom = bar.ZoomLevel;
+        hex.EditorInfo.Scale = 3;
+        Assert.Equal(zoom, bar.ZoomLevel);
     }
 
     [AvaloniaFact]

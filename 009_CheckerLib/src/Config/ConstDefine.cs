@@ -35,9 +35,9 @@ namespace Checker.Lib.Config
         private static String _UrlVip = $"{UrlWebRoot}/dashboard/{ProductName}";
         /// <summary>
         /// The device identifier is read once, at type initialization, and there is no setter.
-        /// Changing ProductName later never alters this address.
+        /// UrlCheckUpdate is built from it on every read, so it follows the current ProductName.
         /// </summary>
-        private static readonly String _urlCheckUpdate = $"{UrlWebRoot}/clients/{ProductName}/versions/latest/assemblies/latest?device_id={new DeviceIdBuilder().OnWindows(windows => windows.AddWindowsDeviceId()).ToString()}";
+        private static readonly String _deviceId = new DeviceIdBuilder().OnWindows(windows => windows.AddWindowsDeviceId()).ToString();
         private static String _urlLogin = $"{UrlWebRoot}/login";
         private static String _urlDashboard = $"{UrlWebRoot}/dashboard";
         private static String _urlNotepad = $"{UrlWebRoot}/dashboard/notepad";
@@ -65,7 +65,7 @@ namespace Checker.Lib.Config
         public static string UrlApiRoot => _urlApiRoot;
         public static string UrlHome { get => _UrlHome; set => _UrlHome = value; }
         public static string UrlVip { get => _UrlVip; set => _UrlVip = value; }
-        public static string UrlCheckUpdate => _urlCheckUpdate;
+        public static string UrlCheckUpdate => $"{UrlWebRoot}/clients/{ProductName}/versions/latest/assemblies/latest?device_id={_deviceId}";
         public static string UrlLogin { get => _urlLogin; set => _urlLogin = value; }
         public static string UrlDashboard { get => _urlDashboard; set => _urlDashboard = value; }
         public static string UrlNotepad { get => _urlNotepad; set => _urlNotepad = value; }
