@@ -46,8 +46,7 @@ namespace Writer.UI
         public bool IsFavorite => WriterConfig.Instance.HistoryViewModel.IsFavorite(Path);
 
         /// <summary>
-        /// Has no change notification of its own; UpdateFavorite raises only IsFavorite, so this
-        /// text can stay stale after a toggle.
+        /// Has no change notification of its own; UpdateFavorite raises it with IsFavorite.
         /// </summary>
         [JsonIgnore]
         public string FavoriteToolTip => WriterConfig.Instance.HistoryViewModel.IsFavorite(Path) ? Resource.RemoveFromFavorite : Resource.AddToFavorite;
@@ -60,6 +59,7 @@ namespace Writer.UI
         public void UpdateFavorite()
         {
             this.RaisePropertyChanged(nameof(IsFavorite));
+            this.RaisePropertyChanged(nameof(FavoriteToolTip));
         }
 
         public HistoryItem()

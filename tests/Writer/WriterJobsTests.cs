@@ -533,8 +533,11 @@ public class WriterJobsTests : IDisposable
         lists[1].RaiseEvent(new SelectionChangedEventArgs(SelectingItemsControl.SelectionChangedEvent, Array.Empty<object>(), new object[] { item }));
         await Until(() => Current(window)?.FullFileName == file);
 
+        var changed = new List<string?>();
+        item.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
         history.ToggleFavorite(item);
         Assert.True(item.IsFavorite);
+        Assert.Contains(nameof(HistoryItem.FavoriteToolTip), changed);
         history.ToggleFavorite(item);
         Assert.False(item.IsFavorite);
 
