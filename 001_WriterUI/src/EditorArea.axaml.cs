@@ -65,8 +65,9 @@ public partial class EditorArea : UserControl
 
     /// <summary>
     /// Opening a path that is already open selects the existing tab instead of adding a duplicate.
-    /// Only a path that exists is recorded in history. Returns null when the file is missing, when no editor could be built, or on any
-    /// exception; the exception is reported in a message box rather than rethrown.
+    /// Only a path that exists is recorded in history. Returns null when the file is missing, when
+    /// no editor could be built, or on any exception; the exception is reported in a message box
+    /// rather than rethrown.
     /// </summary>
     public async Task<TabInfo> CreateNewEditor(string? fullFileName, EditorCore.EditorType? editorType)
     {
