@@ -135,11 +135,12 @@ public class CheckerWordTests
         }
         await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
         Assert.True(CheckerSession.Pump(User.Instance.IsLogin, 10000));
+        Assert.True(CheckerSession.Pump(() => Opener.TrayItem("退出登录").IsVisible && !Opener.TrayItem("登录").IsVisible, 5000));
         Assert.Empty(Marks);
     }
 
     [AvaloniaFact]
-    public async Task ResultsOfAllChunksAreMergedAndASnippetFoundTwiceIsMarkedAtEachPlaceOnce()
+    public async Task ResultsOfAllChunksAreMergedAndEachIsMarkedAtItsOwnPlace()
     {
         await Ready(ThreeChunks);
         using var _ = SmallChunks(10);

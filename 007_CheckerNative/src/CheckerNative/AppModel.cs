@@ -24,6 +24,13 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
     public AppModel()
     {
         _windowManagerModel = WindowManager.Instance.Model;
+        // Login state can change only inside a login window (the tray's or the one a check offers), so
+        // the menu text is refreshed once any of them closes, whatever the outcome.
+        Window.WindowClosedEvent.AddClassHandler<WindowLogin>((_, _) =>
+        {
+            RaisePropertyChanged("LoginMenuText");
+            RaisePropertyChanged("IsLogin");
+        });
     }
 
     /// <summary>
@@ -107,13 +114,6 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
     public void LoginCommand()
     {
         var win = new WindowLogin();
-        // Login state can change only inside the window, so the menu text is refreshed once it
-        // closes, whatever the outcome.
-        win.Closed += (s, e) =>
-        {
-            RaisePropertyChanged("LoginMenuText");
-            RaisePropertyChanged("IsLogin");
-        };
         win.Show();
     }
 
