@@ -595,8 +595,10 @@ namespace CheckerWord
 		{
 			if (this.Application == null || markResult == null || string.IsNullOrEmpty(markResult.Wrong))
 				return;
-			int startFind = range.Start;
-			int endFind = range.End;
+			// Only the place the server reported (PosSnippet, counted from the start of the checked
+			// text) is searched, so the same snippet elsewhere on the page is not marked.
+			int startFind = range.Start + (markResult.PosSnippet?.IndexBegin ?? 0);
+			int endFind = startFind + markResult.WrongSnippet.Length;
 			for (int p = 0; p < 100; p++)
 			{
 				try
@@ -615,8 +617,6 @@ namespace CheckerWord
 					int startIndex = rr.Start + offset;
 					int len = markResult.Wrong?.Length > 0 ? markResult.Wrong.Length : markResult.WrongSnippet.Length;
 					var r = doc.Range(startIndex, startIndex + len);
-					// The next search starts at the end of this match, so each occurrence is
-					// marked once. The loop stops after 100 matches or at the first failed search.
 					startFind = rr.End;//下次的查找的开始位置
 					if (r == null)
 						continue;

@@ -835,6 +835,14 @@ namespace Checker.UI
 
                             var response =
                                 await CheckerApi.Instance.CheckTextAsync(sentences, commandNames.ToArray());
+                            // The server counts from the start of the chunk; marks are placed from the
+                            // start of the checked text.
+                            var chunkStart = sentencesGroup.Take(i).Sum(s => s.Length);
+                            foreach (var r in response?.ReturnValue?.AllCheckResults ?? [])
+                            {
+                                r.Pos?.IndexBegin += chunkStart; r.Pos?.IndexEnd += chunkStart; r.IndexInsert += chunkStart;
+                                r.PosSnippet?.IndexBegin += chunkStart; r.PosSnippet?.IndexEnd += chunkStart;
+                            }
                             if (response is not null && !response.Error.IsNoError())
                             {
                                 fail = true;
@@ -935,14 +943,15 @@ namespace Checker.UI
                 WindowOverflow = new WindowOverflow();
             foreach (var newResult in result.AllCheckResults)
             {
-                // Duplicate findings are merged by their wrong snippet: a snippet already seen in
-                // this run is added only once. Results with an empty snippet are always kept,
-                // since there is nothing to compare them by.
-                if (string.IsNullOrEmpty(newResult.WrongSnippet) || !AllWrongSnippets.Contains(newResult.WrongSnippet))
+                // Duplicate findings are merged by their wrong snippet and its place: a snippet
+                // already seen there in this run is added only once. Results with an empty snippet
+                // are always kept, since there is nothing to compare them by.
+                var key = newResult.PosSnippet?.IndexBegin + ":" + newResult.WrongSnippet;
+                if (string.IsNullOrEmpty(newResult.WrongSnippet) || !AllWrongSnippets.Contains(key))
                 {
                     LastCheckedResultModel.AllCheckResults.Add(newResult);
                     if (!string.IsNullOrEmpty(newResult.WrongSnippet))
-                        AllWrongSnippets.Add(newResult.WrongSnippet);
+                        AllWrongSnippets.Add(key);
                 }
             }
 

@@ -149,9 +149,19 @@ public class CheckerWordTests
 
         Assert.True(CheckDone(() => Marks.Any(m => m.CheckResult?.Wrong == ",")), "the last chunk was not marked");
         var doubled = Marks.Where(m => m.CheckResult?.Wrong == "的").ToList();
-        Assert.Equal(2, doubled.Count);
-        Assert.Same(doubled[0].CheckResult, doubled[1].CheckResult);
+        Assert.Equal([2, 8], doubled.Select(m => ((NetOffice.WordApi.Range)m.MarkData!).Start));
         Assert.All(Marks, m => Assert.True(m.IsVisible));
+    }
+
+    [AvaloniaFact]
+    public async Task AFindingIsMarkedOnlyWhereTheServerFoundItNotWhereItsSnippetRecurs()
+    {
+        await Ready("the cat sat. the dog ran over the hill.");
+
+        ClickCheck();
+
+        Assert.True(CheckDone(() => Marks.Any()));
+        Assert.Equal([0, 13], Marks.Select(m => ((NetOffice.WordApi.Range)m.MarkData!).Start).Order());
     }
 
     [AvaloniaFact]
