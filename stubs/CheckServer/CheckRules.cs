@@ -74,7 +74,7 @@ internal static class CheckRules
     /// <summary>A line with clauses that ends without a sentence end: 天晴，我们去公园 → 天晴，我们去公园。</summary>
     static IEnumerable<CheckResult> MissingSentenceEnd(string text)
     {
-        foreach (Match m in Regex.Matches(text, @"^[^\r\n]*[，,；;][^\r\n]*?(\w)[ \t]*$", RegexOptions.Multiline))
+        foreach (Match m in Regex.Matches(text, @"(?<![^\r\n])[^\r\n]*[，,；;][^\r\n]*?(\w)[ \t]*(?![^\r\n])"))
         {
             var last = m.Groups[1];
             yield return Finding(text, last.Index, 1, ActionType.Insert, IsCjk(last.Value[0]) ? "。" : ".", "句子缺少结束标点", "missing-sentence-end", last.Index + 1);

@@ -295,7 +295,7 @@ public class CheckerWordTests
     [AvaloniaFact]
     public async Task TheCaretOnAMarkOpensItsActionAndAcceptInsertsIntoWord()
     {
-        var helper = await Ready("天晴，我们去公园", 7);
+        var helper = await Ready("天晴，我们去公园\r", 7);
         ClickCheck();
         MarkModel? Insert() => Marks.FirstOrDefault(m => m.CheckResult?.ActionType == ActionType.Insert);
         Assert.True(CheckDone(() => Insert()?.IsVisible == true));
@@ -308,7 +308,7 @@ public class CheckerWordTests
 
         Click(popup.GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "Accept"));
 
-        Assert.Equal("天晴，我们去公园。", CheckerSession.WordText);
+        Assert.Equal("天晴，我们去公园。\r", CheckerSession.WordText);
         Assert.True(CheckerSession.Pump(() => Insert()?.IsVisible == false, 5000));
     }
 
