@@ -325,6 +325,7 @@ namespace CheckerWord
 
         bool enableSelectionChangeEvent = true;
 		private Range? rangeSelParagraph;
+		private Range? rangeSent;
 		private Range? rangeSelPage;
 
 		void TriggerNeedPredict(Selection? select)
@@ -830,6 +831,10 @@ namespace CheckerWord
         {
             if (this.Application == null)
                 return null;
+            // Read again as a generation starts: the paragraph read before is the reference sent,
+            // and Replace puts the generated text over it.
+            if (WindowManager.Instance.Model.IsGenerating)
+                rangeSent = rangeSelParagraph;
             rangeSelParagraph = WordHelper.GetSelectedParagraphText(this.Application);
 			return rangeSelParagraph?.Text;
         }
@@ -854,12 +859,12 @@ namespace CheckerWord
 					selection.Collapse(WdCollapseDirection.wdCollapseEnd);//插入到文本结尾处
 					enableSelectionChangeEvent = true;
                 }
-				else if (action == GenerateTextAction.Replace && rangeSelParagraph != null)
+				else if (action == GenerateTextAction.Replace && rangeSent != null)
 				{
 					// The reference text is replaced; its paragraph mark stays.
 					enableSelectionChangeEvent = false;
-					if (rangeSelParagraph.Text.EndsWith("\r")) rangeSelParagraph.End -= 1;
-					rangeSelParagraph.Select();
+					if (rangeSent.Text.EndsWith("\r")) rangeSent.End -= 1;
+					rangeSent.Select();
 					enableSelectionChangeEvent = true;
 				}
 

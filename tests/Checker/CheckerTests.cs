@@ -186,10 +186,13 @@ public class CheckerServerTests
         CheckerSession.EnsureStarted();
         Assert.True(CheckerSession.FocusWordUntil(() => CheckerSession.FloatBar?.IsVisible == true));
         await SignIn();
+        const string text = "天气很好,我们去公园。\rThe quick brown fox jumps over the lazy dog.\r";
+        CheckerSession.SetWordText(text);
         WindowManager.Instance.ShowGenerateWindow();
         var window = CheckerSession.GenerateWindow!;
         var input = window.GetVisualDescendants().OfType<ControlInputMessage>().Single();
-        Assert.False(string.IsNullOrWhiteSpace(input.Model.ReferenceText));
+        Assert.Equal("天气很好,我们去公园。\r", input.Model.ReferenceText);
+        CheckerSession.Request("select", new System.Text.Json.Nodes.JsonObject { ["s"] = 15, ["e"] = 15 }); // the caret moves on
 
         input.Model.CommandName = CommandName.Summarize;
         input.FindControl<Button>("SendButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
@@ -198,6 +201,10 @@ public class CheckerServerTests
         Assert.True(CheckerSession.Pump(() => !WindowManager.Instance.Model.IsGenerating && WindowManager.Instance.Model.GeneratedText != "", 20000));
         var shown = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "textbox");
         Assert.Equal(WindowManager.Instance.Model.GeneratedText, shown.Text);
+        var replace = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Replace");
+        replace.Command!.Execute(replace.CommandParameter);
+        Assert.Equal(shown.Text + text[11..], CheckerSession.WordText);
+        CheckerSession.SetWordText(text);
         window.Hide();
     }
 

@@ -241,7 +241,7 @@ public class GenerateWindowTests
     }
 
     [AvaloniaFact]
-    public async Task CopyInsertReplaceAndOpenPutTheGeneratedTextWhereTheySay()
+    public async Task CopyInsertAndOpenPutTheGeneratedTextWhereTheySay()
     {
         var at = await SelectInSecondParagraph();
         var original = CheckerSession.WordText;
@@ -263,8 +263,6 @@ public class GenerateWindowTests
             Press("Insert");
             Assert.Equal(original.Insert(at, "新句子。"), CheckerSession.WordText);
 
-            Press("Replace");
-            Assert.EndsWith("\r新句子。\r", CheckerSession.WordText.Replace('\n', '\r'));
 
             _ = Opener.BrowserLog;
             Press("Open");
