@@ -241,6 +241,24 @@ public class GenerateWindowTests
     }
 
     [AvaloniaFact]
+    public void AllActionButtonsStayInsideTheWindowOnceTheResultsArePaged()
+    {
+        CheckerSession.EnsureStarted();
+        WindowManager.Instance.ShowGenerateWindow();
+        Assert.True(CheckerSession.Pump(() => CheckerSession.GenerateWindow?.IsVisible == true, 5000));
+        var window = CheckerSession.GenerateWindow!;
+        var output = window.GetVisualDescendants().OfType<ControlGenerateText>().Single();
+        output.AddGeneratedText("一。");
+        output.AddGeneratedText("二。");
+        CheckerSession.Pump(() => false, 300);
+
+        Assert.True(output.Model.IsNextPreviousVisible);
+        foreach (var b in output.GetVisualDescendants().OfType<Button>().Where(b => b.Content is string))
+            Assert.True(Avalonia.VisualExtensions.TranslatePoint(b, new Avalonia.Point(b.Bounds.Width, 0), window)!.Value.X <= window.Bounds.Width, $"{b.Content} lies outside");
+        window.Hide();
+    }
+
+    [AvaloniaFact]
     public async Task CopyInsertAndOpenPutTheGeneratedTextWhereTheySay()
     {
         var at = await SelectInSecondParagraph();
