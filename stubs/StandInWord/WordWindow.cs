@@ -24,6 +24,8 @@ public class WordWindow : Window
     readonly TextBox box;
     readonly TcpListener listener = new(IPAddress.Loopback, 0);
     readonly List<Subscriber> subscribers = new();
+    // Set when an object-model call is queued: a key waiting for the hooks serves it at once.
+    readonly AutoResetEvent queued = new(false);
     readonly List<int[]> edits = new();
     readonly DispatcherTimer moveEnd, scrollEnd;
     string lastText;
@@ -220,7 +222,9 @@ public class WordWindow : Window
         long id = (long)ev["id"]!;
         Send(ev);
         // A hook that swallows the key keeps it from the document, as a low-level keyboard hook does.
-        foreach (var s in subscribers.Where(s => s.Keys).ToList())
+        // While the hooks answer, the object model's calls are still served, as Word does.
+        var hooks = subscribers.Where(s => s.Keys).ToList();
+        var handled = Task.Run(() => hooks.Count(s =>
         {
             try
             {
@@ -229,15 +233,20 @@ public class WordWindow : Window
                 while ((line = s.Reader.ReadLine()) != null)
                 {
                     var reply = JsonNode.Parse(line)!.AsObject();
-                    if ((long)reply["id"]! != id)
-                        continue;
-                    if ((bool)reply["handled"]!)
-                        e.Handled = true;
-                    break;
+                    if ((long)reply["id"]! == id)
+                        return (bool)reply["handled"]!;
                 }
             }
             catch (IOException) { }
+            return false;
+        }) > 0);
+        while (!handled.IsCompleted)
+        {
+            WaitHandle.WaitAny([((IAsyncResult)handled).AsyncWaitHandle, queued]);
+            Dispatcher.UIThread.RunJobs(DispatcherPriority.Send);
         }
+        if (handled.Result)
+            e.Handled = true;
     }
 
     static int VirtualKey(Key key) => key switch
@@ -294,7 +303,12 @@ public class WordWindow : Window
                     return;
                 }
                 JsonObject reply;
-                try { reply = Dispatcher.UIThread.Invoke(() => Handle(req)); }
+                try
+                {
+                    var call = Dispatcher.UIThread.InvokeAsync(() => Handle(req), DispatcherPriority.Send);
+                    queued.Set();
+                    reply = call.GetAwaiter().GetResult();
+                }
                 catch (Exception e) { reply = new JsonObject { ["error"] = e.Message }; }
                 writer.WriteLine(reply.ToJsonString());
             }
