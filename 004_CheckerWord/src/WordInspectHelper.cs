@@ -325,6 +325,7 @@ namespace CheckerWord
 
         bool enableSelectionChangeEvent = true;
 		private Range? rangeSelParagraph;
+		private Range? rangeSent;
 		private Range? rangeSelPage;
 
 		void TriggerNeedPredict(Selection? select)
@@ -595,8 +596,10 @@ namespace CheckerWord
 		{
 			if (this.Application == null || markResult == null || string.IsNullOrEmpty(markResult.Wrong))
 				return;
-			int startFind = range.Start;
-			int endFind = range.End;
+			// Only the place the server reported (PosSnippet, counted from the start of the checked
+			// text) is searched, so the same snippet elsewhere on the page is not marked.
+			int startFind = range.Start + (markResult.PosSnippet?.IndexBegin ?? 0);
+			int endFind = startFind + markResult.WrongSnippet.Length;
 			for (int p = 0; p < 100; p++)
 			{
 				try
@@ -615,8 +618,6 @@ namespace CheckerWord
 					int startIndex = rr.Start + offset;
 					int len = markResult.Wrong?.Length > 0 ? markResult.Wrong.Length : markResult.WrongSnippet.Length;
 					var r = doc.Range(startIndex, startIndex + len);
-					// The next search starts at the end of this match, so each occurrence is
-					// marked once. The loop stops after 100 matches or at the first failed search.
 					startFind = rr.End;//下次的查找的开始位置
 					if (r == null)
 						continue;
@@ -830,6 +831,10 @@ namespace CheckerWord
         {
             if (this.Application == null)
                 return null;
+            // Read again as a generation starts: the paragraph read before is the reference sent,
+            // and Replace puts the generated text over it.
+            if (WindowManager.Instance.Model.IsGenerating)
+                rangeSent = rangeSelParagraph;
             rangeSelParagraph = WordHelper.GetSelectedParagraphText(this.Application);
 			return rangeSelParagraph?.Text;
         }
@@ -854,12 +859,12 @@ namespace CheckerWord
 					selection.Collapse(WdCollapseDirection.wdCollapseEnd);//插入到文本结尾处
 					enableSelectionChangeEvent = true;
                 }
-				else if (action == GenerateTextAction.Replace && rangeSelParagraph != null)
+				else if (action == GenerateTextAction.Replace && rangeSent != null)
 				{
 					// The reference text is replaced; its paragraph mark stays.
 					enableSelectionChangeEvent = false;
-					if (rangeSelParagraph.Text.EndsWith("\r")) rangeSelParagraph.End -= 1;
-					rangeSelParagraph.Select();
+					if (rangeSent.Text.EndsWith("\r")) rangeSent.End -= 1;
+					rangeSent.Select();
 					enableSelectionChangeEvent = true;
 				}
 

@@ -135,11 +135,12 @@ public class CheckerWordTests
         }
         await new HttpClient().GetStringAsync(User.Instance.GetLoginUrl());
         Assert.True(CheckerSession.Pump(User.Instance.IsLogin, 10000));
+        Assert.True(CheckerSession.Pump(() => Opener.TrayItem("退出登录").IsVisible && !Opener.TrayItem("登录").IsVisible, 5000));
         Assert.Empty(Marks);
     }
 
     [AvaloniaFact]
-    public async Task ResultsOfAllChunksAreMergedAndASnippetFoundTwiceIsMarkedAtEachPlaceOnce()
+    public async Task ResultsOfAllChunksAreMergedAndEachIsMarkedAtItsOwnPlace()
     {
         await Ready(ThreeChunks);
         using var _ = SmallChunks(10);
@@ -148,9 +149,19 @@ public class CheckerWordTests
 
         Assert.True(CheckDone(() => Marks.Any(m => m.CheckResult?.Wrong == ",")), "the last chunk was not marked");
         var doubled = Marks.Where(m => m.CheckResult?.Wrong == "的").ToList();
-        Assert.Equal(2, doubled.Count);
-        Assert.Same(doubled[0].CheckResult, doubled[1].CheckResult);
+        Assert.Equal([2, 8], doubled.Select(m => ((NetOffice.WordApi.Range)m.MarkData!).Start));
         Assert.All(Marks, m => Assert.True(m.IsVisible));
+    }
+
+    [AvaloniaFact]
+    public async Task AFindingIsMarkedOnlyWhereTheServerFoundItNotWhereItsSnippetRecurs()
+    {
+        await Ready("the cat sat. the dog ran over the hill.");
+
+        ClickCheck();
+
+        Assert.True(CheckDone(() => Marks.Any()));
+        Assert.Equal([0, 13], Marks.Select(m => ((NetOffice.WordApi.Range)m.MarkData!).Start).Order());
     }
 
     [AvaloniaFact]
@@ -284,7 +295,7 @@ public class CheckerWordTests
     [AvaloniaFact]
     public async Task TheCaretOnAMarkOpensItsActionAndAcceptInsertsIntoWord()
     {
-        var helper = await Ready("天晴，我们去公园", 7);
+        var helper = await Ready("天晴，我们去公园\r", 7);
         ClickCheck();
         MarkModel? Insert() => Marks.FirstOrDefault(m => m.CheckResult?.ActionType == ActionType.Insert);
         Assert.True(CheckDone(() => Insert()?.IsVisible == true));
@@ -297,7 +308,7 @@ public class CheckerWordTests
 
         Click(popup.GetVisualDescendants().OfType<Button>().Single(b => (string?)b.Content == "Accept"));
 
-        Assert.Equal("天晴，我们去公园。", CheckerSession.WordText);
+        Assert.Equal("天晴，我们去公园。\r", CheckerSession.WordText);
         Assert.True(CheckerSession.Pump(() => Insert()?.IsVisible == false, 5000));
     }
 
