@@ -281,7 +281,6 @@ public class GenerateWindowTests
             Press("Insert");
             Assert.Equal(original.Insert(at, "新句子。"), CheckerSession.WordText);
 
-
             _ = Opener.BrowserLog;
             Press("Open");
             Assert.True(Opener.Opened(l => l.EndsWith(".txt") && File.ReadAllText(l) == "新句子。"));
