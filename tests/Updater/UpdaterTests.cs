@@ -57,6 +57,10 @@ public class UpdaterTests : IDisposable
             window.FindControl<Button>("installButton")!, window.FindControl<TextBlock>("progressText")!);
     }
 
+    // A private field of the window: what its buttons work on.
+    static T Field<T>(WindowNewVersion window, string name) =>
+        (T)typeof(WindowNewVersion).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+
     // The first button of the window: the manual check.
     static void Check(WindowNewVersion window) => Click(window.GetLogicalDescendants().OfType<Button>().First());
 
@@ -92,14 +96,14 @@ public class UpdaterTests : IDisposable
         Assert.Contains(string.Format(Res.DownloadProgress, 100), texts);
         Assert.True(texts.Count(t => t!.EndsWith('%')) > 2);
         Assert.Equal(Res.DownloadProgressEnded, progress.Text);
-        var path = (string)typeof(WindowNewVersion).GetField("_filePath", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var path = Field<string>(window, "_filePath");
         Assert.Equal(name, Path.GetFileName(path));
 
         // The install button's work, but with the close request caught here instead of ending the process.
-        var sparkle = (SparkleUpdater)typeof(WindowNewVersion).GetField("_sparkle", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var sparkle = Field<SparkleUpdater>(window, "_sparkle");
         var closeAsked = false;
         sparkle.CloseApplication += () => closeAsked = true;
-        var info = (UpdateInfo)typeof(WindowNewVersion).GetField("_updateInfo", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var info = Field<UpdateInfo>(window, "_updateInfo");
         await sparkle.InstallUpdate(info.Updates.First(), path);
         Assert.True(closeAsked);
         await Until(() => File.Exists(marker));
@@ -147,8 +151,8 @@ public class UpdaterTests : IDisposable
         var (window, _, download, _, _) = Open();
         Check(window);
         await Until(() => download.IsEnabled);
-        var sparkle = (SparkleUpdater)typeof(WindowNewVersion).GetField("_sparkle", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
-        var info = (UpdateInfo)typeof(WindowNewVersion).GetField("_updateInfo", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(window)!;
+        var sparkle = Field<SparkleUpdater>(window, "_sparkle");
+        var info = Field<UpdateInfo>(window, "_updateInfo");
         // The offer's second button: skip this version.
         Click(sparkle.UIFactory!.ShowUpdateAvailable(sparkle, info.Updates).GetLogicalDescendants().OfType<Button>().ElementAt(1));
 
