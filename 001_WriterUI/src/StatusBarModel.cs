@@ -140,8 +140,8 @@ public class StatusBarModel : ReactiveObject
             WordCount = $"{editorInfo.WordCount} ]";
         }
         MorePositionInfo = editorInfo.MorePositionInfo;
-        // The cast truncates the percentage, so a scale of 1.256 shows as 125%.
-        ZoomLevel = $"{(int)(editorInfo.Scale * 100)}%";
+        // The percentage is rounded, so a scale of 1.256 shows as 126%.
+        ZoomLevel = $"{(int)Math.Round(editorInfo.Scale * 100)}%";
         // Scale's setter writes the value back to CurrentEditorInfo. While an editor is attached,
         // that is the same editor, so it receives the value it already holds.
         Scale = editorInfo.Scale;

@@ -43,9 +43,9 @@ public partial class ZoomControl : UserControl
         // initial Scale.
         this.GetObservable(ScaleProperty).Subscribe(e =>
         {
-            // The cast truncates rather than rounds, so a scale like 0.29 shows as 28. The
-            // resulting ScaleToShow change feeds back into Scale, which then settles.
-            SetValue(ScaleToShowProperty, (int)(e * 100));
+            // Rounded, so a scale like 0.29 shows as 29. The resulting ScaleToShow change feeds
+            // back into Scale, which then settles.
+            SetValue(ScaleToShowProperty, (int)Math.Round(e * 100));
             UpdateButtonStates(e);
         });
         this.GetObservable(ScaleToShowProperty).Subscribe(e =>

@@ -23,9 +23,9 @@ namespace TextControl {
             get => _textControlConfig;
 
             set {
-               // The decoration is rebuilt only when a different config object is assigned;
-               // changing the color inside the same object has no effect.
-               if(_textControlConfig != value) {
+               // The decoration is rebuilt on every assignment, so a color changed inside the same
+               // config object is taken up when the config is assigned again.
+               {
                     _textControlConfig = value;
                     currentRedWaveLineCollection = new TextDecorationCollection();
                     // Uses the same default color that SpellErrorManager compares against, so

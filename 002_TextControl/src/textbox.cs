@@ -175,6 +175,11 @@ namespace TextControl
 
         protected override void TextControlConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName == nameof(TextControlConfig.SpellErrorStrokeColor) && spellingColorizer != null)
+            {
+                spellingColorizer.TextControlConfig = TextControlConfig;
+                editor.TextArea.TextView.Redraw();
+            }
             UpdateTextCtrlConfig();
         }
 
@@ -1055,12 +1060,17 @@ namespace TextControl
             Selection selection = editor.TextArea.Selection;
             if (selection.IsEmpty) return;
 
-            // SurroundingSegment is used, so a rectangular selection converts the full span it
-            // covers. ToUpper and ToLower follow the current culture.
-            string selectedText = editor.Document.GetText(selection.SurroundingSegment);
-            string newText = isUpper ? selectedText.ToUpper() : selectedText.ToLower();
-
-            editor.Document.Replace(selection.SurroundingSegment.Offset, selection.SurroundingSegment.Length, newText);
+            // Each segment is converted on its own, so a rectangular selection converts only its
+            // columns of each line. ToUpper and ToLower follow the current culture.
+            using (editor.Document.RunUpdate())
+            {
+                foreach (var segment in selection.Segments.Reverse())
+                {
+                    string selectedText = editor.Document.GetText(segment);
+                    string newText = isUpper ? selectedText.ToUpper() : selectedText.ToLower();
+                    editor.Document.Replace(segment.StartOffset, segment.Length, newText);
+                }
+            }
         }
 
         /// <summary>

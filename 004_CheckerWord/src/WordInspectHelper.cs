@@ -384,7 +384,8 @@ namespace CheckerWord
 
                 var p = paragraph;
 				text = "";
-				// Text is gathered backwards from the current paragraph, one paragraph at a time.
+				// Text is gathered backwards from the current paragraph, one paragraph at a time,
+				// each earlier paragraph put before the text so far, so it reads in document order.
 				// It stops after 10 paragraphs, once the minimum reference length is passed, or
 				// after the first paragraph longer than 2 characters when earlier paragraphs are
 				// not wanted.
@@ -395,7 +396,7 @@ namespace CheckerWord
 					string? paragraphText = p?.Range?.Text;
 					if (paragraphText == null)
 						break;
-					text += paragraphText;
+					text = paragraphText + text;
 					if (text.Length > PredictReferenceTextMinLength)
 						break;
 					if (text.Length > 2 && PredictRefrencePrevParagraph == false)

@@ -119,9 +119,12 @@ namespace EditorCore {
             var newFileName = await SelectFileName();
             if (!string.IsNullOrWhiteSpace(newFileName)) {
                 // The new path is stored before saving, so Save writes to it; if Save then fails,
-                // the path stays changed.
+                // the old path is put back.
+                var oldFileName = _fullFileName;
                 _fullFileName = newFileName;
-                return await Save();
+                if (await Save())
+                    return true;
+                _fullFileName = oldFileName;
             }
             return false;
         }

@@ -62,9 +62,9 @@ public class MarkModel : ReactiveModel
         set
         {
             RaiseAndSetIfChanged(ref _IsHovering, value);
-            // Only Background is re-raised here, so a binding to Underline is not told when
-            // hovering changes.
+            // Both derived brushes are re-raised, so their bindings follow hovering.
             this.RaisePropertyChanged(nameof(Background));
+            this.RaisePropertyChanged(nameof(Underline));
         }
     }
 

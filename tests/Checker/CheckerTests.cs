@@ -225,6 +225,10 @@ public class CheckerServerTests
         var drawn = CheckerSession.Marks.GetVisualDescendants().OfType<ControlMark>().First(c => c.Model == Comma() && c.IsVisible);
         var underline = drawn.GetVisualDescendants().OfType<Border>().Single(b => b.Height == 2);
         Assert.Equal(Comma()!.Width!.Value, underline.Bounds.Width, 1);
+        // Hovering the mark deepens its underline.
+        Comma()!.IsHovering = true;
+        Assert.Same(Comma()!.UnderlineHoverColor, underline.Background);
+        Comma()!.IsHovering = false;
 
         WindowManager.Instance.CheckAccept(Comma()!);
         Assert.StartsWith("天气很好，我们去公园。", CheckerSession.WordText);

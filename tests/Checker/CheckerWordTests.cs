@@ -356,6 +356,16 @@ public class CheckerWordTests
         Manager.OnHotkeyIntercepted(User32.VK.VK_ESCAPE, false);
         Assert.True(CheckerSession.Pump(() => !window()!.IsVisible, 5000));
         Assert.Equal("今天天气很好。今天天气很好。", CheckerSession.WordText);
+
+        // Back at a text whose prediction is cached while another one streams: the stream stops, the cached one stays.
+        var longText = string.Concat(Enumerable.Range(0, 40).Select(i => $"word{i} "));
+        CheckerSession.SetWordText(longText, longText.Length);
+        helper.Application_WindowSelectionChangeEvent(helper.Application!.Selection);
+        Assert.True(CheckerSession.Pump(() => window()!.IsVisible && window()!.Model.Text?.StartsWith("word0") == true, 10000));
+        CheckerSession.SetWordText("今天天气很好。今天天气很好。", 14);
+        helper.Application_WindowSelectionChangeEvent(helper.Application!.Selection);
+        CheckerSession.Pump(() => false, 1500);
+        Assert.Equal("今天天气很好。", window()!.Model.Text);
     }
 
     [AvaloniaFact]
@@ -364,8 +374,9 @@ public class CheckerWordTests
         var helper = await Ready("");
         var model = Manager.Model;
         var kinds = new List<CommandName?>();
+        string? reference = null;
         // A prediction is asked for only with a text; the kind alone is handed on also when none applies.
-        NeedPredictEvent record = (text, kind) => kinds.Add(text == null ? null : kind);
+        NeedPredictEvent record = (text, kind) => { kinds.Add(text == null ? null : kind); reference = text; };
         helper.NeedPredict += record;
         CommandName? KindAt(string text, int caret)
         {
@@ -378,6 +389,9 @@ public class CheckerWordTests
         {
             Assert.Equal(CommandName.PredictPart, KindAt("今天天气很好。", 7));
             Assert.Null(KindAt("今天天气很好。", 3));
+            // The reference reads in document order, ending with the caret's paragraph.
+            Assert.Equal(CommandName.PredictPart, KindAt("今天天气很好。\r然后", 10));
+            Assert.Equal("今天天气很好。\r然后", reference);
             model.IsPredictPart = false;
             model.IsPredictSentence = true;
             Assert.Equal(CommandName.PredictSentence, KindAt("今天天气很好。", 7));

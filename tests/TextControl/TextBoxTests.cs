@@ -9,6 +9,7 @@ using Avalonia.Markup.Xaml.Styling;
 using Avalonia.Themes.Fluent;
 using Avalonia.Threading;
 using AvaloniaEdit;
+using AvaloniaEdit.Editing;
 using CheckLib;
 using RichTextControl;
 using TextControl;
@@ -142,6 +143,12 @@ public class TextBoxTests : IDisposable
         editor.Select(0, 3);
         Press(editor, Key.U, KeyModifiers.Control | KeyModifiers.Shift);
         Assert.Equal("ONE\nthree", editor.Text);
+
+        // A rectangular selection changes only its columns of each line.
+        editor.Text = "abcdef\nabcdef\nabcdef";
+        editor.TextArea.Selection = new RectangleSelection(editor.TextArea, new TextViewPosition(1, 2), new TextViewPosition(2, 4));
+        Press(editor, Key.U, KeyModifiers.Control | KeyModifiers.Shift);
+        Assert.Equal("aBCdef\naBCdef\nabcdef", editor.Text);
     }
 
     [AvaloniaFact]

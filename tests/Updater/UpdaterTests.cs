@@ -1,6 +1,7 @@
 using System.Reflection;
 using AutoUpdater;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
@@ -170,10 +171,12 @@ public class UpdaterTests : IDisposable
         update.CheckUpdate();
         await Until(() => CheckServer.UpdateFeed.ReportedVersions.Values.Contains(_installed));
 
-        // "-product NAME" sets the product after the URL class was first used.
-        global::Checker.Lib.Config.ConstDefine.ProductName = "Other";
+        // "-downloadui -product NAME" sets the product after the URL class was first used, before the window reads its feed.
+        using var lifetime = new ClassicDesktopStyleApplicationLifetime { Args = ["-downloadui", "-product", "Other"] };
         try
         {
+            new App { ApplicationLifetime = lifetime }.OnFrameworkInitializationCompleted();
+            Assert.Contains("/app-cast/Other/", Field<DoUpdate>((WindowNewVersion)lifetime.MainWindow!, "updater").UrlAppCast);
             update.Init();
             Assert.Contains("/clients/Other/versions/", update.UrlCheckUpdate);
         }

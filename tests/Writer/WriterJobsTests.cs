@@ -7,10 +7,13 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Media;
+using CheckLib;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
+using Avalonia.Threading;
 using AvaloniaEdit;
 using AvaloniaHex;
 using EditorCore;
@@ -238,6 +241,7 @@ public class WriterJobsTests : IDisposable
     [AvaloniaFact]
     public async Task Job04_Save_and_save_all_write_the_files()
     {
+        TextControl.TextBoxTests.EnsureTheme();
         var a = NewFile("a.txt", "a");
         var b = NewFile("b.txt", "b");
         var (window, model) = await StartWith(a, b);
@@ -256,6 +260,19 @@ public class WriterJobsTests : IDisposable
         window.OnMenuSave(null, NoArgs);
         await Until(() => tabs[2].Header == "b2.txt");
         Assert.Equal("b2", File.ReadAllText(Path.Combine(_dir, "b2.txt")));
+
+        // A save-as that fails (the picked name is a folder) keeps the tab on its file: the next save writes it.
+        var taken = Directory.CreateDirectory(Path.Combine(_dir, "taken")).FullName;
+        window.Show();
+        // The window's picker answers with that name (the field where the window keeps its platform's pickers).
+        typeof(TopLevel).GetField("_storageProvider", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(window, PathItem.Proxy<IStorageProvider>(taken));
+        Editor(tabs[2]).Document.Insert(2, "!");
+        window.OnMenuSaveAs(null, NoArgs);
+        await Answer(global::TextControl.Properties.Resource.Error, MessageBoxResult.OK);
+        window.OnMenuSave(null, NoArgs);
+        await Until(() => File.ReadAllText(Path.Combine(_dir, "b2.txt")) == "b2!");
+        Assert.Equal("b2.txt", tabs[2].Header);
+        await CloseShown(window);
     }
 
     [AvaloniaTheory]
@@ -367,6 +384,7 @@ public class WriterJobsTests : IDisposable
     [AvaloniaFact]
     public async Task Job10_and_11_About_and_settings_apply_to_open_editors_and_reset()
     {
+        TextControl.TextBoxTests.EnsureTheme();
         var window = await Start();
         window.Show();
         try
@@ -383,6 +401,23 @@ public class WriterJobsTests : IDisposable
             lineNumbers.IsChecked = false;
             Assert.False(editor.ShowLineNumbers);
             Assert.Contains("\"EnableLineNumbers\": false", Config());
+
+            // A new spelling-mark colour redraws the open editor's marks, which still open their popup.
+            await Area(window).OpenFile(NewFile("m.txt", "我们去了了学校"));
+            var box = (TextBox)Current(window).EditorControl;
+            var marked = Editor(Current(window));
+            box.SetAllCheckResult(new AllCheckResult
+            {
+                AllCheckResults = [new CheckResult { Wrong = "了", WrongSnippet = "去了了学", ActionType = ActionType.Remove,
+                    Pos = new CheckDataPos { IndexBegin = 4, IndexEnd = 5 }, PosSnippet = new CheckDataPos { IndexBegin = 2, IndexEnd = 6 } }]
+            });
+            window.UpdateLayout();
+            settings.GetLogicalDescendants().OfType<ColorPicker>().Last().Color = Colors.Blue;
+            window.UpdateLayout();
+            marked.TextArea.Caret.Offset = 5;
+            Dispatcher.UIThread.RunJobs();
+            Assert.True(box._windowAction?.IsVisible);
+            box._windowAction!.Hide();
 
             Click(settings.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == Resource.Setting_Reset));
             Assert.True(editor.ShowLineNumbers);
@@ -401,6 +436,7 @@ public class WriterJobsTests : IDisposable
     {
         var text = "ab cd\n" + string.Concat(Enumerable.Repeat("你好", 40));
         var file = NewFile("s.txt", new UTF8Encoding(false).GetBytes(text));
+        TextControl.TextBoxTests.EnsureTheme();
         var window = await Start(file);
         var bar = Find<StatusBarControl>(window).Model;
         var editor = Editor(Current(window));
@@ -441,6 +477,17 @@ public class WriterJobsTests : IDisposable
         var zoom = bar.ZoomLevel;
         hex.EditorInfo.Scale = 3;
         Assert.Equal(zoom, bar.ZoomLevel);
+
+        // A percentage typed into the zoom flyout's box stays as typed, in the box and on the bar.
+        window.Show();
+        var zoomButton = Find<StatusBarControl>(window).FindControl<Button>("ZoomButton")!;
+        zoomButton.Flyout!.ShowAt(zoomButton);
+        var zoomBox = (ZoomControl)((Flyout)zoomButton.Flyout).Content!;
+        zoomBox.ScaleToShow = 115;
+        Assert.Equal(115, zoomBox.ScaleToShow);
+        Assert.Equal("115%", bar.ZoomLevel);
+        zoomButton.Flyout.Hide();
+        await CloseShown(window);
     }
 
     [AvaloniaFact]
@@ -568,10 +615,20 @@ public class WriterJobsTests : IDisposable
     public class PathItem : DispatchProxy
     {
         public string File = "";
+
+        /// <summary>An item, or a storage provider whose save picker answers with this file.</summary>
+        public static T Proxy<T>(string file)
+        {
+            var proxy = DispatchProxy.Create<T, PathItem>();
+            ((PathItem)(object)proxy!).File = file;
+            return proxy;
+        }
+
         protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
         {
             "get_Path" => new Uri(File),
             "get_Name" => Path.GetFileName(File),
+            "SaveFilePickerAsync" => Task.FromResult<IStorageFile?>(Proxy<IStorageFile>(File)),
             _ => null,
         };
     }
@@ -581,10 +638,8 @@ public class WriterJobsTests : IDisposable
     {
         var file = NewFile("d.txt", "dropped");
         var window = await Start();
-        var item = DispatchProxy.Create<IStorageItem, PathItem>();
-        ((PathItem)(object)item).File = file;
         var data = new DataObject();
-        data.Set(DataFormats.Files, new[] { item });
+        data.Set(DataFormats.Files, new[] { PathItem.Proxy<IStorageItem>(file) });
         window.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, data, window, default, KeyModifiers.None));
         await Until(() => Current(window).FullFileName == file);
         Assert.Equal("dropped", Editor(Current(window)).Text);

@@ -58,18 +58,20 @@ namespace Checker.Lib.API
                     && x.CommandRequirement == commandRequirement);
                 if (cache != null)
                 {
+                    tokenSource?.Cancel();
                     yield return cache.GeneratedText ?? "";
                     yield break;
                 }
             }
 
             // Starting a new request cancels whichever generation is still streaming, so only the
-            // latest call keeps running; cache hits above return without cancelling it.
+            // latest call keeps running; cache hits above cancel it too.
             if (tokenSource != null)
             {
                 tokenSource.Cancel();
             }
             tokenSource = new CancellationTokenSource();
+            var token = tokenSource.Token;
 
             // The login check comes after the old request is cancelled, so a call without a login
             // still stops any running generation.
@@ -97,23 +99,23 @@ namespace Checker.Lib.API
             {
                 // Send with ResponseHeadersRead returns once headers arrive, so the body can be
                 // read as a stream while the server is still generating.
-                response = httpClient.Send(req, HttpCompletionOption.ResponseHeadersRead, tokenSource!.Token);
+                response = httpClient.Send(req, HttpCompletionOption.ResponseHeadersRead, token);
             }
             catch (PlatformNotSupportedException)
             {
                 // The first request message has already been handed to Send, so a fresh one is
                 // built for the async retry; it reuses the same content object.
                 using var req2 = GenerateApi.CreatePostEventStreamRequest(ConstDefine.UrlGenerate, httpContent);
-                response = GenerateApi.SendSync(httpClient, req2, tokenSource!.Token);
+                response = GenerateApi.SendSync(httpClient, req2, token);
             }
             if (!response.IsSuccessStatusCode)
             {
-                string errorResponse = await response.Content!.ReadAsStringAsync(tokenSource!.Token);
+                string errorResponse = await response.Content!.ReadAsStringAsync(token);
                 throw new Exception($"请求服务器出错，错误码：{response.StatusCode}, {errorResponse}");
             }
 
 
-            await using System.IO.Stream? stream = await response.Content!.ReadAsStreamAsync(tokenSource!.Token);
+            await using System.IO.Stream? stream = await response.Content!.ReadAsStreamAsync(token);
             using (var reader = new StreamReader(stream))
             {
                 Memory<char> buffer = new Memory<char>(new char[10]);
@@ -122,10 +124,10 @@ namespace Checker.Lib.API
 #pragma warning disable CS0612
                 while (true)
                 {
-                    // Checked on every pass so that Cancel, or a newer request replacing the token
-                    // source, stops this loop between chunks.
-                    tokenSource!.Token.ThrowIfCancellationRequested();
-                    charsRead = await reader.ReadBlockAsync(buffer, tokenSource!.Token);
+                    // Checked on every pass, on this stream's own token, so that Cancel or a newer
+                    // request stops this loop between chunks.
+                    token.ThrowIfCancellationRequested();
+                    charsRead = await reader.ReadBlockAsync(buffer, token);
 
                     // A result is cached only when the stream ends normally; a cancelled or failed
                     // stream adds nothing.

@@ -25,9 +25,6 @@ public class App : Application
                 {
                     if (lIfetime.Args[i].ToLower() == "-downloadui")
                     {
-                        // Setting MainWindow here means only the new-version window is shown and
-                        // no update check runs.
-                        lIfetime.MainWindow = new WindowNewVersion();
                         isNeedUIDownload = true;
                         continue;
                     }
@@ -49,7 +46,11 @@ public class App : Application
                     }
                 }
             }
-            if (!isNeedUIDownload)
+            // The window is built once every flag is read, so it checks the product named in any
+            // order; only the new-version window is shown and no quiet update check runs.
+            if (isNeedUIDownload)
+                lIfetime.MainWindow = new WindowNewVersion();
+            else
             {                
                 DoUpdate update = new DoUpdate();
                 update.Init();
