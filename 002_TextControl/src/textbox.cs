@@ -175,12 +175,11 @@ namespace TextControl
 
         protected override void TextControlConfig_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(TextControlConfig.SpellErrorStrokeColor) && spellingColorizer != null)
-            {
-                spellingColorizer.TextControlConfig = TextControlConfig;
-                editor.TextArea.TextView.Redraw();
-            }
-            UpdateTextCtrlConfig();
+            // A new mark colour rebuilds the underline and redraws the marks, as a new config does.
+            if (e.PropertyName == nameof(TextControlConfig.SpellErrorStrokeColor))
+                TextControlConfigChanged();
+            else
+                UpdateTextCtrlConfig();
         }
 
         private void UpdateTextCtrlConfig()

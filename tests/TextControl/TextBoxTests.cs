@@ -173,6 +173,19 @@ public class TextBoxTests : IDisposable
         window.Close();
     }
 
+    /// <summary>The finding for "我们去了了学校": the second 了 is to be removed.</summary>
+    internal static AllCheckResult DoubledLe() => new()
+    {
+        AllCheckResults =
+        [
+            new CheckResult
+            {
+                Wrong = "了", WrongSnippet = "去了了学", ActionType = ActionType.Remove,
+                Pos = new CheckDataPos { IndexBegin = 4, IndexEnd = 5 }, PosSnippet = new CheckDataPos { IndexBegin = 2, IndexEnd = 6 },
+            }
+        ]
+    };
+
     internal static void EnsureTheme()
     {
         var styles = Application.Current!.Styles;
@@ -193,17 +206,7 @@ public class TextBoxTests : IDisposable
         var window = new Window { Content = box, Width = 600, Height = 300 };
         window.Show();
         editor.Text = "我们去了了学校";
-        box.SetAllCheckResult(new AllCheckResult
-        {
-            AllCheckResults =
-            [
-                new CheckResult
-                {
-                    Wrong = "了", WrongSnippet = "去了了学", ActionType = ActionType.Remove,
-                    Pos = new CheckDataPos { IndexBegin = 4, IndexEnd = 5 }, PosSnippet = new CheckDataPos { IndexBegin = 2, IndexEnd = 6 },
-                }
-            ]
-        });
+        box.SetAllCheckResult(DoubledLe());
         Dispatcher.UIThread.RunJobs();
         window.UpdateLayout();
         Assert.Single(SpellErrorManager.Instance.SpellErrorMap);

@@ -7,9 +7,8 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using Avalonia.Media;
-using CheckLib;
 using Avalonia.LogicalTree;
+using Avalonia.Media;
 using Avalonia.VisualTree;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
@@ -406,11 +405,7 @@ public class WriterJobsTests : IDisposable
             await Area(window).OpenFile(NewFile("m.txt", "我们去了了学校"));
             var box = (TextBox)Current(window).EditorControl;
             var marked = Editor(Current(window));
-            box.SetAllCheckResult(new AllCheckResult
-            {
-                AllCheckResults = [new CheckResult { Wrong = "了", WrongSnippet = "去了了学", ActionType = ActionType.Remove,
-                    Pos = new CheckDataPos { IndexBegin = 4, IndexEnd = 5 }, PosSnippet = new CheckDataPos { IndexBegin = 2, IndexEnd = 6 } }]
-            });
+            box.SetAllCheckResult(TextControl.TextBoxTests.DoubledLe());
             window.UpdateLayout();
             settings.GetLogicalDescendants().OfType<ColorPicker>().Last().Color = Colors.Blue;
             window.UpdateLayout();
