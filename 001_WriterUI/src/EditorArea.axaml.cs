@@ -234,11 +234,11 @@ public partial class EditorArea : UserControl
                 },
                 new FilePickerFileType(Writer.UI.Properties.Resource.SourceFileType)
                 {
-                    Patterns = [ "*.c", "*.cs", "*.cpp", "*.cc", "*.jar", "*.java", "*.rs", "*.rb","*.py","cpp","cc","cxx","h" ]
+                    Patterns = [ "*.c", "*.cs", "*.cpp", "*.cc", "*.jar", "*.java", "*.rs", "*.rb","*.py","*.cpp","*.cc","*.cxx","*.h" ]
                 },
                 new FilePickerFileType(Writer.UI.Properties.Resource.RichTextFile)
                 {
-                    Patterns = [ "*.doc", "*.docx", "*.lrc", "*.lrcx","*.rtf","*.rtx","wps" ]
+                    Patterns = [ "*.doc", "*.docx", "*.lrc", "*.lrcx","*.rtf","*.rtx","*.wps" ]
                 },
                 new FilePickerFileType(Writer.UI.Properties.Resource.HexFileType)
                 {
@@ -496,7 +496,8 @@ public partial class EditorArea : UserControl
                 {
                     if (!response.Error.IsNoError())
                     {
-                        MessageBox.ShowAsync(response.Error.Message, Writer.UI.Properties.Resource.Error, MessageBoxIcon.Error, MessageBoxButton.OK);
+                        // ContinueWith runs on a thread-pool thread; the box is shown from the UI thread.
+                        Dispatcher.UIThread.Invoke(() => MessageBox.ShowAsync(response.Error.Message, Writer.UI.Properties.Resource.Error, MessageBoxIcon.Error, MessageBoxButton.OK));
                         return;
                     }
                 }

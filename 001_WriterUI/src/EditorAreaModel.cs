@@ -147,6 +147,7 @@ public class EditorAreaModel : ReactiveObject
 		Tabs.Remove(tabInfo);
 		PinnedTabs.Remove(tabInfo);
 		UnPinnedTabs.Remove(tabInfo);
+		this.RaisePropertyChanged(nameof(IsPinnedTabVisible));
 		return true;
 	}
 

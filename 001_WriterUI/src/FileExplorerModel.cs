@@ -135,7 +135,7 @@ public class FileExplorerModel : ReactiveObject
                 item.LoadChildren(1);
 
             // 如果目录不符合前缀则跳过
-            if (!targetPath.StartsWith(item.fullFileName, StringComparison.OrdinalIgnoreCase))
+            if (!targetPath.StartsWith(item.fullFileName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 return false;
 
             // 展开目录并递归查找子项

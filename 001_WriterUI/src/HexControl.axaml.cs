@@ -137,19 +137,19 @@ namespace Writer.UI
         }
 
         /// <summary>
-        /// Each edit marks the affected bytes as changed until the next save. An insertion marks
-        /// only the inserted bytes. An overwrite or deletion is marked from its start through the
-        /// end of the valid range, because the later bytes may now sit at different offsets.
+        /// Each edit marks the affected bytes as changed until the next save. An overwrite marks
+        /// only the overwritten bytes. An insertion or deletion is marked from its start through the
+        /// end of the valid range, because the later bytes now sit at different offsets.
         /// </summary>
         private void OnDocumentChanged(object? _, BinaryDocumentChange change)
         {
             EditorInfo.IsModified = true;
             switch (change.Type)
             {
-                case BinaryDocumentChangeType.Insertion:
+                case BinaryDocumentChangeType.Overwrite:
                     searchHighlighter.Ranges.Add(change.AffectedRange);
                     break;
-                case BinaryDocumentChangeType.Overwrite:
+                case BinaryDocumentChangeType.Insertion:
                 case BinaryDocumentChangeType.Deletion:
                     searchHighlighter.Ranges.Add(change.AffectedRange.ExtendTo(
                         Editor.Document.ValidRanges.EnclosingRange.End));

@@ -80,6 +80,6 @@ public partial class WindowLogin : Window
     {
         // Stopping here keeps a late poll from showing a message after the window is cancelled.
         timer.Stop();
-        Close(true);
+        Close(false);
     }
 }

@@ -61,10 +61,14 @@ namespace TextControl
         {
             get
             {
-                // This joins only the chunks currently in memory. They are sorted by StartOffset
-                // because dictionary enumeration order is not guaranteed.
+                // This joins every chunk of the file, loading those not in memory. They are sorted
+                // by StartOffset.
                 var sb = new StringBuilder();
-                var sortedChunks = new List<DocumentChunk>(this.chunks.Values);
+                var sortedChunks = new List<DocumentChunk>();
+                for (var i = 0; (long)i * VirtualizedDocument.CHUNK_SIZE < this.fileSize; i++)
+                {
+                    sortedChunks.Add(this.GetChunk(i)!);
+                }
                 sortedChunks.Sort((a, b) => a.StartOffset.CompareTo(b.StartOffset));
 
                 foreach (var chunk in sortedChunks)
@@ -74,7 +78,26 @@ namespace TextControl
 
                 return sb.ToString();
             }
-            set => throw new NotImplementedException();
+            set
+            {
+                // The text is held as the file's chunks, CHUNK_SIZE bytes each, decoded on their own.
+                // The document is read-only, so the text set here is what the file holds and no
+                // chunk is dirty.
+                var bytes = this.encoding.GetBytes(value);
+                this.chunks.Clear();
+                for (var offset = 0; offset < bytes.Length; offset += VirtualizedDocument.CHUNK_SIZE)
+                {
+                    var length = Math.Min(VirtualizedDocument.CHUNK_SIZE, bytes.Length - offset);
+                    this.chunks[offset / VirtualizedDocument.CHUNK_SIZE] = new DocumentChunk
+                    {
+                        Content = this.encoding.GetString(bytes, offset, length),
+                        StartOffset = offset,
+                        Length = length,
+                        LastAccessed = DateTime.Now,
+                        IsDirty = false
+                    };
+                }
+            }
         }
 
         public int TextLength => (int)this.fileSize;

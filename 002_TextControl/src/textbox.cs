@@ -283,11 +283,11 @@ namespace TextControl
             foreach (string str in strings)
             {
                 int chineseCharCount = 0;
-                foreach (var c in str)
+                foreach (var c in str.EnumerateRunes())
                 {
-                    int codePoint = (int)c;
-                    // The code point comes from a single UTF-16 char, and it is compared against
-                    // the CJK unified and compatibility ideograph ranges.
+                    int codePoint = c.Value;
+                    // The code point comes from a whole character, surrogate pairs included, and it
+                    // is compared against the CJK unified and compatibility ideograph ranges.
                     if ((codePoint >= 0x4E00 && codePoint <= 0x9FFF) ||
                         (codePoint >= 0x3400 && codePoint <= 0x4DBF) ||
                         (codePoint >= 0x20000 && codePoint <= 0x2A6DF) ||

@@ -669,10 +669,15 @@ public class WriterJobsTests : IDisposable
         var file = NewFile("x.bin", [0x00, 0x01, 0x02]);
         var window = await Start(file);
         var hex = Assert.IsType<HexControl>(Current(window).EditorControl);
-        Find<HexEditor>(hex).Document!.WriteBytes(1, [0xAB]);
+        var editor = Find<HexEditor>(hex);
+        editor.Document!.WriteBytes(1, [0xAB]);
+        editor.Document.InsertBytes(2, [0x03]);
         Assert.True(hex.EditorInfo.IsModified);
+        // The overwrite marks its byte; the insertion marks every byte from it on, as they moved.
+        Assert.Equal([new AvaloniaHex.Document.BitRange(1, 2), new AvaloniaHex.Document.BitRange(2, 4)],
+            editor.HexView.LineTransformers.OfType<AvaloniaHex.Rendering.RangesHighlighter>().Single().Ranges);
         window.OnMenuSave(null, NoArgs);
-        await Until(() => File.ReadAllBytes(file).SequenceEqual(new byte[] { 0x00, 0xAB, 0x02 }));
+        await Until(() => File.ReadAllBytes(file).SequenceEqual(new byte[] { 0x00, 0xAB, 0x03, 0x02 }));
         await Until(() => !hex.EditorInfo.IsModified);
     }
 
