@@ -21,11 +21,6 @@ public partial class ControlInputMessage : UserControl
         DataContext = Model;
         InitializeComponent();
         Reference.ClearReferenceTextEvent += (s, e) => Model.ClearReferenceText();
-        Model.WindowManagerModel.PropertyChanged += (s, e) =>
-        {
-            if (e.PropertyName == nameof(WindowManagerModel.IsGenerating))
-                Avalonia.Threading.Dispatcher.UIThread.Post(() => Model.RaisePropertyChanged(nameof(Model.ButtonName)));
-        };
         CommandButton.Flyout = CreateCommandMenu();
     }
 

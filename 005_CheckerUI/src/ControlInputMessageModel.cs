@@ -21,12 +21,13 @@ namespace Checker.UI
             _watching = true;
             _commandName = WindowManager.Instance.Model.GenerateCommandName;
             // The reference is re-read whenever IsGenerating flips, and only while Watching is
-            // set. A change of GenerateCommandName on the shared model is only passed on as a
-            // CommandName notification.
+            // set; the button label follows IsGenerating. A change of GenerateCommandName on the
+            // shared model is taken over as this model's CommandName.
             WindowManagerModel.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == @"IsGenerating")
                 {
+                    RaisePropertyChanged(nameof(ButtonName));
                     if ( Watching)
                     {
                         UpdateReference();
@@ -34,7 +35,7 @@ namespace Checker.UI
                 }
                 else if (e.PropertyName == @"GenerateCommandName")
                 {
-                    RaisePropertyChanged(@"CommandName");
+                    CommandName = WindowManagerModel.GenerateCommandName;
                 }
             };
         }
@@ -121,8 +122,10 @@ namespace Checker.UI
                 if (_commandName == value)
                     return;
                 // The shared model is written before this model raises its own change, so other
-                // listeners of the window manager model see the new command first.
-                WindowManager.Instance.Model.GenerateCommandName = value;
+                // listeners of the window manager model see the new command first; a command taken
+                // over from the shared model is not written back to it.
+                if (WindowManager.Instance.Model.GenerateCommandName != value)
+                    WindowManager.Instance.Model.GenerateCommandName = value;
                 RaiseAndSetIfChanged(ref _commandName, value, @"CommandName");
                 RaisePropertyChanged(nameof(TypeName));
                 if (value == CheckLib.CommandName.Generate)

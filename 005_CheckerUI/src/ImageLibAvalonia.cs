@@ -20,13 +20,13 @@ namespace ImageLibAvalonia
     public static class ScreenHelper
     {
         /// <summary>
-        /// Working area (in pixels) and scaling of the screen the window is on, else the primary one.
+        /// Working area (in pixels, with its origin) and scaling of the screen the window is on, else the primary one.
         /// </summary>
-        public static (int WorkingAreaWidth, int WorkingAreaHeight, double Scaling)? GetScreenSize(Window window)
+        public static (int WorkingAreaWidth, int WorkingAreaHeight, double Scaling, int WorkingAreaX, int WorkingAreaY)? GetScreenSize(Window window)
         {
             var screen = window.Screens.ScreenFromWindow(window) ?? window.Screens.Primary;
             if (screen == null) return null;
-            return (screen.WorkingArea.Width, screen.WorkingArea.Height, screen.Scaling);
+            return (screen.WorkingArea.Width, screen.WorkingArea.Height, screen.Scaling, screen.WorkingArea.X, screen.WorkingArea.Y);
         }
     }
 }

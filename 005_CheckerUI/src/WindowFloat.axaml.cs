@@ -120,8 +120,8 @@ namespace Checker.UI
         /// <summary>
         /// Pulls the window back inside the working area when its right or bottom edge would go
         /// past it. Window size is in device-independent units and is multiplied by the screen
-        /// scaling to compare with pixel positions. Example: width 100 at scaling 1.5 and working
-        /// width 1920 puts X at 1770 at most.
+        /// scaling to compare with pixel positions. Example: width 100 at scaling 1.5 and a working
+        /// area whose right edge is 1920 puts X at 1770 at most.
         /// </summary>
         private void CheckScreenEnd(int x,int y)
         {
@@ -134,19 +134,19 @@ namespace Checker.UI
                     if (screens!=null)
                     {
                         // 计算右边界和下边界
-                        int rightBound = screens.Value.WorkingAreaWidth;
-                        int bottomBound = screens.Value.WorkingAreaHeight;
+                        int rightBound = screens.Value.WorkingAreaX + screens.Value.WorkingAreaWidth;
+                        int bottomBound = screens.Value.WorkingAreaY + screens.Value.WorkingAreaHeight;
 
                         // 右边界校正
                         if (x + Width*screens.Value.Scaling > rightBound)
                         {
-                            screenWidth = screens.Value.WorkingAreaWidth-(int)(Width * screens.Value.Scaling);
+                            screenWidth = rightBound-(int)(Width * screens.Value.Scaling);
                         }
 
                         // 下边界校正
                         if (y + Height * screens.Value.Scaling > bottomBound)
                         {
-                            screenHeight = screens.Value.WorkingAreaHeight- (int)(Height * screens.Value.Scaling);
+                            screenHeight = bottomBound- (int)(Height * screens.Value.Scaling);
                         }
                     }
 

@@ -47,17 +47,17 @@ public partial class WindowGenerate : Window
         {
             // Only the right and bottom edges are checked; a window dragged past the left or top
             // edge keeps its position.
-            if (x + Width * screenSize.Value.Scaling > screenSize.Value.WorkingAreaWidth)
+            if (x + Width * screenSize.Value.Scaling > screenSize.Value.WorkingAreaX + screenSize.Value.WorkingAreaWidth)
             {
                 // Position is in physical pixels while Width is in device-independent units, so
                 // the width is scaled first. Example: Width 400 at scaling 1.5 on a 1920 working
                 // area gives newX = 1920 - 600 = 1320.
-                newX = screenSize.Value.WorkingAreaWidth - (int)(Width * screenSize.Value.Scaling);
+                newX = screenSize.Value.WorkingAreaX + screenSize.Value.WorkingAreaWidth - (int)(Width * screenSize.Value.Scaling);
             }
 
-            if (y + Height * screenSize.Value.Scaling > screenSize.Value.WorkingAreaHeight)
+            if (y + Height * screenSize.Value.Scaling > screenSize.Value.WorkingAreaY + screenSize.Value.WorkingAreaHeight)
             {
-                newY = screenSize.Value.WorkingAreaHeight - (int)(Height * screenSize.Value.Scaling);
+                newY = screenSize.Value.WorkingAreaY + screenSize.Value.WorkingAreaHeight - (int)(Height * screenSize.Value.Scaling);
             }
         }
 

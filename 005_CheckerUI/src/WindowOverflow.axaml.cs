@@ -238,7 +238,8 @@ public class WindowOverflow : Window
         double renderScale = this.RenderScaling;
         foreach (var model in _model.MarkModels)
         {
-            if (!model.IsVisible) continue;
+            // A mark drawn already (the overlay opened again) keeps its one control.
+            if (!model.IsVisible || _lstUsedControlMark.Any(c => c.Model == model)) continue;
             var candidateRect = GetUnUsedControlMark(model);
             if (candidateRect == null) continue;
             // 设置属性

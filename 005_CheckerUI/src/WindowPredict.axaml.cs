@@ -76,8 +76,8 @@ public partial class WindowPredict:Window
         // screen found, the previous limits stay.
         var size = Screens.ScreenFromWindow(this)?.WorkingArea;
         if(size is null) return;
-        var widthAvailable = size.Value.Width - position.X;
-        var heightAvailable = size.Value.Height - position.Y;
+        var widthAvailable = size.Value.Right - position.X;
+        var heightAvailable = size.Value.Bottom - position.Y;
         // WorkingArea and Position are in physical pixels, while MaxWidth and MaxHeight are in
         // device-independent units, so the free space is divided by the scaling. Example: 800 px
         // at 1.25 gives 640.

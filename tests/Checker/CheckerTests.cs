@@ -194,11 +194,17 @@ public class CheckerServerTests
         Assert.Equal("天气很好,我们去公园。\r", input.Model.ReferenceText);
         CheckerSession.Request("select", new System.Text.Json.Nodes.JsonObject { ["s"] = 15, ["e"] = 15 }); // the caret moves on
 
+        WindowManager.Instance.Model.GenerateCommandName = CommandName.MakeSimple; // as another part of the program would
+        Assert.Equal(CommandName.MakeSimple.ToString(), input.FindControl<Button>("CommandButton")!.Content);
+
         input.Model.CommandName = CommandName.Summarize;
-        input.FindControl<Button>("SendButton")!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        var send = input.FindControl<Button>("SendButton")!;
+        send.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         Assert.Equal(CommandName.Summarize, WindowManager.Instance.Model.GenerateCommandName);
+        Assert.Equal("中断", send.Content);
         Assert.True(CheckerSession.Pump(() => !WindowManager.Instance.Model.IsGenerating && WindowManager.Instance.Model.GeneratedText != "", 20000));
+        Assert.True(CheckerSession.Pump(() => send.Content as string == "发送", 2000));
         var shown = window.GetVisualDescendants().OfType<TextBox>().Single(t => t.Name == "textbox");
         Assert.Equal(WindowManager.Instance.Model.GeneratedText, shown.Text);
         var replace = window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Replace");
@@ -222,7 +228,7 @@ public class CheckerServerTests
         Assert.True(CheckerSession.Pump(() => Comma()?.IsVisible == true && !WindowManager.Instance.Model.IsChecking, 20000),
             "no visible mark for the comma between Chinese characters");
         Assert.True(CheckerSession.Marks!.IsVisible);
-        var drawn = CheckerSession.Marks.GetVisualDescendants().OfType<ControlMark>().First(c => c.Model == Comma() && c.IsVisible);
+        var drawn = Assert.Single(CheckerSession.Marks.GetVisualDescendants().OfType<ControlMark>(), c => c.Model == Comma() && c.IsVisible);
         var underline = drawn.GetVisualDescendants().OfType<Border>().Single(b => b.Height == 2);
         Assert.Equal(Comma()!.Width!.Value, underline.Bounds.Width, 1);
         // Hovering the mark deepens its underline.

@@ -72,6 +72,26 @@ public class CheckerWordTests
         public void Dispose() => undo();
     }
 
+    /// <summary>The window's only screen is one whose working area is the given one (a monitor beside the first one).</summary>
+    public class ScreenAt : DispatchProxy
+    {
+        private Avalonia.Platform.Screen screen = null!;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            "get_ScreenCount" => 1, "get_AllScreens" => new[] { screen }, "RequestScreenDetails" => Task.FromResult(true),
+            "get_Changed" or "set_Changed" => null, _ => screen,
+        };
+
+        public static void Put(TopLevel window, PixelRect area)
+        {
+            var impl = DispatchProxy.Create(typeof(Avalonia.Platform.IScreenImpl), typeof(ScreenAt));
+            ((ScreenAt)impl).screen = new(1, area, area, true);
+            const BindingFlags any = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+            typeof(TopLevel).GetField("_screens", any)!.SetValue(window, Activator.CreateInstance(typeof(Screens), any, null, [impl], null));
+        }
+    }
+
     // "我的的书。" | "\r我的的书。" | "\r天气好,我们走。\r" with chunks of 10: the doubled 的 in the first
     // two chunks (the same snippet), the comma only in the last.
     private const string ThreeChunks = "我的的书。\r我的的书。\r天气好,我们走。\r";
@@ -343,6 +363,11 @@ public class CheckerWordTests
         Assert.True(CheckerSession.Pump(() => window()?.IsVisible == true && window()!.Model.Text == "今天天气很好。", 10000));
         var caret = helper.GetCaretPosition()!.Value;
         Assert.Equal(new PixelPoint(caret.Right, caret.Bottom + 3), window()!.Position);
+        // At a caret on a monitor to the right of the first one, the window may grow to that screen's edge.
+        var beside = new WindowPredict();
+        ScreenAt.Put(beside, new PixelRect(1920, 0, 1920, 1080));
+        beside.SetPosition(new PixelPoint(2000, 100));
+        Assert.Equal(1840, beside.MaxWidth);
 
         Assert.True(Manager.OnHotkeyIntercepted(User32.VK.VK_RETURN, true));
         Assert.True(Manager.OnHotkeyIntercepted(User32.VK.VK_RETURN, false));

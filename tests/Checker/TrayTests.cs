@@ -238,6 +238,14 @@ public class GenerateWindowTests
         var input = CheckerSession.GenerateWindow!.GetVisualDescendants().OfType<ControlInputMessage>().Single();
         Assert.StartsWith("The quick brown fox", input.Model.ReferenceText);
         CheckerSession.GenerateWindow.Hide();
+
+        // Moved onto a monitor to the right of the first one, a generate window stays there.
+        var beside = new WindowGenerate();
+        CheckerWordTests.ScreenAt.Put(beside, new Avalonia.PixelRect(1920, 0, 1920, 1080));
+        beside.Show();
+        beside.Position = new Avalonia.PixelPoint(2000, 100);
+        Assert.Equal(new Avalonia.PixelPoint(2000, 100), beside.Position);
+        beside.Close();
     }
 
     [AvaloniaFact]
