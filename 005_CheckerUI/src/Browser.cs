@@ -69,13 +69,12 @@ public class Browser : NativeControlHost
     }
 
 
-    public Browser()
+    static Browser()
     {
-        // Subscribes to the static class-wide Changed stream, so a change on any Browser instance
-        // calls SetHtml on this one.
-        HtmlContentProperty.Changed.Subscribe(e =>
+        // One class handler for all instances: a change calls SetHtml on the Browser it was made on.
+        HtmlContentProperty.Changed.AddClassHandler<Browser, string?>((browser, e) =>
         {
-            SetHtml(e.NewValue.Value);
+            browser.SetHtml(e.NewValue.Value);
         });
     }
 
@@ -166,22 +165,24 @@ public class Browser : NativeControlHost
     {
         // Both scripts are started without awaiting, so neither completion nor errors are observed
         // here.
-        _ = _webView?.ExecuteScriptAsync("document.execCommand('copy');");
-        _ = _webView?.ExecuteScriptAsync("document.selection.empty();");
+        _ = _webView?.ExecuteScriptAsync("document.execCommand('selectAll');document.execCommand('copy');");
+        _ = _webView?.ExecuteScriptAsync("window.getSelection().removeAllRanges();");
     }
 
     public async Task<Bitmap?> GetScreenshotAsync()
     {
         MemoryStream stream = new();
-        if (_webView == null)
+        // Before initialization completes there is nothing to capture.
+        if (_webView?.CoreWebView2 == null)
         {
             return null;
         }
-        // CoreWebView2 is not null-checked here; before initialization completes this call throws.
         await _webView.CoreWebView2.CapturePreviewAsync(CoreWebView2CapturePreviewImageFormat.Png, stream);
 
         if (stream != null && stream.Length > 0)
         {
+            // The capture leaves the stream at its end; the image is read from the start.
+            stream.Position = 0;
             return new Bitmap(stream);
         }
         return null;
@@ -207,10 +208,11 @@ public class Browser : NativeControlHost
             }
         }
         // The mapping is made only once, here, so FolderPath and HostName changes after
-        // initialization have no effect.
+        // initialization have no effect. HostName is the base address of the page; the mapping
+        // takes its host name alone.
         if (!string.IsNullOrEmpty(FolderPath) && !string.IsNullOrEmpty(HostName))
         {
-            _webView?.CoreWebView2.SetVirtualHostNameToFolderMapping(HostName, FolderPath, CoreWebView2HostResourceAccessKind.DenyCors);
+            _webView?.CoreWebView2?.SetVirtualHostNameToFolderMapping(new Uri(HostName).Host, FolderPath, CoreWebView2HostResourceAccessKind.DenyCors);
         }
         // Replays HTML that arrived before CoreWebView2 was ready. An empty string is never
         // replayed.
@@ -229,14 +231,18 @@ public class Browser : NativeControlHost
     }
 
     /// <summary>
-    /// Destroys the native window through User32 directly; the WebView2 object itself is not
-    /// disposed here.
+    /// Destroys the native window through User32 directly, then unhooks and disposes the WebView2
+    /// object; a new one is made if the control is shown again.
     /// </summary>
     protected override void DestroyNativeControlCore(IPlatformHandle control)
     {
-        if (_webView?.Handle != null)
+        if (_webView != null)
         {
             _ = User32.DestroyWindow(_webView.Handle);
+            _webView.CoreWebView2InitializationCompleted -= OnInitializationcompleted;
+            _webView.NavigationCompleted -= OnNavigationcompleted;
+            _webView.Dispose();
+            _webView = null;
         }
     }
 }
