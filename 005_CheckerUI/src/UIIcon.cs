@@ -22,8 +22,8 @@ namespace Checker.UI
 
         ResourceDictionary? mSvgIcons;
         /// <summary>
-        /// Keyed by icon name only, so a later request with other colors or size gets the first
-        /// bitmap made for that key.
+        /// Keyed by icon name, colors and size, so a request with other colors or size gets a
+        /// bitmap of its own.
         /// </summary>
         Dictionary<string, System.Drawing.Bitmap> mBitmaps;
 
@@ -75,9 +75,9 @@ namespace Checker.UI
 
                     var c = backgroundBrush.Color;
 
-                    // The copy outlives the using block that disposes bitMap, since the result is
-                    // drawn from it.
-                    ret = ResizeAndCenterBitmap(new System.Drawing.Bitmap(bitMap), System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B), width, height);
+                    // The result is drawn from a copy, which is released once it is drawn.
+                    using var copy = new System.Drawing.Bitmap(bitMap);
+                    ret = ResizeAndCenterBitmap(copy, System.Drawing.Color.FromArgb(c.A, c.R, c.G, c.B), width, height);
 
                 }
             }
@@ -85,9 +85,9 @@ namespace Checker.UI
         }
 
         /// <summary>
-        /// Fits the longer side to the canvas and scales the shorter one by aspect ratio, then
-        /// insets both by a tenth of width on each side. Example: 200x100 into 96x96 gives a 96x48
-        /// box, padding 9, drawn 78x30 at (9, 33).
+        /// Fits the longer side to the canvas's shorter side and scales the other one by aspect
+        /// ratio, then insets both by a tenth of width on each side. Example: 200x100 into 96x96
+        /// gives a 96x48 box, padding 9, drawn 78x30 at (9, 33).
         /// </summary>
         public System.Drawing.Bitmap ResizeAndCenterBitmap(System.Drawing.Bitmap originalImage, System.Drawing.Color backgroundColor, int width, int height)
         {
@@ -103,7 +103,7 @@ namespace Checker.UI
             }
 
 
-            Rect rect = new Rect(0, 0, width * widthRatio, height * heightRatio);
+            Rect rect = new Rect(0, 0, Math.Min(width, height) * widthRatio, Math.Min(width, height) * heightRatio);
 
             // Padding comes from width only, also on the vertical axis.
             int padding = width / 10;
@@ -135,10 +135,10 @@ namespace Checker.UI
         {
             try
             {
-                // A hit returns before any color or size argument is looked at.
-                if (mBitmaps.ContainsKey(key))
+                var cacheKey = $"{key}|{backgroundColor}|{foregroundColor}|{width}x{height}";
+                if (mBitmaps.ContainsKey(cacheKey))
                 {
-                    return mBitmaps[key];
+                    return mBitmaps[cacheKey];
                 }
 
                 System.Drawing.Bitmap? bitmap = null;
@@ -159,8 +159,8 @@ namespace Checker.UI
 
 
 
-                // With no foreground given, the icon is near-transparent black, alpha 1.
-                Avalonia.Media.Color foreground = Avalonia.Media.Color.FromArgb(foregroundColor.HasValue ? foregroundColor.Value.A : (byte)1, foregroundColor.HasValue ? foregroundColor.Value.R : (byte)0, foregroundColor.HasValue ? foregroundColor.Value.G : (byte)0, foregroundColor.HasValue ? foregroundColor.Value.B : (byte)0);
+                // With no foreground given, the icon is opaque black.
+                Avalonia.Media.Color foreground = Avalonia.Media.Color.FromArgb(foregroundColor.HasValue ? foregroundColor.Value.A : (byte)255, foregroundColor.HasValue ? foregroundColor.Value.R : (byte)0, foregroundColor.HasValue ? foregroundColor.Value.G : (byte)0, foregroundColor.HasValue ? foregroundColor.Value.B : (byte)0);
                 // With no background given, the canvas is fully transparent white.
                 Avalonia.Media.Color backgound = Avalonia.Media.Color.FromArgb(backgroundColor.HasValue ? backgroundColor.Value.A : (byte)0, backgroundColor.HasValue ? backgroundColor.Value.R : (byte)255, backgroundColor.HasValue ? backgroundColor.Value.G : (byte)255, backgroundColor.HasValue ? backgroundColor.Value.B : (byte)255);
 
@@ -184,7 +184,7 @@ namespace Checker.UI
                 {
                     // Only successful renders are cached, so a failed key is retried on the next
                     // call.
-                    mBitmaps.Add(key, bitmap);
+                    mBitmaps.Add(cacheKey, bitmap);
                 }
 
                 return bitmap;

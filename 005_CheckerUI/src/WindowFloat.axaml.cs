@@ -270,6 +270,7 @@ namespace Checker.UI
             }
             catch (Exception exception)
             {
+                Program.ShowErrorMessageInUI("详情如下：", exception.Message);
             }
         }
 

@@ -1025,7 +1025,7 @@ namespace Checker.UI
                 if (processId == 0)
                     return null;
 
-                var process = Process.GetProcessById((int)processId);
+                using var process = Process.GetProcessById((int)processId);
                 if (process == null)
                     return null;
 

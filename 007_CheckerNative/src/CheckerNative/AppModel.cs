@@ -151,9 +151,9 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
             }
             Process.Start(sInfo);
         }
-        catch (Exception)
+        catch (Exception exception)
         {
-
+            Program.ShowErrorMessageInUI("详情如下：", exception.Message);
         }
     }
 
