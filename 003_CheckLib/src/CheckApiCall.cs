@@ -32,7 +32,8 @@ public class CheckApiCall
         }
         catch (Exception ex)
         {
-            result.Error = CheckErrorMessage.Exception;
+            // A copy of the shared Exception error, so each response keeps its own message.
+            result.Error = new CheckError(CheckErrorMessage.Exception.ErrorCode, CheckErrorMessage.Exception.Message);
             result.Error.Message = ex.Message;
             // Logging is skipped while Logger is unset.
             Logger?.Error(ex);

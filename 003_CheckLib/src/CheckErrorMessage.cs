@@ -92,7 +92,7 @@ public static class CheckErrorMessage
     /// </summary>
     public static readonly CheckError VerificationCodeSendedError = new CheckError(22, "認証番号確認メールを送信中です。Mailの受信設定を確認してください。一斉メールは弾かれる場合があります。lgtme");
 
-    public static readonly CheckError NoUserError = new CheckError(23, "認証番号確認メールを送信中です。Mailの受信設定を確認してください。一斉メールは弾かれる場合があります。lgtme");
+    public static readonly CheckError NoUserError = new CheckError(23, "ユーザーが存在しません。");
 
     public static readonly CheckError CaptchaError = new CheckError(24, "認証に失敗しました。リトライしてください。");
 

@@ -49,6 +49,9 @@ public class CheckerClient
         // A new source is made each time because a cancelled one cannot be reused; this also
         // replaces the null left by Cancel.
         CancellationTokenSource = new CancellationTokenSource();
+        // This request keeps its own token: a later Cancel (which clears the field) or a newer
+        // check still stops it, and never hands it another request's token.
+        var token = CancellationTokenSource.Token;
 
         try
         {
@@ -63,15 +66,15 @@ public class CheckerClient
             requestBody.Text = text;
             requestBody.CheckCommandNames = fixTypes;
 
-            var response = await client.PostAsJsonAsync(UrlCheck, requestBody, CancellationTokenSource.Token);
+            var response = await client.PostAsJsonAsync(UrlCheck, requestBody, token);
 
             if (!response.IsSuccessStatusCode)
             {
-                var responseContent = await response.Content.ReadAsStringAsync(CancellationTokenSource.Token);
+                var responseContent = await response.Content.ReadAsStringAsync(token);
                 throw new Exception($"错误返回码{response.StatusCode}。内容：{responseContent}");
             }
 
-            var respJson = await response.Content.ReadAsStringAsync(CancellationTokenSource.Token);
+            var respJson = await response.Content.ReadAsStringAsync(token);
             if (!string.IsNullOrEmpty(respJson))
             {
                 // Returns null for an empty body, and for blank input before any request is sent.

@@ -83,9 +83,10 @@ namespace CheckLib
                     x.GenerateTextLength == generateTextLength &&
                     x.CommandRequirement == commandRequirement);
                 // A cache hit returns the whole stored text as one piece. It skips the login check
-                // and does not cancel an earlier generation.
+                // and cancels an earlier generation too.
                 if (genCacheCheck != null)
                 {
+                    if (mCts != null) mCts.Cancel();
                     yield return genCacheCheck.GeneratedText ?? "";
                     yield break;
                 }
@@ -94,8 +95,9 @@ namespace CheckLib
             // 取消上一次文本生成任务
             if (mCts != null) mCts.Cancel();
             // Cancelling the old source makes any earlier enumeration throw on its next
-            // cancellation check or read. This one then runs under the new token only.
+            // cancellation check or read. This one then runs under its own new token only.
             mCts = new CancellationTokenSource();
+            var token = mCts.Token;
             // The login check comes after the earlier generation has been cancelled, so a
             // signed-out call still stops it.
             if (!UserClient.Instance.IsLogin())  // 如果没有登录，则抛出异常
@@ -117,7 +119,7 @@ namespace CheckLib
             {
                 // ResponseHeadersRead returns once the headers arrive, so the body can be streamed
                 // piece by piece instead of buffered.
-                response = client.Send(httpRequest, HttpCompletionOption.ResponseHeadersRead, mCts.Token);
+                response = client.Send(httpRequest, HttpCompletionOption.ResponseHeadersRead, token);
             }
             catch (PlatformNotSupportedException)
             {
@@ -126,16 +128,16 @@ namespace CheckLib
                 using var syncRequest = CreatePostEventStreamRequest(UrlGenerate ?? "", transferJsonContent);
                 // A request message cannot be sent twice, so a fresh one wraps the same content
                 // for the blocking fallback.
-                response = IosWasmSendAsync(client, syncRequest, mCts.Token);
+                response = IosWasmSendAsync(client, syncRequest, token);
             }
             // On an error status the body is read as text for the exception message, and nothing
             // is cached.
             if (!response.IsSuccessStatusCode)
             {
-                var responseBody = await response.Content.ReadAsStringAsync(mCts.Token);
+                var responseBody = await response.Content.ReadAsStringAsync(token);
                 throw new Exception($"后台服务状态错误.\n Status: {response.StatusCode}\n 服务器反馈: {responseBody}");
             }
-            var responseStream = await response.Content.ReadAsStreamAsync(mCts.Token);
+            var responseStream = await response.Content.ReadAsStreamAsync(token);
             try
             {
                 using var reader = new StreamReader(responseStream);
@@ -147,8 +149,8 @@ namespace CheckLib
                 {
                     // The token is checked each round, so Cancel or a newer call stops the stream
                     // between pieces.
-                    mCts.Token.ThrowIfCancellationRequested();
-                    charsRead = await reader.ReadBlockAsync(buffer, mCts.Token);
+                    token.ThrowIfCancellationRequested();
+                    charsRead = await reader.ReadBlockAsync(buffer, token);
                     // Only a stream read to its end is cached. Cancelled or failed generations are
                     // never stored.
                     if (charsRead == 0)

@@ -62,12 +62,8 @@ namespace EditorCore
         {
             get
             {
-                // Null also counts as disabled. JSON and CopyFrom both read through this getter,
-                // so a config with preview off stores and copies 0 rather than the kept width.
-                if (this.EnableScrollPreview != true)
-                {
-                    return 0;
-                }
+                // JSON and CopyFrom both read through this getter, so it gives the kept width
+                // whether preview is on or off.
                 return this._scrollPreviewWidth;
             }
             set
@@ -130,7 +126,6 @@ namespace EditorCore
         private bool? _showBoxForControlCharacters = false;
         /// <summary>
         /// Defaults live only in the field initialisers, and a fresh instance supplies them.
-        /// Preview starts off, so the width reads as 0 and is copied as 0.
         /// </summary>
         public void Reset()
         {

@@ -39,6 +39,7 @@ namespace Checker.Lib
                 CancellationTokenSource.Cancel();
             }
             CancellationTokenSource = new CancellationTokenSource();
+            var token = CancellationTokenSource.Token;
 
             try
             {
@@ -52,18 +53,18 @@ namespace Checker.Lib
                 checkRequest.Text = text;
                 checkRequest.CheckCommandNames = fixTypes;
 
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
 
                 // The token comes from the source created just above, so a later call to this
                 // method or Cancel() can abort this request while it is in flight.
-                var response = await httpClient.PostAsJsonAsync(ConstDefine.UrlCheck, checkRequest, CancellationTokenSource.Token);
+                using var response = await httpClient.PostAsJsonAsync(ConstDefine.UrlCheck, checkRequest, token);
                 if (!response.IsSuccessStatusCode)
                 {
-                    var content = await response.Content.ReadAsStringAsync(CancellationTokenSource.Token);
+                    var content = await response.Content.ReadAsStringAsync(token);
                     throw new Exception($"HttpStatus : {response.StatusCode}, {content}");
                 }
 
-                var json = await response.Content.ReadAsStringAsync(CancellationTokenSource.Token);
+                var json = await response.Content.ReadAsStringAsync(token);
                 // An empty success body also ends in null.
                 if (!string.IsNullOrEmpty(json))
                 {

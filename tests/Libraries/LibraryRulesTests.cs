@@ -76,6 +76,18 @@ public class CheckResultTests
     }
 }
 
+public class CheckErrorTests
+{
+    [Fact]
+    public void EachFailedCallKeepsItsOwnMessageAndEachCodeItsOwnText()
+    {
+        var first = CheckApiCall.Call<int>(_ => throw new Exception("first"));
+        var second = CheckApiCall.Call<int>(_ => throw new Exception("second"));
+        Assert.Equal((1, "first", "second"), (first.Error.ErrorCode, first.Error.Message, second.Error.Message));
+        Assert.NotEqual(CheckErrorMessage.VerificationCodeSendedError.Message, CheckErrorMessage.NoUserError.Message);
+    }
+}
+
 public class CheckJsonTests
 {
     [Fact]
@@ -193,6 +205,8 @@ public class ReactiveModelTests
     private class Model : ReactiveModel
     {
         private ComboxNameValue<int>? selected;
+        private string? name;
+        public string? Name { get => name; set => RaiseAndSetIfChanged(ref name, value); }
         public ObservableCollection<ComboxNameValue<int>> List { get; } = [new() { Value = 1 }, new() { Value = 2 }];
 
         public ComboxNameValue<int>? Selected
@@ -215,6 +229,9 @@ public class ReactiveModelTests
         Assert.Same(model.List[1], model.Selected);
         model.Selected = null;
         Assert.Null(model.Selected);
-        Assert.Equal(["Selected", "Selected"], raised);
+        // A plain property notifies only when its value changes.
+        model.Name = "a";
+        model.Name = "a";
+        Assert.Equal(["Selected", "Selected", "Name"], raised);
     }
 }

@@ -1,3 +1,4 @@
+using Avalonia.Headless.XUnit;
 using Checker.Lib;
 using Checker.Lib.API;
 using Checker.Lib.Config;
@@ -136,7 +137,7 @@ public class ClientTests
         Assert.Empty(clean.ReturnValue!.AllCheckResults);
     }
 
-    [Fact]
+    [AvaloniaFact]
     public async Task CheckerClientFindsOnlyTheFaultsOfTheCommandAndNoneInCleanText()
     {
         await SignInUserClient();
@@ -149,6 +150,12 @@ public class ClientTests
         var clean = await CheckerClient.Instance.CheckTextAsync(Fixed, [CommandName.Check]);
         Assert.True(clean.Error.IsNoError());
         Assert.Empty(clean.ReturnValue!.AllCheckResults);
+
+        // Cancel after the server answered, before the check resumes on this (blocked) thread: the answer still comes.
+        var late = CheckerClient.Instance.CheckTextAsync(Fixed, [CommandName.Check]);
+        Thread.Sleep(1000);
+        CheckerClient.Instance.Cancel();
+        Assert.True((await late).Error.IsNoError());
     }
 
     [Fact]
@@ -177,9 +184,11 @@ public class ClientTests
 
     public static TheoryData<string> Generators => ["GenerateApi", "GenerateClient"];
 
-    private static async Task<List<string>> Generate(string generator, string text, CommandName command, int? length) => generator == "GenerateApi"
-        ? await Pieces(GenerateApi.Instance.GenerateTextAsync(text, command, length, null, false))
-        : await Pieces(GenerateClient.Instance.GenerateTextAsync(text, command, length, null, false));
+    private static IAsyncEnumerable<string> Stream(string generator, string text, CommandName command, int? length) => generator == "GenerateApi"
+        ? GenerateApi.Instance.GenerateTextAsync(text, command, length, null, false)
+        : GenerateClient.Instance.GenerateTextAsync(text, command, length, null, false);
+
+    private static Task<List<string>> Generate(string generator, string text, CommandName command, int? length) => Pieces(Stream(generator, text, command, length));
 
     [Theory]
     [MemberData(nameof(Generators))]
@@ -197,6 +206,16 @@ public class ClientTests
         Assert.Contains(first, result);
         Assert.Contains("第二句话讲别的事情", result);
         Assert.Equal(20, string.Concat(await Generate(generator, text, CommandName.Outline, 20)).Length);
+
+        // A stream paused between pieces stops when a newer generation starts, and when Cancel is called.
+        var paused = Stream(generator, text + "1", CommandName.Outline, null).GetAsyncEnumerator();
+        Assert.True(await paused.MoveNextAsync());
+        await Generate(generator, text + "2", CommandName.Outline, null);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(async () => await paused.MoveNextAsync());
+        paused = Stream(generator, text + "3", CommandName.Outline, null).GetAsyncEnumerator();
+        Assert.True(await paused.MoveNextAsync());
+        if (generator == "GenerateApi") GenerateApi.Instance.Cancel(); else GenerateClient.Instance.Cancel();
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(async () => await paused.MoveNextAsync());
 
         // A cached answer comes whole, before the sign-in is even looked at.
         User.Instance.Logout();

@@ -696,7 +696,11 @@ public class WriterJobsTests : IDisposable
         Assert.Equal((20, true, 50), (copy.DefaultFontSize, copy.ShowTabs, copy.ScrollPreviewWidth));
         copy.CopyFrom(null!);
         Assert.Equal(20, copy.DefaultFontSize);
+        // The width is kept while preview is off, and is there again once it is on.
+        copy.CopyFrom(new TextControlConfig { ScrollPreviewWidth = 60 });
+        copy.EnableScrollPreview = true;
+        Assert.Equal(60, copy.ScrollPreviewWidth);
         copy.Reset();
-        Assert.Equal((14, false, 0), (copy.DefaultFontSize, copy.ShowTabs, copy.ScrollPreviewWidth));
+        Assert.Equal((14, false, 100), (copy.DefaultFontSize, copy.ShowTabs, copy.ScrollPreviewWidth));
     }
 }

@@ -26,9 +26,8 @@ namespace Checker.Lib.Reactive
 
             if (EqualityComparer<TRet>.Default.Equals(backingField, newValue))
             {
-                // Both sides compute the same hash, so this test does not differ and equal values
-                // still return here with no event.
-                if (backingField?.GetHashCode() != backingField?.GetHashCode())
+                // Equal values hash alike, so they return here with no event.
+                if (backingField?.GetHashCode() == newValue?.GetHashCode())
                 {
                     return newValue;
                 }

@@ -88,8 +88,7 @@ public partial class WindowNewVersion : Window
             _sparkle.DownloadHadError -= OnDownloadError;
             _sparkle.DownloadHadError += OnDownloadError;
 
-            // Unlike the other handlers, this one is not removed before it is added, so each click
-            // of the download button attaches another copy.
+            _sparkle.DownloadMadeProgress -= OnDownloadProgress;
             _sparkle.DownloadMadeProgress += OnDownloadProgress;
 
             // Cleared before each download so progress and start events from the new download can
