@@ -122,10 +122,9 @@ namespace Checker.UI
                 if (_commandName == value)
                     return;
                 // The shared model is written before this model raises its own change, so other
-                // listeners of the window manager model see the new command first; a command taken
-                // over from the shared model is not written back to it.
-                if (WindowManager.Instance.Model.GenerateCommandName != value)
-                    WindowManager.Instance.Model.GenerateCommandName = value;
+                // listeners of the window manager model see the new command first. A command taken
+                // over from the shared model equals its value there, so writing it back raises nothing.
+                WindowManager.Instance.Model.GenerateCommandName = value;
                 RaiseAndSetIfChanged(ref _commandName, value, @"CommandName");
                 RaisePropertyChanged(nameof(TypeName));
                 if (value == CheckLib.CommandName.Generate)
