@@ -71,7 +71,7 @@ namespace CheckLib.Checker
             // before the first add.
             if (_dictConfig == null)
             {
-                System.Diagnostics.Trace.TraceError("DictPromptPlainText._dictConfig is null，please call SetDictConfig first.");
+                System.Diagnostics.Trace.TraceError("DictManager._dictConfig is null，please call SetDictConfig first.");
                 return;
             }
             // Loads the existing file before the first add, so a later save keeps the stored
