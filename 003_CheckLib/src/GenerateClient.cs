@@ -128,7 +128,7 @@ namespace CheckLib
                 using var syncRequest = CreatePostEventStreamRequest(UrlGenerate ?? "", transferJsonContent);
                 // A request message cannot be sent twice, so a fresh one wraps the same content
                 // for the blocking fallback.
-                response = IosWasmSendAsync(client, syncRequest, token);
+                response = IosWasmSend(client, syncRequest, token);
             }
             // On an error status the body is read as text for the exception message, and nothing
             // is cached.
@@ -198,7 +198,7 @@ namespace CheckLib
         /// Fallback for platforms where HttpClient.Send throws PlatformNotSupportedException.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static HttpResponseMessage IosWasmSendAsync(HttpClient client, HttpRequestMessage request, CancellationToken ct) => client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct).GetAwaiter().GetResult();
+        private static HttpResponseMessage IosWasmSend(HttpClient client, HttpRequestMessage request, CancellationToken ct) => client.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, ct).GetAwaiter().GetResult();
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
