@@ -15,7 +15,7 @@ namespace CheckLib
         /// Weaker breaks such as commas and line breaks. SplitCheckText uses them only when a chunk
         /// holds no sentence ending.
         /// </summary>
-        public static char[] SentenceEndings2 { get; set; } = new[] { '，', ',', '\n', '\r' };
+        public static char[] WeakSentenceEndings { get; set; } = new[] { '，', ',', '\n', '\r' };
 
         /// <summary>
         /// 获取最后指定长度的文本，但是保证文本开头在句子结尾之后
@@ -99,7 +99,7 @@ namespace CheckLib
                     int lastEndIndex = chunk.LastIndexOfAny(SentenceEndings);
                     if (lastEndIndex == -1)
                     {
-                        lastEndIndex = chunk.LastIndexOfAny(SentenceEndings2);
+                        lastEndIndex = chunk.LastIndexOfAny(WeakSentenceEndings);
                     }
                     // lastEndIndex is at least 0 here, so every chunk keeps one or more
                     // characters. For "ab。cdefg" with maxLength 5, "ab。cd" becomes "ab。" and the
