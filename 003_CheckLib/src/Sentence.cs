@@ -56,7 +56,7 @@ namespace CheckLib
         /// <param name="text"></param>
         /// <param name="maxLength"></param>
         /// <returns></returns>
-        public static string GetTextLast(string text, int maxLength)
+        public static string GetTextFirst(string text, int maxLength)
         {
             // Searches backward from index maxLength-1. If no ending is found, the text is cut at
             // exactly maxLength.

@@ -24,8 +24,8 @@ public class SentenceTests
     {
         Assert.Equal("第二句。", Sentence.GetTextPrev("第一句话。第二句。", 6));
         Assert.Equal("abcdef", Sentence.GetTextPrev("xxabcdef", 6));
-        Assert.Equal("第一句。", Sentence.GetTextLast("第一句。第二句话。", 6));
-        Assert.Equal("short", Sentence.GetTextLast("short", 6));
+        Assert.Equal("第一句。", Sentence.GetTextFirst("第一句。第二句话。", 6));
+        Assert.Equal("short", Sentence.GetTextFirst("short", 6));
     }
 }
 
