@@ -120,10 +120,10 @@ public class CheckerClient
             // Only properties with a JsonPropertyName attribute and a non-null value become form
             // fields, keyed by the JSON name. A repeated name throws on Add.
             var nameAttr = prop.GetCustomAttribute<JsonPropertyNameAttribute>()?.Name;
-            var valueAttr = prop.GetValue(contentData)?.ToString();
-            if (nameAttr != null && valueAttr != null)
+            var value = prop.GetValue(contentData)?.ToString();
+            if (nameAttr != null && value != null)
             {
-                keyPairs.Add(nameAttr, valueAttr);
+                keyPairs.Add(nameAttr, value);
             }
         }
         var result = new System.Net.Http.FormUrlEncodedContent(keyPairs);
