@@ -107,8 +107,7 @@ public class CheckerClient
     public static System.Net.Http.Json.JsonContent GetHttpContent(object contentData)
     {
         var option = new System.Text.Json.JsonSerializerOptions() { };
-        var result = System.Net.Http.Json.JsonContent.Create(contentData, mediaType: null, options: option);
-        return result;
+        return System.Net.Http.Json.JsonContent.Create(contentData, mediaType: null, options: option);
     }
 
     public static System.Net.Http.FormUrlEncodedContent GetHttpContentForm(object contentData)
@@ -126,8 +125,7 @@ public class CheckerClient
                 keyPairs.Add(nameAttr, value);
             }
         }
-        var result = new System.Net.Http.FormUrlEncodedContent(keyPairs);
-        return result;
+        return new System.Net.Http.FormUrlEncodedContent(keyPairs);
     }
 
     public static void FillCheckRequest(RequestBase checkRequest)

@@ -138,8 +138,7 @@ namespace CheckLib
             if (!Directory.Exists(path))
                 Directory.CreateDirectory(path);
 
-            string filePath = Path.Combine(path, $"{key}7ed7e353-cede-40c8-b08c-119f54dd591d");
-            return filePath;
+            return Path.Combine(path, $"{key}7ed7e353-cede-40c8-b08c-119f54dd591d");
         }
 
         /// <summary>
