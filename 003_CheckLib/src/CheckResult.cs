@@ -110,7 +110,7 @@ public class CheckResult
             // IndexInsert is an absolute text position; subtracting Pos.IndexBegin makes it an
             // offset within Wrong. Example: IndexInsert 12, IndexBegin 10 splits Wrong after 2
             // characters.
-            var index = (int?)(this.IndexInsert - this.Pos?.IndexBegin);
+            var index = this.IndexInsert - this.Pos?.IndexBegin;
             var textInsert = this.SuggestList?.FirstOrDefault()?.Words?.FirstOrDefault()?.Word;
             if (string.IsNullOrEmpty(this.Wrong) || index == null || string.IsNullOrEmpty(textInsert))
             {
