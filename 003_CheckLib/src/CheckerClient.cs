@@ -107,8 +107,7 @@ public class CheckerClient
     public static System.Net.Http.Json.JsonContent GetHttpContent(object contentData)
     {
         var option = new System.Text.Json.JsonSerializerOptions() { };
-        var result = System.Net.Http.Json.JsonContent.Create(contentData, mediaType: null, options: option);
-        return result;
+        return System.Net.Http.Json.JsonContent.Create(contentData, mediaType: null, options: option);
     }
 
     public static System.Net.Http.FormUrlEncodedContent GetHttpContentForm(object contentData)
@@ -120,14 +119,13 @@ public class CheckerClient
             // Only properties with a JsonPropertyName attribute and a non-null value become form
             // fields, keyed by the JSON name. A repeated name throws on Add.
             var nameAttr = prop.GetCustomAttribute<JsonPropertyNameAttribute>()?.Name;
-            var valueAttr = prop.GetValue(contentData)?.ToString();
-            if (nameAttr != null && valueAttr != null)
+            var value = prop.GetValue(contentData)?.ToString();
+            if (nameAttr != null && value != null)
             {
-                keyPairs.Add(nameAttr, valueAttr);
+                keyPairs.Add(nameAttr, value);
             }
         }
-        var result = new System.Net.Http.FormUrlEncodedContent(keyPairs);
-        return result;
+        return new System.Net.Http.FormUrlEncodedContent(keyPairs);
     }
 
     public static void FillCheckRequest(RequestBase checkRequest)
