@@ -62,7 +62,7 @@ namespace Checker.Lib
         var stack = "none";
         if (null != e.StackTrace)
         {
-          stack = e.StackTrace.ToString();
+          stack = e.StackTrace;
         }
 
         // Each block is four labelled lines plus a blank line; a single exception with no inner

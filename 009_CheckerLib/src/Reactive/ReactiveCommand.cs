@@ -25,7 +25,7 @@ namespace Checker.Lib.Reactive
         {
             // A null parameter becomes default(TParam); with no handler attached the command
             // reports it cannot execute.
-            return this.CanExecute?.Invoke((TParam)(parameter ?? (object?)default(TParam))!) == true;
+            return this.CanExecute?.Invoke((TParam)(parameter ?? default(TParam))!) == true;
         }
 
         public event TExecute? Execute;
