@@ -61,7 +61,7 @@ namespace Checker.Lib
       // Per instance 100 ms one-shot timer that re-sends the last stored caret rectangle when it
       // elapses.
       caretPositonChangedDelayProcessTimer = new Timer(100);
-      caretPositonChangedDelayProcessTimer.Elapsed += new ElapsedEventHandler(OnCaretPositonDetectTimerElapsed);
+      caretPositonChangedDelayProcessTimer.Elapsed += OnCaretPositonDetectTimerElapsed;
       caretPositonChangedDelayProcessTimer.AutoReset = false;
     }
 
