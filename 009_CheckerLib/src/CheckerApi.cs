@@ -86,9 +86,7 @@ namespace Checker.Lib
 
         public static JsonContent GetHttpContent(object contentData)
         {   
-            JsonSerializerOptions options = new JsonSerializerOptions();
-
-            return JsonContent.Create(contentData, mediaType: null, options: options);
+            return JsonContent.Create(contentData, mediaType: null, options: new JsonSerializerOptions());
         }
 
         public static FormUrlEncodedContent GetHttpContentForm(object contentData)

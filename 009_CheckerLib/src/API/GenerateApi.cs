@@ -177,7 +177,7 @@ namespace Checker.Lib.API
 
         public static HttpRequestMessage CreatePostEventStreamRequest(string uri, HttpContent content)
         {
-            HttpRequestMessage request = new(HttpMethod.Post, uri)
+            return new HttpRequestMessage(HttpMethod.Post, uri)
             {
                 Headers =
                 {
@@ -188,7 +188,6 @@ namespace Checker.Lib.API
                 },
                 Content = content
             };
-            return request;
         }
 
         /// <summary>

@@ -91,8 +91,7 @@ namespace Checker.Lib.Reactive
             // T must be an enum here; Enum.GetValues throws otherwise.
             foreach (T obj in Enum.GetValues(typeof(T)))
             {
-                ComboxNameValue<T> item = new ComboxNameValue<T>(resourceManager, obj);
-                list.Add(item);
+                list.Add(new ComboxNameValue<T>(resourceManager, obj));
             }
         }
         public static System.Collections.ObjectModel.ObservableCollection<ComboxNameValue<T>?> CreateEnumList(System.Resources.ResourceManager resourceManager)
@@ -100,8 +99,7 @@ namespace Checker.Lib.Reactive
             System.Collections.ObjectModel.ObservableCollection<ComboxNameValue<T>?> list = new System.Collections.ObjectModel.ObservableCollection<ComboxNameValue<T>?>();
             foreach (T obj in Enum.GetValues(typeof(T)))
             {
-                ComboxNameValue<T> item = new ComboxNameValue<T>(resourceManager, obj);
-                list.Add(item);
+                list.Add(new ComboxNameValue<T>(resourceManager, obj));
             }
             return list;
         }
