@@ -97,14 +97,14 @@ namespace TextControl
             editor.TextArea.Caret.PositionChanged += Caret_PositionChanged;
             editor.TextArea.SelectionChanged += TextArea_SelectionChanged;
 
-            EditorInfo.PropertyChanged += TextCtrlInfo_PropertyChanged;
+            EditorInfo.PropertyChanged += EditorInfo_PropertyChanged;
             EditorInfo.SaveAsEncodingEvent += EditorInfo_SaveAsEncodingEvent;
             spellingColorizer = new SpellingErrorColorizer();
             editor.TextArea.TextView.LineTransformers.Add(spellingColorizer);
             SpellErrorManager.Instance.TextControlConfig = TextControlConfig;
             if (spellingColorizer != null)
                 spellingColorizer.TextControlConfig = TextControlConfig;
-            editor.TextArea.Caret.PositionChanged += Caret_PositionChanged1;
+            editor.TextArea.Caret.PositionChanged += Caret_PositionChanged_ShowCheckResult;
 
             editor.TextArea.TextView.PointerMoved += TextView_PointerMoved;
             editor.TextArea.Document.Changed += Document_Changed;
@@ -205,7 +205,7 @@ namespace TextControl
             editor.Options.ShowBoxForControlCharacters  = TextControlConfig.ShowBoxForControlCharacters ?? false;
         }
 
-        private void TextCtrlInfo_PropertyChanged(object? sender, PropertyChangedEventArgs c)
+        private void EditorInfo_PropertyChanged(object? sender, PropertyChangedEventArgs c)
         {
             // The changed property name is compared against resource strings to choose the
             // reaction. An encoding change triggers a reload of the file from disk.
@@ -340,7 +340,7 @@ namespace TextControl
             _windowAction?.Close();
         }
 
-        private void Caret_PositionChanged1(object? sender, EventArgs c)
+        private void Caret_PositionChanged_ShowCheckResult(object? sender, EventArgs c)
         {
             if (editor == null)
                 return;
