@@ -875,12 +875,12 @@ namespace TextControl
                 }
                 else if (c.Key == Key.U && c.KeyModifiers == (KeyModifiers.Control | KeyModifiers.Shift))
                 {
-                    ToUpper(true);
+                    ChangeCase(true);
                     c.Handled = true;
                 }
                 else if (c.Key == Key.U && c.KeyModifiers == KeyModifiers.Control)
                 {
-                    ToUpper(false);
+                    ChangeCase(false);
                     c.Handled = true;
                 }
                 else if (c.Key == Key.D && c.KeyModifiers == (KeyModifiers.Control | KeyModifiers.Shift))
@@ -1054,7 +1054,7 @@ namespace TextControl
         /// <summary>
         /// 转换大小写
         /// </summary>
-        private void ToUpper(bool isUpper)
+        private void ChangeCase(bool isUpper)
         {
             Selection selection = editor.TextArea.Selection;
             if (selection.IsEmpty) return;
