@@ -573,7 +573,7 @@ namespace TextControl
         /// </summary>
         /// <param name="languageId">语言编码（如 "fsharp", "javascript", "csharp" 等）</param>
         /// <returns>对应的 Language 对象，如果未找到则返回 null</returns>
-        public Language? GetLanguageByLangageId(string? languageId)
+        public Language? GetLanguageByLanguageId(string? languageId)
         {
             if (string.IsNullOrEmpty(languageId) || _registryOptions is null)
                 return null;
