@@ -86,8 +86,8 @@ namespace TextControl {
                 return null;
             }
 
-            if (SpellErrorMap.TryGetValue(visualLineElement, out var curCheckResult)) { 
-                return curCheckResult?.CheckResult;
+            if (SpellErrorMap.TryGetValue(visualLineElement, out var checkResultModel)) { 
+                return checkResultModel?.CheckResult;
             }
 
             return null;
@@ -181,8 +181,8 @@ namespace TextControl {
             }
 
             // Disabling the model hides this finding on every line, not only on this element.
-            if (SpellErrorMap.TryGetValue(visualLineElement, out var curCheckResult)) {
-                curCheckResult.IsEnable = false;
+            if (SpellErrorMap.TryGetValue(visualLineElement, out var checkResultModel)) {
+                checkResultModel.IsEnable = false;
                 SpellErrorMap.Remove(visualLineElement);
             }
         }
