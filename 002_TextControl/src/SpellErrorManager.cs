@@ -137,9 +137,9 @@ namespace TextControl {
         /// <returns></returns>
         public bool ElementHasError(VisualLineElement visualLineElement) { 
             if (visualLineElement.TextRunProperties.TextDecorations?.Count > 0) { 
-                foreach (var textInfo in visualLineElement.TextRunProperties.TextDecorations) { 
-                    if (textInfo.Stroke != null) {
-                        if (textInfo.Stroke is SolidColorBrush brush) {
+                foreach (var decoration in visualLineElement.TextRunProperties.TextDecorations) { 
+                    if (decoration.Stroke != null) {
+                        if (decoration.Stroke is SolidColorBrush brush) {
                             // An element counts as marked only when a decoration's brush color
                             // equals the configured spell error color, falling back to the same
                             // default the colorizer uses.
@@ -170,8 +170,8 @@ namespace TextControl {
         /// </summary>
         public void RemoveSpellError(VisualLineElement visualLineElement) {
             // TextDecorations is read without a null check here, unlike in ElementHasError.
-            foreach (var textInfo in visualLineElement.TextRunProperties.TextDecorations) {
-                if (textInfo.Stroke is SolidColorBrush brush) {
+            foreach (var decoration in visualLineElement.TextRunProperties.TextDecorations) {
+                if (decoration.Stroke is SolidColorBrush brush) {
                     if (brush.Color == (TextControlConfig?.SpellErrorStrokeColor ?? Color.FromArgb(200, 255, 0, 0))) {
                         // Replaces every decoration on the element, not just the underline.
                         visualLineElement.TextRunProperties.SetTextDecorations(new TextDecorationCollection());
