@@ -31,9 +31,9 @@ public class TextBoxModel : ReactiveObject
         _currentFileName = String.Empty;
     }
 
-    public void InitializeFileWatcher(string _fileName)
+    public void InitializeFileWatcher(string fileName)
     {
-        _currentFileName = _fileName;
+        _currentFileName = fileName;
         // Any earlier watcher is disposed first, so at most one watcher raises events for this
         // model.
         if (watcher is not null)
