@@ -146,7 +146,7 @@ namespace TextControl
 
         }
 
-        private void TextBox_Unloaded(object? sender, RoutedEventArgs c)
+        private void TextBox_Unloaded(object? sender, RoutedEventArgs e)
         {
             if (editor != null)
             {
@@ -157,7 +157,7 @@ namespace TextControl
             }
         }
 
-        private void Model_PropertyChanged(object? sender, PropertyChangedEventArgs c)
+        private void Model_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
         }
 
@@ -205,28 +205,28 @@ namespace TextControl
             editor.Options.ShowBoxForControlCharacters  = TextControlConfig.ShowBoxForControlCharacters ?? false;
         }
 
-        private void EditorInfo_PropertyChanged(object? sender, PropertyChangedEventArgs c)
+        private void EditorInfo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // The changed property name is compared against resource strings to choose the
             // reaction. An encoding change triggers a reload of the file from disk.
-            if (c.PropertyName == ResourceStringReader.ReadResourceString(142))
+            if (e.PropertyName == ResourceStringReader.ReadResourceString(142))
             {
                 if (!string.IsNullOrEmpty(FullFileName))
                     LoadFileAsync(FullFileName, EditorInfo.TextEncoding);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(170))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(170))
             {
                 editor.WordWrap = EditorInfo.IsWordWrap;
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(194))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(194))
             {
                 SetLineEnding(EditorInfo.LineEnding);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(218))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(218))
             {
                 SetSyntaxLanguage(EditorInfo.SyntaxLanguage);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(250))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(250))
             {
                 editor.FontSize = GetFontSize();
             }
@@ -324,7 +324,7 @@ namespace TextControl
             editor.SelectAll();
         }
 
-        private void TextArea_LostFocus(object? sender, RoutedEventArgs c)
+        private void TextArea_LostFocus(object? sender, RoutedEventArgs e)
         {
             // The popup stays open if the pointer is over it, since clicking its buttons takes
             // focus away from the text area.
@@ -340,7 +340,7 @@ namespace TextControl
             _windowAction?.Close();
         }
 
-        private void Caret_PositionChanged_ShowCheckResult(object? sender, EventArgs c)
+        private void Caret_PositionChanged_ShowCheckResult(object? sender, EventArgs e)
         {
             if (editor == null)
                 return;
@@ -490,11 +490,11 @@ namespace TextControl
                 // These handlers read _currentErrorElement when the button is clicked, not when
                 // the popup is created. They are attached once because the window is reused for
                 // every error.
-                _windowAction.EventAccept += (s, c) =>
+                _windowAction.EventAccept += (s, e) =>
                 {
                     MarkSpellingError(_currentErrorElement, SpellErrorManager.Instance.GetCheckResult(_currentErrorElement), true);
                 };
-                _windowAction.EventReject += (s, c) =>
+                _windowAction.EventReject += (s, e) =>
                 {
                     MarkSpellingError(_currentErrorElement, SpellErrorManager.Instance.GetCheckResult(_currentErrorElement), false);
                 };
@@ -531,7 +531,7 @@ namespace TextControl
             _windowAction.Show();
         }
 
-        private void TextView_PointerMoved(object? sender, PointerEventArgs c)
+        private void TextView_PointerMoved(object? sender, PointerEventArgs e)
         {
             // 恢复上一个高亮的元素
             if (_lastHoveredElement != null)
@@ -546,7 +546,7 @@ namespace TextControl
 
             // Adding ScrollOffset converts pointer coordinates to document visual coordinates,
             // which GetVisualLineFromVisualTop works in.
-            var mousePosition = c.GetPosition(editor.TextArea.TextView) + editor.TextArea.TextView.ScrollOffset;
+            var mousePosition = e.GetPosition(editor.TextArea.TextView) + editor.TextArea.TextView.ScrollOffset;
             var visualLine = editor.TextArea.TextView.GetVisualLineFromVisualTop(mousePosition.Y);
             if (visualLine != null)
             {
@@ -678,9 +678,9 @@ namespace TextControl
                     }
                 }
             }
-            catch (Exception c)
+            catch (Exception e)
             {
-                Trace.TraceError(c.ToString());
+                Trace.TraceError(e.ToString());
             }
         }
 
@@ -839,9 +839,9 @@ namespace TextControl
                         ((XmlFoldingStrategy)foldingStrategy).UpdateFoldings(foldingManager, editor.Document);
                 }
             }
-            catch (Exception c)
+            catch (Exception e)
             {
-                Trace.TraceError(c.ToString());
+                Trace.TraceError(e.ToString());
             }
         }
 
@@ -914,11 +914,11 @@ namespace TextControl
         /// <summary>
         /// 文本修改
         /// </summary>
-        private void Document_Changed(object? sender, DocumentChangeEventArgs c)
+        private void Document_Changed(object? sender, DocumentChangeEventArgs e)
         {
             // Foldings are recalculated on every document change. UpdateFolding does nothing when
             // no manager or strategy is present.
-            UpdateBookmarksPosition(c);
+            UpdateBookmarksPosition(e);
             UpdateFolding();
         }
 
@@ -1213,27 +1213,27 @@ namespace TextControl
                 editor.Redo();
             });
         }
-        private void Caret_PositionChanged(object? sender, EventArgs c)
+        private void Caret_PositionChanged(object? sender, EventArgs e)
         {
             EditorInfo.CurrentLine = editor.TextArea.Caret.Line;
             EditorInfo.CurrentColumn = editor.TextArea.Caret.Column;
         }
 
-        private void TextArea_SelectionChanged(object? sender, EventArgs c)
+        private void TextArea_SelectionChanged(object? sender, EventArgs e)
         {
             EditorInfo.SelectedCharCount = editor.TextArea.Selection.Length;
         }
 
-        private void EditorInfo_SaveAsEncodingEvent(object? sender, Encoding c)
+        private void EditorInfo_SaveAsEncodingEvent(object? sender, Encoding encoding)
         {
             // The save task is not awaited here. Errors are shown by SaveAsEncoding itself.
-            SaveAsEncoding(c);
+            SaveAsEncoding(encoding);
         }
 
         /// <summary>
         /// 改变主题时改变语法主题
         /// </summary>
-        private void Current_ActualThemeVariantChanged(object? sender, EventArgs c)
+        private void Current_ActualThemeVariantChanged(object? sender, EventArgs e)
         {
             // The syntax theme is switched between the light and dark variants to match the
             // application theme.
