@@ -860,12 +860,12 @@ namespace TextControl
                 }
                 else if (c.Key == Key.F2 && c.KeyModifiers == KeyModifiers.None)
                 {
-                    MoveBookNext();
+                    MoveToNextBookmark();
                     c.Handled = true;
                 }
                 else if (c.Key == Key.F2 && c.KeyModifiers == KeyModifiers.Shift)
                 {
-                    MoveBookPrev();
+                    MoveToPreviousBookmark();
                     c.Handled = true;
                 }
                 else if (c.Key == Key.OemQuestion && c.KeyModifiers == KeyModifiers.Control)
@@ -964,7 +964,7 @@ namespace TextControl
         /// <summary>
         /// 跳转至上一个书签
         /// </summary>
-        private void MoveBookPrev()
+        private void MoveToPreviousBookmark()
         {
             if (Model.Bookmarks.Count == 0)
                 return;
@@ -981,7 +981,7 @@ namespace TextControl
         /// <summary>
         /// 跳转至下一个书签
         /// </summary>
-        private void MoveBookNext()
+        private void MoveToNextBookmark()
         {
             if (Model.Bookmarks.Count == 0)
                 return;
