@@ -97,14 +97,14 @@ namespace TextControl
             editor.TextArea.Caret.PositionChanged += Caret_PositionChanged;
             editor.TextArea.SelectionChanged += TextArea_SelectionChanged;
 
-            EditorInfo.PropertyChanged += TextCtrlInfo_PropertyChanged;
+            EditorInfo.PropertyChanged += EditorInfo_PropertyChanged;
             EditorInfo.SaveAsEncodingEvent += EditorInfo_SaveAsEncodingEvent;
             spellingColorizer = new SpellingErrorColorizer();
             editor.TextArea.TextView.LineTransformers.Add(spellingColorizer);
             SpellErrorManager.Instance.TextControlConfig = TextControlConfig;
             if (spellingColorizer != null)
                 spellingColorizer.TextControlConfig = TextControlConfig;
-            editor.TextArea.Caret.PositionChanged += Caret_PositionChanged1;
+            editor.TextArea.Caret.PositionChanged += Caret_PositionChanged_ShowCheckResult;
 
             editor.TextArea.TextView.PointerMoved += TextView_PointerMoved;
             editor.TextArea.Document.Changed += Document_Changed;
@@ -146,7 +146,7 @@ namespace TextControl
 
         }
 
-        private void TextBox_Unloaded(object? sender, RoutedEventArgs c)
+        private void TextBox_Unloaded(object? sender, RoutedEventArgs e)
         {
             if (editor != null)
             {
@@ -157,7 +157,7 @@ namespace TextControl
             }
         }
 
-        private void Model_PropertyChanged(object? sender, PropertyChangedEventArgs c)
+        private void Model_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
         }
 
@@ -205,28 +205,28 @@ namespace TextControl
             editor.Options.ShowBoxForControlCharacters  = TextControlConfig.ShowBoxForControlCharacters ?? false;
         }
 
-        private void TextCtrlInfo_PropertyChanged(object? sender, PropertyChangedEventArgs c)
+        private void EditorInfo_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
             // The changed property name is compared against resource strings to choose the
             // reaction. An encoding change triggers a reload of the file from disk.
-            if (c.PropertyName == ResourceStringReader.ReadResourceString(142))
+            if (e.PropertyName == ResourceStringReader.ReadResourceString(142))
             {
                 if (!string.IsNullOrEmpty(FullFileName))
                     LoadFileAsync(FullFileName, EditorInfo.TextEncoding);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(170))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(170))
             {
                 editor.WordWrap = EditorInfo.IsWordWrap;
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(194))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(194))
             {
                 SetLineEnding(EditorInfo.LineEnding);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(218))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(218))
             {
                 SetSyntaxLanguage(EditorInfo.SyntaxLanguage);
             }
-            else if (c.PropertyName == ResourceStringReader.ReadResourceString(250))
+            else if (e.PropertyName == ResourceStringReader.ReadResourceString(250))
             {
                 editor.FontSize = GetFontSize();
             }
@@ -324,7 +324,7 @@ namespace TextControl
             editor.SelectAll();
         }
 
-        private void TextArea_LostFocus(object? sender, RoutedEventArgs c)
+        private void TextArea_LostFocus(object? sender, RoutedEventArgs e)
         {
             // The popup stays open if the pointer is over it, since clicking its buttons takes
             // focus away from the text area.
@@ -340,7 +340,7 @@ namespace TextControl
             _windowAction?.Close();
         }
 
-        private void Caret_PositionChanged1(object? sender, EventArgs c)
+        private void Caret_PositionChanged_ShowCheckResult(object? sender, EventArgs e)
         {
             if (editor == null)
                 return;
@@ -490,11 +490,11 @@ namespace TextControl
                 // These handlers read _currentErrorElement when the button is clicked, not when
                 // the popup is created. They are attached once because the window is reused for
                 // every error.
-                _windowAction.EventAccept += (s, c) =>
+                _windowAction.EventAccept += (s, e) =>
                 {
                     MarkSpellingError(_currentErrorElement, SpellErrorManager.Instance.GetCheckResult(_currentErrorElement), true);
                 };
-                _windowAction.EventReject += (s, c) =>
+                _windowAction.EventReject += (s, e) =>
                 {
                     MarkSpellingError(_currentErrorElement, SpellErrorManager.Instance.GetCheckResult(_currentErrorElement), false);
                 };
@@ -531,7 +531,7 @@ namespace TextControl
             _windowAction.Show();
         }
 
-        private void TextView_PointerMoved(object? sender, PointerEventArgs c)
+        private void TextView_PointerMoved(object? sender, PointerEventArgs e)
         {
             // 恢复上一个高亮的元素
             if (_lastHoveredElement != null)
@@ -546,7 +546,7 @@ namespace TextControl
 
             // Adding ScrollOffset converts pointer coordinates to document visual coordinates,
             // which GetVisualLineFromVisualTop works in.
-            var mousePosition = c.GetPosition(editor.TextArea.TextView) + editor.TextArea.TextView.ScrollOffset;
+            var mousePosition = e.GetPosition(editor.TextArea.TextView) + editor.TextArea.TextView.ScrollOffset;
             var visualLine = editor.TextArea.TextView.GetVisualLineFromVisualTop(mousePosition.Y);
             if (visualLine != null)
             {
@@ -573,7 +573,7 @@ namespace TextControl
         /// </summary>
         /// <param name="languageId">语言编码（如 "fsharp", "javascript", "csharp" 等）</param>
         /// <returns>对应的 Language 对象，如果未找到则返回 null</returns>
-        public Language? GetLanguageByLangageId(string? languageId)
+        public Language? GetLanguageByLanguageId(string? languageId)
         {
             if (string.IsNullOrEmpty(languageId) || _registryOptions is null)
                 return null;
@@ -678,9 +678,9 @@ namespace TextControl
                     }
                 }
             }
-            catch (Exception c)
+            catch (Exception e)
             {
-                Trace.TraceError(c.ToString());
+                Trace.TraceError(e.ToString());
             }
         }
 
@@ -839,9 +839,9 @@ namespace TextControl
                         ((XmlFoldingStrategy)foldingStrategy).UpdateFoldings(foldingManager, editor.Document);
                 }
             }
-            catch (Exception c)
+            catch (Exception e)
             {
-                Trace.TraceError(c.ToString());
+                Trace.TraceError(e.ToString());
             }
         }
 
@@ -860,12 +860,12 @@ namespace TextControl
                 }
                 else if (c.Key == Key.F2 && c.KeyModifiers == KeyModifiers.None)
                 {
-                    MoveBookNext();
+                    MoveToNextBookmark();
                     c.Handled = true;
                 }
                 else if (c.Key == Key.F2 && c.KeyModifiers == KeyModifiers.Shift)
                 {
-                    MoveBookPrev();
+                    MoveToPreviousBookmark();
                     c.Handled = true;
                 }
                 else if (c.Key == Key.OemQuestion && c.KeyModifiers == KeyModifiers.Control)
@@ -875,12 +875,12 @@ namespace TextControl
                 }
                 else if (c.Key == Key.U && c.KeyModifiers == (KeyModifiers.Control | KeyModifiers.Shift))
                 {
-                    ToUpper(true);
+                    ChangeCase(true);
                     c.Handled = true;
                 }
                 else if (c.Key == Key.U && c.KeyModifiers == KeyModifiers.Control)
                 {
-                    ToUpper(false);
+                    ChangeCase(false);
                     c.Handled = true;
                 }
                 else if (c.Key == Key.D && c.KeyModifiers == (KeyModifiers.Control | KeyModifiers.Shift))
@@ -914,11 +914,11 @@ namespace TextControl
         /// <summary>
         /// 文本修改
         /// </summary>
-        private void Document_Changed(object? sender, DocumentChangeEventArgs c)
+        private void Document_Changed(object? sender, DocumentChangeEventArgs e)
         {
             // Foldings are recalculated on every document change. UpdateFolding does nothing when
             // no manager or strategy is present.
-            UpdateBookmarksPosition(c);
+            UpdateBookmarksPosition(e);
             UpdateFolding();
         }
 
@@ -964,7 +964,7 @@ namespace TextControl
         /// <summary>
         /// 跳转至上一个书签
         /// </summary>
-        private void MoveBookPrev()
+        private void MoveToPreviousBookmark()
         {
             if (Model.Bookmarks.Count == 0)
                 return;
@@ -981,7 +981,7 @@ namespace TextControl
         /// <summary>
         /// 跳转至下一个书签
         /// </summary>
-        private void MoveBookNext()
+        private void MoveToNextBookmark()
         {
             if (Model.Bookmarks.Count == 0)
                 return;
@@ -1054,7 +1054,7 @@ namespace TextControl
         /// <summary>
         /// 转换大小写
         /// </summary>
-        private void ToUpper(bool isUpper)
+        private void ChangeCase(bool isUpper)
         {
             Selection selection = editor.TextArea.Selection;
             if (selection.IsEmpty) return;
@@ -1213,27 +1213,27 @@ namespace TextControl
                 editor.Redo();
             });
         }
-        private void Caret_PositionChanged(object? sender, EventArgs c)
+        private void Caret_PositionChanged(object? sender, EventArgs e)
         {
             EditorInfo.CurrentLine = editor.TextArea.Caret.Line;
             EditorInfo.CurrentColumn = editor.TextArea.Caret.Column;
         }
 
-        private void TextArea_SelectionChanged(object? sender, EventArgs c)
+        private void TextArea_SelectionChanged(object? sender, EventArgs e)
         {
             EditorInfo.SelectedCharCount = editor.TextArea.Selection.Length;
         }
 
-        private void EditorInfo_SaveAsEncodingEvent(object? sender, Encoding c)
+        private void EditorInfo_SaveAsEncodingEvent(object? sender, Encoding encoding)
         {
             // The save task is not awaited here. Errors are shown by SaveAsEncoding itself.
-            SaveAsEncoding(c);
+            SaveAsEncoding(encoding);
         }
 
         /// <summary>
         /// 改变主题时改变语法主题
         /// </summary>
-        private void Current_ActualThemeVariantChanged(object? sender, EventArgs c)
+        private void Current_ActualThemeVariantChanged(object? sender, EventArgs e)
         {
             // The syntax theme is switched between the light and dark variants to match the
             // application theme.
