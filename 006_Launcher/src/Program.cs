@@ -10,15 +10,15 @@ namespace Launcher
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         [STAThread]
-        public static void Start(string[] g)
+        public static void Start(string[] args)
         {
             // When App.CanRunNext refuses this launch, return before any Avalonia setup so no
             // window or UI platform is created.
-            if (!App.CanRunNext(g))
+            if (!App.CanRunNext(args))
                 return;
             
             BuildAvaloniaApp()
-                .StartWithClassicDesktopLifetime(g);
+                .StartWithClassicDesktopLifetime(args);
         }
 
         /// <summary>
