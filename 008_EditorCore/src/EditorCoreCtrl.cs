@@ -104,11 +104,7 @@ namespace EditorCore {
             };
             var file = await topLevel.StorageProvider.SaveFilePickerAsync(filePickerSaveOptions);
             // A picked file with no local path, or a cancelled picker, both give null.
-            var saveFileName = file?.TryGetLocalPath();
-            if (saveFileName != null) {
-                return saveFileName;
-            }
-            return null;
+            return file?.TryGetLocalPath();
         }
 
         /// <summary>
