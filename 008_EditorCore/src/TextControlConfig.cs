@@ -129,8 +129,7 @@ namespace EditorCore
         /// </summary>
         public void Reset()
         {
-            var nConfig = new TextControlConfig();
-            this.CopyFrom(nConfig);
+            this.CopyFrom(new TextControlConfig());
         }
         public void CopyFrom(TextControlConfig source)
         {
@@ -146,8 +145,7 @@ namespace EditorCore
             // own notification.
             foreach (var prop in targetProps)
             {
-                var v = prop.GetValue(source);
-                prop.SetValue(this, v);
+                prop.SetValue(this, prop.GetValue(source));
             }
         }
     }
