@@ -15,31 +15,31 @@ public class App : Application
     {
         // Flags are matched case-insensitively and in any order; an unknown argument is skipped
         // without error.
-        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lIfetime)
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             var isNeedUIDownload = false;
             var IsNeedUpdateSelf = false;
-            if (lIfetime.Args != null && lIfetime.Args.Length > 0)
+            if (lifetime.Args != null && lifetime.Args.Length > 0)
             {
-                for (int i = 0; i < lIfetime.Args.Length; i++)
+                for (int i = 0; i < lifetime.Args.Length; i++)
                 {
-                    if (lIfetime.Args[i].ToLower() == "-downloadui")
+                    if (lifetime.Args[i].ToLower() == "-downloadui")
                     {
                         isNeedUIDownload = true;
                         continue;
                     }
-                    if (lIfetime.Args[i].ToLower() == "-updateself")
+                    if (lifetime.Args[i].ToLower() == "-updateself")
                     {
                         IsNeedUpdateSelf = true;
                         continue;
                     }
-                    if (lIfetime.Args[i].ToLower() == "-product")
+                    if (lifetime.Args[i].ToLower() == "-product")
                     {
                         // A trailing "-product" with no value is ignored, leaving the default
                         // product name in place.
-                        if (i + 1 < lIfetime.Args.Length)
+                        if (i + 1 < lifetime.Args.Length)
                         {
-                            Checker.Lib.Config.ConstDefine.ProductName = lIfetime.Args[i + 1];
+                            Checker.Lib.Config.ConstDefine.ProductName = lifetime.Args[i + 1];
                             // Skip the value so it is not read as a flag.
                             i++;
                         }
@@ -49,7 +49,7 @@ public class App : Application
             // The window is built once every flag is read, so it checks the product named in any
             // order; only the new-version window is shown and no quiet update check runs.
             if (isNeedUIDownload)
-                lIfetime.MainWindow = new WindowNewVersion();
+                lifetime.MainWindow = new WindowNewVersion();
             else
             {                
                 DoUpdate update = new DoUpdate();
