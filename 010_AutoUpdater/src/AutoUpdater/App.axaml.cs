@@ -18,7 +18,7 @@ public class App : Application
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime lifetime)
         {
             var isNeedUIDownload = false;
-            var IsNeedUpdateSelf = false;
+            var isNeedUpdateSelf = false;
             if (lifetime.Args != null && lifetime.Args.Length > 0)
             {
                 for (int i = 0; i < lifetime.Args.Length; i++)
@@ -30,7 +30,7 @@ public class App : Application
                     }
                     if (lifetime.Args[i].ToLower() == "-updateself")
                     {
-                        IsNeedUpdateSelf = true;
+                        isNeedUpdateSelf = true;
                         continue;
                     }
                     if (lifetime.Args[i].ToLower() == "-product")
@@ -55,7 +55,7 @@ public class App : Application
                 DoUpdate update = new DoUpdate();
                 update.Init();
                 // Not awaited, so startup continues while the feed is checked.
-                update.UpdateAsync(IsNeedUpdateSelf);
+                update.UpdateAsync(isNeedUpdateSelf);
             }            
         }
         base.OnFrameworkInitializationCompleted();
