@@ -129,11 +129,11 @@ namespace CheckerWord
     {
       try
       {
-        string pROCESS_NAME = Process.GetCurrentProcess().ProcessName;
-        pROCESS_NAME = pROCESS_NAME.ToLower();
+        string processName = Process.GetCurrentProcess().ProcessName;
+        processName = processName.ToLower();
         // The match ignores case because the name is lowercased first. Any process name that
         // contains "kwps" also contains "wps".
-        if(pROCESS_NAME.Contains("wps") || pROCESS_NAME.Contains("kwps"))
+        if(processName.Contains("wps") || processName.Contains("kwps"))
         {
           return true;
         }
@@ -283,16 +283,16 @@ namespace CheckerWord
     {
       try
       {
-        HWND hWND = HWND.NULL;
+        HWND editorHwnd = HWND.NULL;
         
         //获取子窗口
         User32.EnumChildWindows(hwnd, delegate (HWND childHwnd, IntPtr lParam)
         {
-          StringBuilder _title = new StringBuilder(256);
-          User32.GetClassName(childHwnd, _title, _title.Capacity);
-          if (_title.ToString() == WordEditorClassName)
+          StringBuilder className = new StringBuilder(256);
+          User32.GetClassName(childHwnd, className, className.Capacity);
+          if (className.ToString() == WordEditorClassName)
           {
-            hWND = childHwnd;
+            editorHwnd = childHwnd;
             return false;
           }
           else
@@ -301,9 +301,9 @@ namespace CheckerWord
         
         // No matching child window means there is no editor area to measure, so the result is
         // null.
-        if (hWND == HWND.NULL)
+        if (editorHwnd == HWND.NULL)
           return null;
-        if (User32.GetWindowRect(hWND, out var value))
+        if (User32.GetWindowRect(editorHwnd, out var value))
         {
           // A RECT holds edges, so width and height are differences. For example, left 100 and
           // right 900 give a width of 800.
