@@ -164,39 +164,39 @@ namespace CheckerWord
         //获取当前段落在哪一页
         int? currentPageNum = (int?)range.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
         //以上获取页码的方式会错误，下一页的页码是上一页+1，导致错误，改为段落对比页码
-        NetOffice.WordApi.Paragraph paragraphRange;
-        NetOffice.WordApi.Paragraph paragraph1 = paragraphRange = range.Paragraphs[1];
+        NetOffice.WordApi.Paragraph lastParagraph;
+        NetOffice.WordApi.Paragraph firstParagraph = lastParagraph = range.Paragraphs[1];
         //前面判断
         for (int i = 0; i < 100; i++)
         {
-          NetOffice.WordApi.Paragraph nextParagraph = paragraph1.Previous();
-          if (nextParagraph == null)
+          NetOffice.WordApi.Paragraph previousParagraph = firstParagraph.Previous();
+          if (previousParagraph == null)
             break;
-          var text = nextParagraph.Range.Text;
-          int? pageNum = (int?)nextParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
+          var text = previousParagraph.Range.Text;
+          int? pageNum = (int?)previousParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
           // Both values are nullable ints, so a null page number from a missing Range also ends
           // the walk.
           if (pageNum != currentPageNum)
             break;
-          paragraph1 = nextParagraph;
+          firstParagraph = previousParagraph;
         }
         // Walk forward the same way from the caret's paragraph, at most 100 steps, so
-        // paragraphRange becomes the last paragraph ending on that page. A page with more than 100
+        // lastParagraph becomes the last paragraph ending on that page. A page with more than 100
         // paragraphs on either side is cut short.
         for (int i = 0; i < 100; i++)
         {
-          NetOffice.WordApi.Paragraph nextParagraph = paragraphRange.Next();//向后遍历段落
+          NetOffice.WordApi.Paragraph nextParagraph = lastParagraph.Next();//向后遍历段落
           if (nextParagraph == null)
             break;
           int? pageNum = (int?)nextParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);//获取段落结束位置对应页码
           if (pageNum != currentPageNum)//如果段落结束页码与当前页不同
             break;
-          paragraphRange = nextParagraph;
+          lastParagraph = nextParagraph;
         }
-        if (paragraph1 == null || paragraph1.Range == null || paragraphRange.Range == null)
+        if (firstParagraph == null || firstParagraph.Range == null || lastParagraph.Range == null)
           return null;
         else
-          return range.Document.Range(paragraph1.Range.Start, paragraphRange.Range.End);
+          return range.Document.Range(firstParagraph.Range.Start, lastParagraph.Range.End);
       }
       catch (Exception ex)
       {
