@@ -24,7 +24,7 @@ namespace CheckerWord
 		private bool scroll;
 		private nint hwndLastCanHandle;
 		private bool lastCanHandleResult;
-		private bool isCheckApplicationing;
+		private bool isLookingUpApplications;
 
 		public WordInspectHelper()
 		{
@@ -124,18 +124,18 @@ namespace CheckerWord
 			}
 
 			//检查激活的Word
-            if (this.Application == null && isCheckApplicationing == false)
+            if (this.Application == null && isLookingUpApplications == false)
             {
 				try
 				{
-					isCheckApplicationing = true;
+					isLookingUpApplications = true;
                     var applications = Application.GetActiveInstances();
                     if (applications == null || applications.Count <= 0 || applications[0] == null)
                     {
-						isCheckApplicationing = false;
+						isLookingUpApplications = false;
 						return false;
                     }
-                    isCheckApplicationing = false;
+                    isLookingUpApplications = false;
                     foreach (var app in applications)
                     {
                         if (IsWordApplication(app) == false)
@@ -151,7 +151,7 @@ namespace CheckerWord
 				}
 				finally
 				{
-					isCheckApplicationing = false;
+					isLookingUpApplications = false;
 				}
             }
 			if (this.Application == null)
@@ -300,16 +300,16 @@ namespace CheckerWord
         }
 
 		Rectangle? lastCaretRect = null;
-		void TriggerCaretPositonChanged(Selection win)
+		void TriggerCaretPositonChanged(Selection selection)
 		{
 			try
 			{
                 // Caret moves are only reported for a selection of at most one character, and only
                 // when the rectangle differs from the last one reported.
-                if (win == null || win.Range == null || (win?.Range?.Text?.Length > 1) || this.Application == null)
+                if (selection == null || selection.Range == null || (selection?.Range?.Text?.Length > 1) || this.Application == null)
                     return;
 				int left = 0, top = 0, width = 0, height = 0;
-                this.Application.ActiveWindow.GetPoint(ref left, ref top, ref width, ref height, win.Range);
+                this.Application.ActiveWindow.GetPoint(ref left, ref top, ref width, ref height, selection.Range);
                 Rectangle caretRect = new Rectangle(left, top, width, height);
                 if (caretRect != lastCaretRect)
                 {
@@ -514,18 +514,18 @@ namespace CheckerWord
 						//检查行高
                         if (paragraphs?.Count > 0)
 						{
-							var rrr1 = paragraphs[1].Range;
-							if(rrr1 != null)
+							var paragraphRange = paragraphs[1].Range;
+							if(paragraphRange != null)
 							{
-								int xx1 = 0, yy1 = 0, width2 = 0, hh2 = 0;
-								this.Application.ActiveWindow.GetPoint(ref xx1, ref yy1, ref width2, ref hh2, rrr1);
+								int paragraphLeft = 0, paragraphTop = 0, paragraphWidth = 0, paragraphHeight = 0;
+								this.Application.ActiveWindow.GetPoint(ref paragraphLeft, ref paragraphTop, ref paragraphWidth, ref paragraphHeight, paragraphRange);
 								// Run this only when the paragraph's bottom lies on or within one
 								// pixel of the mark's bottom, which means the mark is on the
 								// paragraph's last line. The space-after gap, converted to pixels
 								// and scaled by zoom, is then removed so the highlight does not
 								// hang below the text. For example, 10pt space-after at 150% zoom
 								// on a 96-dpi screen is about 13px × 1.5 ≈ 20px off the height.
-								if (yy1 + hh2 <= top1 + height1 + 1)
+								if (paragraphTop + paragraphHeight <= top1 + height1 + 1)
 								{ 
 									float spaceAfter = r.ParagraphFormat.SpaceAfter;
 									float pixes = this.Application.PointsToPixels(spaceAfter);
@@ -577,13 +577,13 @@ namespace CheckerWord
 				if (range == null)
 					return;
 
-				foreach (var pos in allCheckResult.AllCheckResults)
+				foreach (var checkResult in allCheckResult.AllCheckResults)
 				{
 					// Results with no snippet or no wrong text cannot be located and are skipped, as are
 					// snippets rejected before (the white list).
-					if (string.IsNullOrEmpty(pos.WrongSnippet) || string.IsNullOrEmpty(pos.Wrong) || CheckLib.Checker.DictManager.Instance.GoodWordDict?.HasWord(pos.WrongSnippet) == true)
+					if (string.IsNullOrEmpty(checkResult.WrongSnippet) || string.IsNullOrEmpty(checkResult.Wrong) || CheckLib.Checker.DictManager.Instance.GoodWordDict?.HasWord(checkResult.WrongSnippet) == true)
 						continue;
-					CreateMarkModel(win, doc, Zoom, range, pos, markModels);
+					CreateMarkModel(win, doc, Zoom, range, checkResult, markModels);
                 }
             });
             // Without a dispatcher the callback never runs, so an empty list is returned instead
@@ -605,21 +605,21 @@ namespace CheckerWord
 			{
 				try
 				{
-					var rr = doc.Range(startFind, endFind);
+					var snippetRange = doc.Range(startFind, endFind);
 					//通过Range限制查找的范围
-					bool findResult = rr?.Find.Execute(markResult.WrongSnippet, false, false, false, false, false, true, WdFindWrap.wdFindStop, false, Type.Missing, WdReplace.wdReplaceNone, false, false, false, false) == true;
+					bool findResult = snippetRange?.Find.Execute(markResult.WrongSnippet, false, false, false, false, false, true, WdFindWrap.wdFindStop, false, Type.Missing, WdReplace.wdReplaceNone, false, false, false, false) == true;
 					if (findResult == false)
 						break;
-					if (rr == null || rr.Start < 0)
+					if (snippetRange == null || snippetRange.Start < 0)
 						break;
 					// The checker reports the wrong text's position relative to its snippet. For
 					// example, a snippet starting at index 40 with the wrong text at 43 gives an
 					// offset of 3, so the mark starts 3 characters after the found snippet.
 					int offset = (markResult.Pos?.IndexBegin ?? 0) - (markResult.PosSnippet?.IndexBegin ?? 0);
-					int startIndex = rr.Start + offset;
+					int startIndex = snippetRange.Start + offset;
 					int len = markResult.Wrong?.Length > 0 ? markResult.Wrong.Length : markResult.WrongSnippet.Length;
 					var r = doc.Range(startIndex, startIndex + len);
-					startFind = rr.End;//下次的查找的开始位置
+					startFind = snippetRange.End;//下次的查找的开始位置
 					if (r == null)
 						continue;
 
@@ -726,15 +726,15 @@ namespace CheckerWord
 						var paragraphs = r.Paragraphs;
 						if (paragraphs?.Count > 0)
 						{
-							var rrrr1 = paragraphs[1].Range;
-							if (rrrr1 != null)
+							var paragraphRange = paragraphs[1].Range;
+							if (paragraphRange != null)
 							{
-								int xx1 = 0, yy1 = 0, width2 = 0, hh2 = 0;
-								this.Application.ActiveWindow.GetPoint(ref xx1, ref yy1, ref width2, ref hh2, rrrr1);
+								int paragraphLeft = 0, paragraphTop = 0, paragraphWidth = 0, paragraphHeight = 0;
+								this.Application.ActiveWindow.GetPoint(ref paragraphLeft, ref paragraphTop, ref paragraphWidth, ref paragraphHeight, paragraphRange);
 								// Same last-line rule as in the older mark update: trim the
 								// paragraph's space-after, in pixels scaled by zoom, from the
 								// highlight height.
-								if (yy1 + hh2 <= top1 + height1 + 1)
+								if (paragraphTop + paragraphHeight <= top1 + height1 + 1)
 								{ 
 									float spaceAfter = r.ParagraphFormat.SpaceAfter;
 									float pixes = this.Application.PointsToPixels(spaceAfter);
@@ -871,15 +871,15 @@ namespace CheckerWord
 
 				if (isHtml)
 				{
-					var t = generatedText;
+					var html = generatedText;
 					// Fragments without a closing html tag are wrapped in a full document before
 					// being written to a UTF-8 temp file and inserted with InsertFile.
 					if(!generatedText.Contains("</html"))
 					{
-						t = "<html><body>" + generatedText + "</body></html>";
+						html = "<html><body>" + generatedText + "</body></html>";
                     }
                     string tempFilePath = Path.GetTempFileName();
-                    File.WriteAllText(tempFilePath, t, Encoding.UTF8);
+                    File.WriteAllText(tempFilePath, html, Encoding.UTF8);
 					enableSelectionChangeEvent = false;
                     selection.InsertFile(tempFilePath);
                     enableSelectionChangeEvent = true;
