@@ -207,7 +207,7 @@ namespace CheckerWord
 		{
 			try
 			{
-				User32.GetWindowThreadProcessId((HWND)hwndEvent, out var id);
+				User32.GetWindowThreadProcessId(hwndEvent, out var id);
 				var process = Process.GetProcessById((int)id);
 				var processName = process?.ProcessName?.ToLower();
 				if (string.IsNullOrEmpty(processName) == false)
@@ -268,7 +268,7 @@ namespace CheckerWord
 					int y = pos.Value.Y;
 					if (x >= 0 && y >= 0)
 					{
-						WindowManager.Instance.ShowFloatWindow(new Point(x, y), (IntPtr)this.Application.ActiveWindow.Hwnd);
+						WindowManager.Instance.ShowFloatWindow(new Point(x, y), this.Application.ActiveWindow.Hwnd);
 						return;
 					}
 					HideFloatWindow();
