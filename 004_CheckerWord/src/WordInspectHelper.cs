@@ -115,7 +115,7 @@ namespace CheckerWord
 				// instance is looked up below.
 				try
 				{
-					var b = this.Application?.ActiveDocument;
+					_ = this.Application?.ActiveDocument;
 				}
 				catch (Exception)
 				{
