@@ -6,18 +6,18 @@ using System.Linq;
 
 namespace Launcher;
 
-internal class Program2
+internal class Program
 {
     [STAThread]
     public static void Main(string[] args)
     {
         // Single instance: an older copy with the same process name is killed so the new launch
         // takes over.
-        var myPocess = Process.GetCurrentProcess();
+        var myProcess = Process.GetCurrentProcess();
         // Only the first other match is killed; further copies keep running.
-        var currentProcess = Process.GetProcessesByName(myPocess.ProcessName).FirstOrDefault(m => m.Id != myPocess.Id);
-        if (currentProcess != null) {
-            currentProcess.Kill();
+        var olderCopy = Process.GetProcessesByName(myProcess.ProcessName).FirstOrDefault(m => m.Id != myProcess.Id);
+        if (olderCopy != null) {
+            olderCopy.Kill();
         }
 		BuildAvaloniaApp()
 			.StartWithClassicDesktopLifetime(args);
