@@ -113,8 +113,7 @@ public class AppModel : Checker.Lib.Reactive.ReactiveModel
 
     public void LoginCommand()
     {
-        var win = new WindowLogin();
-        win.Show();
+        new WindowLogin().Show();
     }
 
     public void DashboardCommand()
