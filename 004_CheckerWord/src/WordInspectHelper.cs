@@ -528,9 +528,9 @@ namespace CheckerWord
 								if (paragraphTop + paragraphHeight <= top1 + height1 + 1)
 								{ 
 									float spaceAfter = r.ParagraphFormat.SpaceAfter;
-									float pixes = this.Application.PointsToPixels(spaceAfter);
-									pixes = pixes * Zoom / 100;
-									height1 -= (int)pixes;
+									float pixels = this.Application.PointsToPixels(spaceAfter);
+									pixels = pixels * Zoom / 100;
+									height1 -= (int)pixels;
 								}
 							}
 						}
@@ -737,9 +737,9 @@ namespace CheckerWord
 								if (paragraphTop + paragraphHeight <= top1 + height1 + 1)
 								{ 
 									float spaceAfter = r.ParagraphFormat.SpaceAfter;
-									float pixes = this.Application.PointsToPixels(spaceAfter);
-									pixes = pixes * Zoom / 100;
-									height1 -= (int)pixes;
+									float pixels = this.Application.PointsToPixels(spaceAfter);
+									pixels = pixels * Zoom / 100;
+									height1 -= (int)pixels;
 								}
 							}
 						}
