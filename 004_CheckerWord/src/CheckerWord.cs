@@ -129,11 +129,11 @@ namespace CheckerWord
     {
       try
       {
-        string pROCESS_NAME = Process.GetCurrentProcess().ProcessName;
-        pROCESS_NAME = pROCESS_NAME.ToLower();
+        string processName = Process.GetCurrentProcess().ProcessName;
+        processName = processName.ToLower();
         // The match ignores case because the name is lowercased first. Any process name that
         // contains "kwps" also contains "wps".
-        if(pROCESS_NAME.Contains("wps") || pROCESS_NAME.Contains("kwps"))
+        if(processName.Contains("wps") || processName.Contains("kwps"))
         {
           return true;
         }
@@ -164,39 +164,39 @@ namespace CheckerWord
         //获取当前段落在哪一页
         int? currentPageNum = (int?)range.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
         //以上获取页码的方式会错误，下一页的页码是上一页+1，导致错误，改为段落对比页码
-        NetOffice.WordApi.Paragraph paragraphRange;
-        NetOffice.WordApi.Paragraph paragraph1 = paragraphRange = range.Paragraphs[1];
+        NetOffice.WordApi.Paragraph lastParagraph;
+        NetOffice.WordApi.Paragraph firstParagraph = lastParagraph = range.Paragraphs[1];
         //前面判断
         for (int i = 0; i < 100; i++)
         {
-          NetOffice.WordApi.Paragraph nextParagraph = paragraph1.Previous();
-          if (nextParagraph == null)
+          NetOffice.WordApi.Paragraph previousParagraph = firstParagraph.Previous();
+          if (previousParagraph == null)
             break;
-          var text = nextParagraph.Range.Text;
-          int? pageNum = (int?)nextParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
+          var text = previousParagraph.Range.Text;
+          int? pageNum = (int?)previousParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);
           // Both values are nullable ints, so a null page number from a missing Range also ends
           // the walk.
           if (pageNum != currentPageNum)
             break;
-          paragraph1 = nextParagraph;
+          firstParagraph = previousParagraph;
         }
         // Walk forward the same way from the caret's paragraph, at most 100 steps, so
-        // paragraphRange becomes the last paragraph ending on that page. A page with more than 100
+        // lastParagraph becomes the last paragraph ending on that page. A page with more than 100
         // paragraphs on either side is cut short.
         for (int i = 0; i < 100; i++)
         {
-          NetOffice.WordApi.Paragraph nextParagraph = paragraphRange.Next();//向后遍历段落
+          NetOffice.WordApi.Paragraph nextParagraph = lastParagraph.Next();//向后遍历段落
           if (nextParagraph == null)
             break;
           int? pageNum = (int?)nextParagraph.Range?.Information(NetOffice.WordApi.Enums.WdInformation.wdActiveEndPageNumber);//获取段落结束位置对应页码
           if (pageNum != currentPageNum)//如果段落结束页码与当前页不同
             break;
-          paragraphRange = nextParagraph;
+          lastParagraph = nextParagraph;
         }
-        if (paragraph1 == null || paragraph1.Range == null || paragraphRange.Range == null)
+        if (firstParagraph == null || firstParagraph.Range == null || lastParagraph.Range == null)
           return null;
         else
-          return range.Document.Range(paragraph1.Range.Start, paragraphRange.Range.End);
+          return range.Document.Range(firstParagraph.Range.Start, lastParagraph.Range.End);
       }
       catch (Exception ex)
       {
@@ -283,16 +283,16 @@ namespace CheckerWord
     {
       try
       {
-        HWND hWND = HWND.NULL;
+        HWND editorHwnd = HWND.NULL;
         
         //获取子窗口
         User32.EnumChildWindows(hwnd, delegate (HWND childHwnd, IntPtr lParam)
         {
-          StringBuilder _title = new StringBuilder(256);
-          User32.GetClassName(childHwnd, _title, _title.Capacity);
-          if (_title.ToString() == WordEditorClassName)
+          StringBuilder className = new StringBuilder(256);
+          User32.GetClassName(childHwnd, className, className.Capacity);
+          if (className.ToString() == WordEditorClassName)
           {
-            hWND = childHwnd;
+            editorHwnd = childHwnd;
             return false;
           }
           else
@@ -301,9 +301,9 @@ namespace CheckerWord
         
         // No matching child window means there is no editor area to measure, so the result is
         // null.
-        if (hWND == HWND.NULL)
+        if (editorHwnd == HWND.NULL)
           return null;
-        if (User32.GetWindowRect(hWND, out var value))
+        if (User32.GetWindowRect(editorHwnd, out var value))
         {
           // A RECT holds edges, so width and height are differences. For example, left 100 and
           // right 900 give a width of 800.
