@@ -52,7 +52,7 @@ public partial class FileExplorerControl : UserControl
         // 触发自定义路由事件
         var args = new FileSelectedEventArgs(FileSelectedEvent)
         {
-            FullFileName = selectedItem.fullFileName
+            FullFileName = selectedItem.FullFileName
         };
         // The event bubbles, so any ancestor can handle it; the plain FileSelected event is not
         // raised here.

@@ -118,7 +118,7 @@ public class FileExplorerModel : ReactiveObject
         if (!item.IsDirectory)
         {
             // 匹配到文件
-            if (item.fullFileName.Equals(targetPath, StringComparison.OrdinalIgnoreCase))
+            if (item.FullFileName.Equals(targetPath, StringComparison.OrdinalIgnoreCase))
             {
                 // Clearing first makes a change notice fire even when the same item is selected
                 // again.
@@ -135,7 +135,7 @@ public class FileExplorerModel : ReactiveObject
                 item.LoadChildren(1);
 
             // 如果目录不符合前缀则跳过
-            if (!targetPath.StartsWith(item.fullFileName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+            if (!targetPath.StartsWith(item.FullFileName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 return false;
 
             // 展开目录并递归查找子项
@@ -163,7 +163,7 @@ public class FileExplorerModel : ReactiveObject
         var rootItem = new FileItemModel()
         {
             Name = rootDir.Name,
-            fullFileName = rootDir.FullName,
+            FullFileName = rootDir.FullName,
             IsDirectory = true,
         };
         // Two levels are loaded up front so the expanded root shows its folders' contents without
@@ -175,6 +175,6 @@ public class FileExplorerModel : ReactiveObject
 
         // Re-selects the old file by its path in the new tree; when nothing was selected the null
         // path returns at once.
-        SynsActiveFile(oldSelectItem?.fullFileName);
+        SynsActiveFile(oldSelectItem?.FullFileName);
     }
 }

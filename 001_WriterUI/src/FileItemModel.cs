@@ -42,7 +42,7 @@ public class FileItemModel : ReactiveObject
         set => this.RaiseAndSetIfChanged(ref field, value);
     } = "";
 
-    public string fullFileName
+    public string FullFileName
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
         get => field;
@@ -91,7 +91,7 @@ public class FileItemModel : ReactiveObject
 
         try
         {
-            var dirinfo = new DirectoryInfo(entry.fullFileName);
+            var dirinfo = new DirectoryInfo(entry.FullFileName);
 
             // Clearing matters because subfolders already filled by a parent's depth-2 load still
             // report IsChildrenLoaded as false, so expanding one reloads its list.
@@ -104,7 +104,7 @@ public class FileItemModel : ReactiveObject
                 var dir = new FileItemModel()
                 {
                     Name = item.Name,
-                    fullFileName = item.FullName,
+                    FullFileName = item.FullName,
                     IsDirectory = true
                 };
 
@@ -121,7 +121,7 @@ public class FileItemModel : ReactiveObject
                 var file = new FileItemModel()
                 {
                     Name = item.Name,
-                    fullFileName = item.FullName,
+                    FullFileName = item.FullName,
                     IsDirectory = false
                 };
 

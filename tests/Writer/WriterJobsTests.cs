@@ -233,7 +233,7 @@ public class WriterJobsTests : IDisposable
         explorer.Model.OpenParentFolder();
         Assert.Equal(_dir, explorer.Model.CurrentPath);
         explorer.Model.SynsActiveFile();
-        Assert.Equal(file, explorer.Model.SelectedItem?.fullFileName);
+        Assert.Equal(file, explorer.Model.SelectedItem?.FullFileName);
         window.Model.ShowFolderView = false;
     }
 
