@@ -23,7 +23,7 @@ namespace Writer.UI
 {
     public partial class HexControl : EditorCoreCtrl
     {
-        private readonly RangesHighlighter searchHighlighter;
+        private readonly RangesHighlighter changeHighlighter;
         private readonly InvalidRangesHighlighter invalidHighlighter = new()
         {
             Foreground = new SolidColorBrush(Colors.Gray, 0.5)
@@ -32,11 +32,11 @@ namespace Writer.UI
         public HexControl()
         {
             InitializeComponent();
-            searchHighlighter = new RangesHighlighter
+            changeHighlighter = new RangesHighlighter
             {
                 Foreground = Brushes.Red
             };
-            Editor.HexView.LineTransformers.Add(searchHighlighter);
+            Editor.HexView.LineTransformers.Add(changeHighlighter);
             Editor.HexView.LineTransformers.Add(invalidHighlighter);
             var cellGroupsLayer = Editor.HexView.Layers.Get<CellGroupsLayer>();
             // Groups are 8 bytes wide and alternate between the tinted brush and no background.
@@ -124,7 +124,7 @@ namespace Writer.UI
         /// </summary>
         private void OnDocumentChanged(object? sender, DocumentChangedEventArgs e)
         {
-            searchHighlighter.Ranges.Clear();
+            changeHighlighter.Ranges.Clear();
             if (e.Old is not null)
             {
                 e.Old.Changed -= OnDocumentChanged;
@@ -147,11 +147,11 @@ namespace Writer.UI
             switch (change.Type)
             {
                 case BinaryDocumentChangeType.Overwrite:
-                    searchHighlighter.Ranges.Add(change.AffectedRange);
+                    changeHighlighter.Ranges.Add(change.AffectedRange);
                     break;
                 case BinaryDocumentChangeType.Insertion:
                 case BinaryDocumentChangeType.Deletion:
-                    searchHighlighter.Ranges.Add(change.AffectedRange.ExtendTo(
+                    changeHighlighter.Ranges.Add(change.AffectedRange.ExtendTo(
                         Editor.Document.ValidRanges.EnclosingRange.End));
                     break;
                 default:
@@ -194,7 +194,7 @@ namespace Writer.UI
 
                 // A successful save clears all change marks and redraws the lines so the marks
                 // disappear.
-                searchHighlighter.Ranges.Clear();
+                changeHighlighter.Ranges.Clear();
                 Editor.HexView.InvalidateVisualLines();
                 EditorInfo.IsModified = false;
                 return true;
