@@ -150,7 +150,7 @@ public class FileExplorerModel : ReactiveObject
         }
     }
 
-    private void LoadFolder(string _folderPath)
+    private void LoadFolder(string folderPath)
     {
         // The selection is saved before the tree is cleared, because the rebuilt nodes are new
         // objects and it must be matched again by path.
@@ -158,7 +158,7 @@ public class FileExplorerModel : ReactiveObject
 
         RootItems.Clear();
 
-        var rootDir = new DirectoryInfo(_folderPath);
+        var rootDir = new DirectoryInfo(folderPath);
         // 加载根目录
         var rootItem = new FileItemModel()
         {
