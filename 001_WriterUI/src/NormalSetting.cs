@@ -10,7 +10,7 @@ public class NormalSetting : ReactiveObject
 {
     #region Norms
 
-    private string? GetAppName()
+    private string? GetAppPath()
     {
         return Process.GetCurrentProcess().MainModule?.FileName ?? "";
     }
@@ -40,13 +40,13 @@ public class NormalSetting : ReactiveObject
                 // afterwards does not update the registry.
                 hkcu?.SetValue("", FileContextMenuName);
                 hkcu?.SetValue("Icon",
-                    GetAppName());
+                    GetAppPath());
 
                 using var command = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex\command");
                 // Both the program path and "%1" are quoted so that paths containing spaces reach
                 // the editor as single arguments.
                 command?.SetValue("",
-                    $@"""{GetAppName()}"" ""%1""");
+                    $@"""{GetAppPath()}"" ""%1""");
             }
             else
                 Registry.ClassesRoot.DeleteSubKeyTree(@"*\shell\Renrirex", false);
@@ -86,10 +86,10 @@ public class NormalSetting : ReactiveObject
                 using var hkcu = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex");
                 hkcu?.SetValue("", FolderContextMenuName);
                 hkcu?.SetValue("Icon",
-                    GetAppName());
+                    GetAppPath());
                 using var command = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex\command");
                 command?.SetValue("",
-                    $@"""{GetAppName()}"" ""%1""");
+                    $@"""{GetAppPath()}"" ""%1""");
             }
             else
                 Registry.ClassesRoot.DeleteSubKeyTree(@"Directory\shell\Renrirex", false);
