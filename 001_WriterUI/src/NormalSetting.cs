@@ -27,19 +27,19 @@ public class NormalSetting : ReactiveObject
         {
             // The registry is the source of truth here: the entry counts as shown only if the key
             // exists, whatever this object last held.
-            using var hkcu = Registry.ClassesRoot.OpenSubKey(@"*\shell\Renrirex");
-            _showFileContextMenu = hkcu != null;
+            using var menuKey = Registry.ClassesRoot.OpenSubKey(@"*\shell\Renrirex");
+            _showFileContextMenu = menuKey != null;
             return _showFileContextMenu;
         }
         set
         {
             if (value)
             {
-                using var hkcu = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex");
+                using var menuKey = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex");
                 // The menu takes whatever caption is current when it is turned on. Renaming it
                 // afterwards does not update the registry.
-                hkcu?.SetValue("", FileContextMenuName);
-                hkcu?.SetValue("Icon",
+                menuKey?.SetValue("", FileContextMenuName);
+                menuKey?.SetValue("Icon",
                     GetAppPath());
 
                 using var command = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex\command");
@@ -75,17 +75,17 @@ public class NormalSetting : ReactiveObject
     {
         get
         {
-            using var hkcu = Registry.ClassesRoot.OpenSubKey(@"Directory\shell\Renrirex");
-            _showFolderContextMenu = hkcu != null;
+            using var menuKey = Registry.ClassesRoot.OpenSubKey(@"Directory\shell\Renrirex");
+            _showFolderContextMenu = menuKey != null;
             return _showFolderContextMenu;
         }
         set
         {
             if (value)
             {
-                using var hkcu = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex");
-                hkcu?.SetValue("", FolderContextMenuName);
-                hkcu?.SetValue("Icon",
+                using var menuKey = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex");
+                menuKey?.SetValue("", FolderContextMenuName);
+                menuKey?.SetValue("Icon",
                     GetAppPath());
                 using var command = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex\command");
                 command?.SetValue("",
