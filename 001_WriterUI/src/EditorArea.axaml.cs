@@ -353,10 +353,9 @@ public partial class EditorArea : UserControl
             tabInfo.EditorControl?.CloseEditor();
             EditorHost.Children.Remove(tabInfo.EditorControl!);
         }
-        var newTabInfo = tabInfo;
         // An untitled tab has no path, so the new editor starts empty.
         var newEditor = await BindEditorControl(tabInfo.FullFileName, editorType);
-        newTabInfo.EditorControl = newEditor;
+        tabInfo.EditorControl = newEditor;
         if (editorType is EditorCore.EditorType.Text)
         {
             var curEditor = tabInfo.EditorControl;
