@@ -65,7 +65,7 @@ public static class ConstDefineChecker
                 return $"{UrlWebRoot}/api/Update/{ConstDefine.ProductName}/{dir}";
             }
             else
-                return $"{UrlWebRoot}/api/Update/{ConstDefine.ProductName}/{"win.64"}";
+                return $"{UrlWebRoot}/api/Update/{ConstDefine.ProductName}/win.64";
         }
     }
 
