@@ -10,7 +10,7 @@ public class NormalSetting : ReactiveObject
 {
     #region Norms
 
-    private string? GetAppName()
+    private string? GetAppPath()
     {
         return Process.GetCurrentProcess().MainModule?.FileName ?? "";
     }
@@ -27,26 +27,26 @@ public class NormalSetting : ReactiveObject
         {
             // The registry is the source of truth here: the entry counts as shown only if the key
             // exists, whatever this object last held.
-            using var hkcu = Registry.ClassesRoot.OpenSubKey(@"*\shell\Renrirex");
-            _showFileContextMenu = hkcu != null;
+            using var menuKey = Registry.ClassesRoot.OpenSubKey(@"*\shell\Renrirex");
+            _showFileContextMenu = menuKey != null;
             return _showFileContextMenu;
         }
         set
         {
             if (value)
             {
-                using var hkcu = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex");
+                using var menuKey = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex");
                 // The menu takes whatever caption is current when it is turned on. Renaming it
                 // afterwards does not update the registry.
-                hkcu?.SetValue("", FileContextMenuName);
-                hkcu?.SetValue("Icon",
-                    GetAppName());
+                menuKey?.SetValue("", FileContextMenuName);
+                menuKey?.SetValue("Icon",
+                    GetAppPath());
 
                 using var command = Registry.ClassesRoot.CreateSubKey(@"*\shell\Renrirex\command");
                 // Both the program path and "%1" are quoted so that paths containing spaces reach
                 // the editor as single arguments.
                 command?.SetValue("",
-                    $@"""{GetAppName()}"" ""%1""");
+                    $@"""{GetAppPath()}"" ""%1""");
             }
             else
                 Registry.ClassesRoot.DeleteSubKeyTree(@"*\shell\Renrirex", false);
@@ -75,21 +75,21 @@ public class NormalSetting : ReactiveObject
     {
         get
         {
-            using var hkcu = Registry.ClassesRoot.OpenSubKey(@"Directory\shell\Renrirex");
-            _showFolderContextMenu = hkcu != null;
+            using var menuKey = Registry.ClassesRoot.OpenSubKey(@"Directory\shell\Renrirex");
+            _showFolderContextMenu = menuKey != null;
             return _showFolderContextMenu;
         }
         set
         {
             if (value)
             {
-                using var hkcu = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex");
-                hkcu?.SetValue("", FolderContextMenuName);
-                hkcu?.SetValue("Icon",
-                    GetAppName());
+                using var menuKey = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex");
+                menuKey?.SetValue("", FolderContextMenuName);
+                menuKey?.SetValue("Icon",
+                    GetAppPath());
                 using var command = Registry.ClassesRoot.CreateSubKey(@"Directory\shell\Renrirex\command");
                 command?.SetValue("",
-                    $@"""{GetAppName()}"" ""%1""");
+                    $@"""{GetAppPath()}"" ""%1""");
             }
             else
                 Registry.ClassesRoot.DeleteSubKeyTree(@"Directory\shell\Renrirex", false);
