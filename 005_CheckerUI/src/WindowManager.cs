@@ -62,7 +62,7 @@ namespace Checker.UI
         /// </summary>
         private bool _authInfoRequested;
         private static WindowManager? _instance;
-        private IInspectHelper? _checkPopup3InspectHelper;
+        private IInspectHelper? _checkingInspectHelper;
         private IInspectHelper? _inspectHelper;
 
         private List<MarkModel>? _markModels;
@@ -769,7 +769,7 @@ namespace Checker.UI
                 var text = InspectHelper?.GetCheckText();
                 // The helper is captured before any await. Marks for this run are created and
                 // applied through it even if InspectHelper changes meanwhile.
-                _checkPopup3InspectHelper = InspectHelper;
+                _checkingInspectHelper = InspectHelper;
                 if (string.IsNullOrEmpty(text))
                 {
                     Model.IsChecking = false;
@@ -958,8 +958,8 @@ namespace Checker.UI
             // Marks are rebuilt from the whole accumulated result on every chunk, not appended.
             // They use the helper captured when the check started, so switching the active helper
             // mid-check does not send marks to the wrong document.
-            _markModels = _checkPopup3InspectHelper?.CreateMarkModel(LastCheckedResultModel) ?? new List<MarkModel>();
-            _checkPopup3InspectHelper?.UpdateMarkModel(_markModels);
+            _markModels = _checkingInspectHelper?.CreateMarkModel(LastCheckedResultModel) ?? new List<MarkModel>();
+            _checkingInspectHelper?.UpdateMarkModel(_markModels);
             WindowOverflow.UpdateMarkModel(_markModels);
             WindowOverflow.Show();
         }
