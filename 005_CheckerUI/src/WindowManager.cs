@@ -543,9 +543,9 @@ namespace Checker.UI
                         if (WindowPredict is null)
                         {
                             WindowPredict = new WindowPredict();
-                            WindowPredict.NextRequested += WindowPopUp_OnNextRequested;
-                            WindowPredict.PrevRequested += WindowPopUp_OnPrevRequested;
-                            WindowPredict.PredictInserted += WindowPopUp_OnPredictInserted;
+                            WindowPredict.NextRequested += WindowPredict_OnNextRequested;
+                            WindowPredict.PrevRequested += WindowPredict_OnPrevRequested;
+                            WindowPredict.PredictInserted += WindowPredict_OnPredictInserted;
                         }
 
                         // reset is true for a fresh prediction and false for "next suggestion".
@@ -627,7 +627,7 @@ namespace Checker.UI
         ///     请求下一条建议时
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnNextRequested(object? sender, EventArgs e)
+        private void WindowPredict_OnNextRequested(object? sender, EventArgs e)
         {
             PredictText(false);
         }
@@ -636,7 +636,7 @@ namespace Checker.UI
         ///     请求上一条建议时
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnPrevRequested(object? sender, EventArgs e)
+        private void WindowPredict_OnPrevRequested(object? sender, EventArgs e)
         {
         }
 
@@ -646,7 +646,7 @@ namespace Checker.UI
         /// <param name="sender"></param>
         /// <param name="e"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnPredictInserted(object? sender, string e)
+        private void WindowPredict_OnPredictInserted(object? sender, string e)
         {
             InspectHelper?.DoGenerateTextAction(GenerateTextAction.ApplyText, e, false);
         }
