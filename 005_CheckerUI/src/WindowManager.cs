@@ -150,20 +150,20 @@ namespace Checker.UI
             // one.
             Model.WatchChange = true;
 
-            var dictManager1 = ConfigManager.Instance.LoadUserSetting<DictConfig>("checkerDictManager");
+            var dictConfig = ConfigManager.Instance.LoadUserSetting<DictConfig>("checkerDictManager");
             // With no saved dictionary config, a default one is built with the whitelist file in
             // the user config folder.
-            if (dictManager1 == null)
+            if (dictConfig == null)
             {
-                dictManager1 = new DictConfig();
+                dictConfig = new DictConfig();
                 var dir = GetUserConfigDir();
-                dictManager1.GoodWordDictFileName = Path.Combine(dir, "校对助手白名单.dic");
-                ConfigManager.Instance.SaveUserSetting("checkerDictManager", dictManager1);
+                dictConfig.GoodWordDictFileName = Path.Combine(dir, "校对助手白名单.dic");
+                ConfigManager.Instance.SaveUserSetting("checkerDictManager", dictConfig);
             }
 
-            if (dictManager1 != null)
+            if (dictConfig != null)
             {
-                DictManager.Instance.SetDictConfig(dictManager1);
+                DictManager.Instance.SetDictConfig(dictConfig);
             }
 
             // 监听需要更新标记事件
@@ -1029,8 +1029,8 @@ namespace Checker.UI
                 if (process == null)
                     return null;
 
-                var afn = process.MainModule?.FileName;
-                if (!string.IsNullOrEmpty(afn)) return afn;
+                var appPath = process.MainModule?.FileName;
+                if (!string.IsNullOrEmpty(appPath)) return appPath;
             }
             catch (Exception)
             {
@@ -1044,12 +1044,12 @@ namespace Checker.UI
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DisableApp? GetCurrentDisableApp()
         {
-            var afn = GetCurrentAppPath()?.ToLower();
-            if (string.IsNullOrEmpty(afn)) return null;
+            var appPath = GetCurrentAppPath()?.ToLower();
+            if (string.IsNullOrEmpty(appPath)) return null;
             // The match is a substring test on lower-cased paths. A stored path that is contained
             // in the current executable path counts as a match.
             return CheckerConfig.Instance.DisableApps.FirstOrDefault(e =>
-                !string.IsNullOrEmpty(e.ExeFilePath) && afn.Contains(e.ExeFilePath.ToLower()));
+                !string.IsNullOrEmpty(e.ExeFilePath) && appPath.Contains(e.ExeFilePath.ToLower()));
         }
 
         /// <summary>
@@ -1099,8 +1099,8 @@ namespace Checker.UI
                     if (e.Result == ButtonResult.Ok)
                         Program.RunInUIThread(() =>
                         {
-                            var browser = new WindowLogin();
-                            browser.Show();
+                            var windowLogin = new WindowLogin();
+                            windowLogin.Show();
                         });
                 });
 
