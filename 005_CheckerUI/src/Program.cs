@@ -108,8 +108,7 @@ public class Program
             ShowInCenter = true,
             Topmost = true,
         };
-        var box = MessageBoxManager.GetMessageBoxCustom(param);
-        box.ShowWindowAsync();
+        MessageBoxManager.GetMessageBoxCustom(param).ShowWindowAsync();
     }
 
     /// <summary>
@@ -126,8 +125,7 @@ public class Program
                 break;
             ex = ex.InnerException;
         }
-        string msg = ex.Message;
-        ShowErrorMessage("", msg);
+        ShowErrorMessage("", ex.Message);
     }
 
     /// <summary>
@@ -143,8 +141,7 @@ public class Program
                 break;
             ex = ex.InnerException;
         }
-        string msg = ex.Message;
-        ShowErrorMessageInUI("", msg);
+        ShowErrorMessageInUI("", ex.Message);
     }
 
     public static void ShowMessage(string title, string msg)
@@ -188,7 +185,6 @@ public class Program
             ShowInCenter = true,
             Topmost = true,
         };
-        var box = MessageBoxManager.GetMessageBoxCustom(param);
-        box.ShowWindowAsync();
+        MessageBoxManager.GetMessageBoxCustom(param).ShowWindowAsync();
     }
 }

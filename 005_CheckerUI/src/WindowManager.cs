@@ -270,7 +270,7 @@ namespace Checker.UI
                     // The host id is the lower-cased executable file name. It is null when the
                     // host process cannot be resolved.
                     hostId = Path.GetFileName(appPath).ToLower();
-                    hostVer = FileVersionInfo.GetVersionInfo(appPath).ProductVersion?.ToString();
+                    hostVer = FileVersionInfo.GetVersionInfo(appPath).ProductVersion;
                 }
 
                 CheckerApi.HostId = hostId;
@@ -296,9 +296,8 @@ namespace Checker.UI
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                var isDisable = value;
                 var disableApp = GetCurrentDisableApp();
-                if (isDisable)
+                if (value)
                 {
                     if (disableApp == null)
                     {
@@ -342,9 +341,8 @@ namespace Checker.UI
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                bool isDisableOneHour = value;
                 var disableApp = GetCurrentDisableApp();
-                if (isDisableOneHour)
+                if (value)
                 {
                     if (disableApp == null)
                     {
@@ -815,7 +813,7 @@ namespace Checker.UI
                 // ShowFloatWindow compare against it, so marks only show while the float is
                 // attached to that same window.
                 HwndChecked = HwndFloatAttached;
-                var task = Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     var fail = false;
                     if (CheckerApi.Instance == null) return;
@@ -913,7 +911,6 @@ namespace Checker.UI
                         }
                     }
                 });
-                await task;
                 text = null;
             }
             catch (Exception e)
