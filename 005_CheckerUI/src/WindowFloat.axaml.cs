@@ -126,8 +126,8 @@ namespace Checker.UI
         private void CheckScreenEnd(int x,int y)
         {
              // 调整位置逻辑
-                    int screenWidth = x;
-                    int screenHeight = y;
+                    int newX = x;
+                    int newY = y;
 
                     // 获取屏幕工作区尺寸
                     var screens =  ImageLibAvalonia.ScreenHelper.GetScreenSize(this);
@@ -140,20 +140,20 @@ namespace Checker.UI
                         // 右边界校正
                         if (x + Width*screens.Value.Scaling > rightBound)
                         {
-                            screenWidth = rightBound-(int)(Width * screens.Value.Scaling);
+                            newX = rightBound-(int)(Width * screens.Value.Scaling);
                         }
 
                         // 下边界校正
                         if (y + Height * screens.Value.Scaling > bottomBound)
                         {
-                            screenHeight = bottomBound- (int)(Height * screens.Value.Scaling);
+                            newY = bottomBound- (int)(Height * screens.Value.Scaling);
                         }
                     }
 
                     // 应用坐标校正
-                    if (screenWidth != x || screenHeight != y)
+                    if (newX != x || newY != y)
                     {
-                        Position = new PixelPoint(screenWidth, screenHeight);
+                        Position = new PixelPoint(newX, newY);
                         return;
                     }
                     
@@ -352,13 +352,13 @@ namespace Checker.UI
             baiduItem.Click += BaiduButton_Click;
 
 
-            var onHourItem = new MenuItem
+            var oneHourItem = new MenuItem
             {
                 Header = WindowLangHelper.GetLang("reset_right") + "1" + WindowLangHelper.GetLang("hours"),
                 Icon =Model.IsAppDisableOneHour?UtilLib.GetCheckIcon():null
             };
-            contextMenu.Items.Add(onHourItem);
-            onHourItem.Click += DisableOneHourButton_Click;
+            contextMenu.Items.Add(oneHourItem);
+            oneHourItem.Click += DisableOneHourButton_Click;
 
 
             contextMenu.Items.Add(new Separator());
@@ -405,10 +405,10 @@ namespace Checker.UI
         {
            
             
-            Extended();
+            Collapse();
         }
 
-        void Extended()
+        void Collapse()
         {
             if (_isContextMenuOpened)
             {
@@ -460,7 +460,7 @@ namespace Checker.UI
         {
             // The pointer may have left while the popup was open, so the collapse is applied now.
             _isContextMenuOpened = false;
-            Extended();
+            Collapse();
         }
 
         private  void ContextMenu_Opened(object? sender, RoutedEventArgs e)
@@ -471,7 +471,7 @@ namespace Checker.UI
         {
             
             _isContextMenuOpened = false;
-            Extended();
+            Collapse();
         }
     }
 }

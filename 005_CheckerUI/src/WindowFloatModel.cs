@@ -13,7 +13,7 @@ namespace Checker.UI
     /// </summary>
     public class WindowFloatModel : ReactiveModel
     {
-        private WindowManagerModel _windowManager;
+        private WindowManagerModel _windowManagerModel;
         private Point _position;
         private bool _isPin;
         private bool _isExtended;
@@ -29,7 +29,7 @@ namespace Checker.UI
         {
             // Captured once at construction; WindowManager.Instance must already exist, or this
             // throws a NullReferenceException.
-            _windowManager = WindowManager.Instance.Model;
+            _windowManagerModel = WindowManager.Instance.Model;
             // Tooltips open below the window until a caller changes the placement.
             _toolTipPlacementMode = PlacementMode.Bottom;
             // Default text shown until IsExtended is first set and the text is fetched from
@@ -44,9 +44,9 @@ namespace Checker.UI
         public WindowManagerModel WindowManagerModel
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
-            get => _windowManager;
+            get => _windowManagerModel;
             [MethodImpl(MethodImplOptions.NoInlining)]
-            set => _windowManager = value;
+            set => _windowManagerModel = value;
         }
 
         /// <summary>
