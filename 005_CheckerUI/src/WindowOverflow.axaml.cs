@@ -25,7 +25,7 @@ namespace Checker.UI;
 public class WindowOverflow : Window
 {
     private Avalonia.Controls.Canvas? _canvasMask;
-    private Timer? _timerCurWindow;
+    private Timer? _cursorTimer;
     private WindowAction? _captionWindow;
     private List<ControlMark> _lstUsedControlMark;
     private List<ControlMark> _lstRemovedControlMark;
@@ -33,7 +33,7 @@ public class WindowOverflow : Window
 
     public WindowOverflowModel Model => _model;
 
-    private POINT? _cuPosition;
+    private POINT? _cursorPosition;
 
     public WindowOverflow()
     {
@@ -45,7 +45,7 @@ public class WindowOverflow : Window
         // relies on _canvasMask, which InitializeComponent resolves.
         Opened += WindowOverflow_OnOpened;
         InitializeComponent();
-        CreateAndStartWindowCurPositionTimer();
+        CreateAndStartCursorTimer();
     }
 
     /// <summary>
@@ -123,7 +123,7 @@ public class WindowOverflow : Window
         }
     }
     
-    private void ShowCaptionWindow(List<ControlMark> e)
+    private void ShowCaptionWindow(List<ControlMark> marks)
     {
         PixelPoint? captionWindowPosition = null;
         if (_captionWindow == null)
@@ -134,14 +134,14 @@ public class WindowOverflow : Window
         
         // Positioning needs Left, Top and Height of the first mark. Without them the popup is left
         // unchanged.
-        if (_captionWindow == null || e.Count <= 0 ||e[0].Model?.Left == null || e[0].Model?.Top == null ||
-            e[0].Model?.Height == null || !e[0].IsVisible)
+        if (_captionWindow == null || marks.Count <= 0 ||marks[0].Model?.Left == null || marks[0].Model?.Top == null ||
+            marks[0].Model?.Height == null || !marks[0].IsVisible)
         {
             return;
         }
         // The popup sits just below the mark. Left 100.7, Top 50, Height 20 gives (100, 70).
-        double pWindowX = (int)e[0].Model!.Left!.Value;
-        double pWindowY = (int)(e[0].Model!.Top!.Value + e[0].Model!.Height!.Value);
+        double pWindowX = (int)marks[0].Model!.Left!.Value;
+        double pWindowY = (int)(marks[0].Model!.Top!.Value + marks[0].Model!.Height!.Value);
         captionWindowPosition = new PixelPoint((int)pWindowX, (int)pWindowY);
 
         // Reapplies the position once the window has opened, then unsubscribes itself. It is
@@ -156,19 +156,19 @@ public class WindowOverflow : Window
         }
 
         _captionWindow.Position = captionWindowPosition.Value;
-        _captionWindow.Model.CheckResult = e[0].Model?.CheckResult;
-        _captionWindow.Model.MarkModel = e[0].Model;
+        _captionWindow.Model.CheckResult = marks[0].Model?.CheckResult;
+        _captionWindow.Model.MarkModel = marks[0].Model;
         _captionWindow.Show();
     }
     
-    private void CreateAndStartWindowCurPositionTimer()
+    private void CreateAndStartCursorTimer()
     {
         // Polls the cursor every 200 ms. Elapsed fires off the UI thread, so the work is
         // marshalled through Program.RunInUIThread.
-        _timerCurWindow = new Timer(200);
-        _timerCurWindow.Elapsed += OnTimerOutWindowCurPostion;
-        _timerCurWindow.AutoReset = true;
-        _timerCurWindow.Enabled = true;
+        _cursorTimer = new Timer(200);
+        _cursorTimer.Elapsed += OnCursorTimerElapsed;
+        _cursorTimer.AutoReset = true;
+        _cursorTimer.Enabled = true;
     }
 
     public override void Hide()
@@ -181,11 +181,11 @@ public class WindowOverflow : Window
 
     public new void Close()
     {
-        _timerCurWindow?.Close();
+        _cursorTimer?.Close();
         base.Close();
     }
 
-    private void OnTimerOutWindowCurPostion(Object source, ElapsedEventArgs e)
+    private void OnCursorTimerElapsed(Object source, ElapsedEventArgs e)
     {
         Program.RunInUIThread(MainTimer_OnTick);
     }
@@ -212,13 +212,13 @@ public class WindowOverflow : Window
     /// Reuses a hidden control from the pool, taking the last one first. Only new controls are
     /// added to the canvas; pooled ones are already its children.
     /// </summary>
-    private ControlMark? GetUnUsedControlMark(MarkModel e)
+    private ControlMark? GetUnUsedControlMark(MarkModel model)
     {
         if (_lstRemovedControlMark.Count == 0)
         {
             var cmMarkControl = new ControlMark
             {
-                DataContext = e,
+                DataContext = model,
             };
             _canvasMask?.Children.Add(cmMarkControl);
             return cmMarkControl;
@@ -227,7 +227,7 @@ public class WindowOverflow : Window
         {
             var cmMarkControl = _lstRemovedControlMark.Last();
             _lstRemovedControlMark.Remove(cmMarkControl);
-            cmMarkControl.DataContext = e;
+            cmMarkControl.DataContext = model;
             return cmMarkControl;
         }
     }
@@ -240,18 +240,18 @@ public class WindowOverflow : Window
         {
             // A mark drawn already (the overlay opened again) keeps its one control.
             if (!model.IsVisible || _lstUsedControlMark.Any(c => c.Model == model)) continue;
-            var candidateRect = GetUnUsedControlMark(model);
-            if (candidateRect == null) continue;
+            var markControl = GetUnUsedControlMark(model);
+            if (markControl == null) continue;
             // 设置属性
-            candidateRect.IsVisible = true;
-            candidateRect.DataContext = model;
-            candidateRect.Model = model;
+            markControl.IsVisible = true;
+            markControl.DataContext = model;
+            markControl.Model = model;
             // 计算位置
-            candidateRect.Width = model.Width.GetValueOrDefault()/renderScale;
-            candidateRect.Height = model.Height.GetValueOrDefault()/renderScale;
-            Canvas.SetLeft(candidateRect, model.Left.GetValueOrDefault()/renderScale);
-            Canvas.SetTop(candidateRect, model.Top.GetValueOrDefault()/renderScale);
-            _lstUsedControlMark?.Add(candidateRect);
+            markControl.Width = model.Width.GetValueOrDefault()/renderScale;
+            markControl.Height = model.Height.GetValueOrDefault()/renderScale;
+            Canvas.SetLeft(markControl, model.Left.GetValueOrDefault()/renderScale);
+            Canvas.SetTop(markControl, model.Top.GetValueOrDefault()/renderScale);
+            _lstUsedControlMark?.Add(markControl);
         }
     }
 
@@ -307,12 +307,12 @@ public class WindowOverflow : Window
     {
         GetCursorPos(out POINT p);
         // Skips the hover scan when the cursor has not moved since the last tick.
-        if (_cuPosition == p)
+        if (_cursorPosition == p)
         {
             return;
         }
 
-        _cuPosition = p;
+        _cursorPosition = p;
         var pPoint = new Avalonia.Point(p.X, p.Y);
         foreach (var model in _model.MarkModels)
         {
