@@ -95,11 +95,11 @@ namespace Checker.UI
             double heightRatio = 1;
             if (originalImage.Size.Width > originalImage.Size.Height)
             {
-                heightRatio = (double)originalImage.Size.Height / (double)originalImage.Size.Width;
+                heightRatio = (double)originalImage.Size.Height / originalImage.Size.Width;
             }
             else
             {
-                widthRatio = (double)originalImage.Size.Width / (double)originalImage.Size.Height;
+                widthRatio = (double)originalImage.Size.Width / originalImage.Size.Height;
             }
 
 

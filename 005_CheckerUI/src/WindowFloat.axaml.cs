@@ -421,7 +421,7 @@ namespace Checker.UI
         private void DisableActiveWindow()
         {
             var topLevel = TopLevel.GetTopLevel(this);
-            var hwnd = ((IntPtr?)(topLevel?.TryGetPlatformHandle()?.Handle));
+            var hwnd = topLevel?.TryGetPlatformHandle()?.Handle;
 
 
             // No native handle is available yet, so the bar keeps its default activation

@@ -140,9 +140,9 @@ public class WindowOverflow : Window
             return;
         }
         // The popup sits just below the mark. Left 100.7, Top 50, Height 20 gives (100, 70).
-        double pWindowX = (int)marks[0].Model!.Left!.Value;
-        double pWindowY = (int)(marks[0].Model!.Top!.Value + marks[0].Model!.Height!.Value);
-        captionWindowPosition = new PixelPoint((int)pWindowX, (int)pWindowY);
+        int pWindowX = (int)marks[0].Model!.Left!.Value;
+        int pWindowY = (int)(marks[0].Model!.Top!.Value + marks[0].Model!.Height!.Value);
+        captionWindowPosition = new PixelPoint(pWindowX, pWindowY);
 
         // Reapplies the position once the window has opened, then unsubscribes itself. It is
         // attached only when the popup is first created.
@@ -267,7 +267,7 @@ public class WindowOverflow : Window
         // 设置窗口样式
         const int WS_EX_LAYERED = 0x00080000;
         const int WS_EX_TRANSPARENT = 0x00000020;
-        nint nExStyle = (nint)GetWindowLong(nHwd, WindowLongFlags.GWL_EXSTYLE);
+        nint nExStyle = GetWindowLong(nHwd, WindowLongFlags.GWL_EXSTYLE);
         // Layered plus transparent lets mouse input pass through. NOACTIVATE keeps focus in the
         // user's window, and TOOLWINDOW keeps the overlay out of the task switcher.
         nint nChangedExStyle = nExStyle | WS_EX_LAYERED | WS_EX_TRANSPARENT | (int)WindowStylesEx.WS_EX_NOACTIVATE
