@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Vanara.PInvoke;
 using static Vanara.PInvoke.User32;
 using HWND = Vanara.PInvoke.HWND;
-using WINDOWS = Vanara.PInvoke.User32.WindowStylesEx;
 
 namespace Checker.UI;
 
@@ -29,9 +28,9 @@ public partial class WindowAction : Window
     /// <summary>
     /// Pressing anywhere on the panel drags it, since it has no title bar.
     /// </summary>
-    private void OnMouseMove(object? e, PointerPressedEventArgs s)
+    private void OnMouseMove(object? sender, PointerPressedEventArgs e)
     {
-        BeginMoveDrag(s);
+        BeginMoveDrag(e);
     }
 
     private void Accept(object sender, RoutedEventArgs e)
@@ -69,7 +68,7 @@ public partial class WindowAction : Window
         nint winStyle = GetWindowLong(hwnd, WindowLongFlags.GWL_EXSTYLE);
         // NOACTIVATE keeps clicks from taking focus from the window being worked in; TOOLWINDOW
         // keeps it off Alt+Tab; TOPMOST keeps it above other windows.
-        winStyle |= (nint)(WINDOWS.WS_EX_NOACTIVATE | WINDOWS.WS_EX_TOOLWINDOW | WINDOWS.WS_EX_TOPMOST);
+        winStyle |= (nint)(WindowStylesEx.WS_EX_NOACTIVATE | WindowStylesEx.WS_EX_TOOLWINDOW | WindowStylesEx.WS_EX_TOPMOST);
         SetWindowLong(hwnd, WindowLongFlags.GWL_EXSTYLE, winStyle);
         BTNReject?.Focus();
     }
