@@ -88,8 +88,8 @@ public class Browser : NativeControlHost
     protected override IPlatformHandle CreateNativeControlCore(IPlatformHandle parent)
     {
         _webView = new WebView2();
-        _webView.CoreWebView2InitializationCompleted += OnInitializationcompleted;
-        _webView.NavigationCompleted += OnNavigationcompleted;
+        _webView.CoreWebView2InitializationCompleted += WebView_InitializationCompleted;
+        _webView.NavigationCompleted += WebView_NavigationCompleted;
 
         // The user-data folder sits under the config root, named after the localized title plus
         // "_".
@@ -111,7 +111,7 @@ public class Browser : NativeControlHost
     }
 
       /// <summary>
-      /// Before CoreWebView2 is ready the HTML is only stored; OnInitializationcompleted replays it
+      /// Before CoreWebView2 is ready the HTML is only stored; WebView_InitializationCompleted replays it
       /// later. A later call before then overwrites the stored value.
       /// </summary>
       public void SetHtml(string? html)
@@ -126,7 +126,7 @@ public class Browser : NativeControlHost
                 if(!apply.Contains("<head>"))
                 {
                     // The base element resolves relative links against HostName, so they reach the
-                    // folder mapped in OnInitializationcompleted.
+                    // folder mapped in WebView_InitializationCompleted.
                     apply = "<head><base href=\"" + HostName + "\"/><meta http-equiv=\"Content-Security-Policy\" content=\"connect-src * 'unsafe-inline'; img-src * data: blob: 'unsafe-inline'; font-src * data: blob: 'unsafe-inline';\"></head>" + apply;
                 }
                 else
@@ -188,7 +188,7 @@ public class Browser : NativeControlHost
         return null;
     }
 
-    private void OnInitializationcompleted(object? sender, CoreWebView2InitializationCompletedEventArgs args)
+    private void WebView_InitializationCompleted(object? sender, CoreWebView2InitializationCompletedEventArgs args)
     {
         // Embedded mode strips browser chrome and shortcuts. The settings apply only when this
         // handler runs, so IsEmbedded must be set before initialization.
@@ -225,7 +225,7 @@ public class Browser : NativeControlHost
         OnInitializationCompleted?.Invoke();
     }
 
-    private void OnNavigationcompleted(object? sender, CoreWebView2NavigationCompletedEventArgs args)
+    private void WebView_NavigationCompleted(object? sender, CoreWebView2NavigationCompletedEventArgs args)
     {
         OnNavigationCompleted?.Invoke();
     }
@@ -239,8 +239,8 @@ public class Browser : NativeControlHost
         if (_webView != null)
         {
             _ = User32.DestroyWindow(_webView.Handle);
-            _webView.CoreWebView2InitializationCompleted -= OnInitializationcompleted;
-            _webView.NavigationCompleted -= OnNavigationcompleted;
+            _webView.CoreWebView2InitializationCompleted -= WebView_InitializationCompleted;
+            _webView.NavigationCompleted -= WebView_NavigationCompleted;
             _webView.Dispose();
             _webView = null;
         }

@@ -19,7 +19,7 @@ public partial class ControlGenerateText : UserControl {
     markdownPipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().UseColorCode().Build();
 
     InitializeComponent();
-    Model.PropertyChanged += onTextPropertyChan;
+    Model.PropertyChanged += Model_PropertyChanged;
   }
 
   public void ShowGeneratedText(string text) {
@@ -48,7 +48,7 @@ public partial class ControlGenerateText : UserControl {
     GenerateTextActionEvent?.Invoke(action, code, Model.IsHtml);
   }
 
-  private void onTextPropertyChan(object? sender, PropertyChangedEventArgs e) {
+  private void Model_PropertyChanged(object? sender, PropertyChangedEventArgs e) {
     if (e.PropertyName == nameof(Model.CurrentIndex)) {
       var text = Model.GeneratedTexts[Model.CurrentIndex];
       ShowGeneratedText(text);
