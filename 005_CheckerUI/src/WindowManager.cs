@@ -62,7 +62,7 @@ namespace Checker.UI
         /// </summary>
         private bool _authInfoRequested;
         private static WindowManager? _instance;
-        private IInspectHelper? _checkPopup3InspectHelper;
+        private IInspectHelper? _checkingInspectHelper;
         private IInspectHelper? _inspectHelper;
 
         private List<MarkModel>? _markModels;
@@ -150,20 +150,20 @@ namespace Checker.UI
             // one.
             Model.WatchChange = true;
 
-            var dictManager1 = ConfigManager.Instance.LoadUserSetting<DictConfig>("checkerDictManager");
+            var dictConfig = ConfigManager.Instance.LoadUserSetting<DictConfig>("checkerDictManager");
             // With no saved dictionary config, a default one is built with the whitelist file in
             // the user config folder.
-            if (dictManager1 == null)
+            if (dictConfig == null)
             {
-                dictManager1 = new DictConfig();
+                dictConfig = new DictConfig();
                 var dir = GetUserConfigDir();
-                dictManager1.GoodWordDictFileName = Path.Combine(dir, "校对助手白名单.dic");
-                ConfigManager.Instance.SaveUserSetting("checkerDictManager", dictManager1);
+                dictConfig.GoodWordDictFileName = Path.Combine(dir, "校对助手白名单.dic");
+                ConfigManager.Instance.SaveUserSetting("checkerDictManager", dictConfig);
             }
 
-            if (dictManager1 != null)
+            if (dictConfig != null)
             {
-                DictManager.Instance.SetDictConfig(dictManager1);
+                DictManager.Instance.SetDictConfig(dictConfig);
             }
 
             // 监听需要更新标记事件
@@ -270,7 +270,7 @@ namespace Checker.UI
                     // The host id is the lower-cased executable file name. It is null when the
                     // host process cannot be resolved.
                     hostId = Path.GetFileName(appPath).ToLower();
-                    hostVer = FileVersionInfo.GetVersionInfo(appPath).ProductVersion?.ToString();
+                    hostVer = FileVersionInfo.GetVersionInfo(appPath).ProductVersion;
                 }
 
                 CheckerApi.HostId = hostId;
@@ -296,9 +296,8 @@ namespace Checker.UI
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                var isDisable = value;
                 var disableApp = GetCurrentDisableApp();
-                if (isDisable)
+                if (value)
                 {
                     if (disableApp == null)
                     {
@@ -342,9 +341,8 @@ namespace Checker.UI
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                bool isDisableOneHour = value;
                 var disableApp = GetCurrentDisableApp();
-                if (isDisableOneHour)
+                if (value)
                 {
                     if (disableApp == null)
                     {
@@ -543,9 +541,9 @@ namespace Checker.UI
                         if (WindowPredict is null)
                         {
                             WindowPredict = new WindowPredict();
-                            WindowPredict.NextRequested += WindowPopUp_OnNextRequested;
-                            WindowPredict.PrevRequested += WindowPopUp_OnPrevRequested;
-                            WindowPredict.PredictInserted += WindowPopUp_OnPredictInserted;
+                            WindowPredict.NextRequested += WindowPredict_OnNextRequested;
+                            WindowPredict.PrevRequested += WindowPredict_OnPrevRequested;
+                            WindowPredict.PredictInserted += WindowPredict_OnPredictInserted;
                         }
 
                         // reset is true for a fresh prediction and false for "next suggestion".
@@ -627,7 +625,7 @@ namespace Checker.UI
         ///     请求下一条建议时
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnNextRequested(object? sender, EventArgs e)
+        private void WindowPredict_OnNextRequested(object? sender, EventArgs e)
         {
             PredictText(false);
         }
@@ -636,7 +634,7 @@ namespace Checker.UI
         ///     请求上一条建议时
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnPrevRequested(object? sender, EventArgs e)
+        private void WindowPredict_OnPrevRequested(object? sender, EventArgs e)
         {
         }
 
@@ -646,7 +644,7 @@ namespace Checker.UI
         /// <param name="sender"></param>
         /// <param name="e"></param>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowPopUp_OnPredictInserted(object? sender, string e)
+        private void WindowPredict_OnPredictInserted(object? sender, string e)
         {
             InspectHelper?.DoGenerateTextAction(GenerateTextAction.ApplyText, e, false);
         }
@@ -769,7 +767,7 @@ namespace Checker.UI
                 var text = InspectHelper?.GetCheckText();
                 // The helper is captured before any await. Marks for this run are created and
                 // applied through it even if InspectHelper changes meanwhile.
-                _checkPopup3InspectHelper = InspectHelper;
+                _checkingInspectHelper = InspectHelper;
                 if (string.IsNullOrEmpty(text))
                 {
                     Model.IsChecking = false;
@@ -815,7 +813,7 @@ namespace Checker.UI
                 // ShowFloatWindow compare against it, so marks only show while the float is
                 // attached to that same window.
                 HwndChecked = HwndFloatAttached;
-                var task = Task.Run(async () =>
+                await Task.Run(async () =>
                 {
                     var fail = false;
                     if (CheckerApi.Instance == null) return;
@@ -913,7 +911,6 @@ namespace Checker.UI
                         }
                     }
                 });
-                await task;
                 text = null;
             }
             catch (Exception e)
@@ -958,8 +955,8 @@ namespace Checker.UI
             // Marks are rebuilt from the whole accumulated result on every chunk, not appended.
             // They use the helper captured when the check started, so switching the active helper
             // mid-check does not send marks to the wrong document.
-            _markModels = _checkPopup3InspectHelper?.CreateMarkModel(LastCheckedResultModel) ?? new List<MarkModel>();
-            _checkPopup3InspectHelper?.UpdateMarkModel(_markModels);
+            _markModels = _checkingInspectHelper?.CreateMarkModel(LastCheckedResultModel) ?? new List<MarkModel>();
+            _checkingInspectHelper?.UpdateMarkModel(_markModels);
             WindowOverflow.UpdateMarkModel(_markModels);
             WindowOverflow.Show();
         }
@@ -1029,8 +1026,8 @@ namespace Checker.UI
                 if (process == null)
                     return null;
 
-                var afn = process.MainModule?.FileName;
-                if (!string.IsNullOrEmpty(afn)) return afn;
+                var appPath = process.MainModule?.FileName;
+                if (!string.IsNullOrEmpty(appPath)) return appPath;
             }
             catch (Exception)
             {
@@ -1044,12 +1041,12 @@ namespace Checker.UI
         [MethodImpl(MethodImplOptions.NoInlining)]
         public DisableApp? GetCurrentDisableApp()
         {
-            var afn = GetCurrentAppPath()?.ToLower();
-            if (string.IsNullOrEmpty(afn)) return null;
+            var appPath = GetCurrentAppPath()?.ToLower();
+            if (string.IsNullOrEmpty(appPath)) return null;
             // The match is a substring test on lower-cased paths. A stored path that is contained
             // in the current executable path counts as a match.
             return CheckerConfig.Instance.DisableApps.FirstOrDefault(e =>
-                !string.IsNullOrEmpty(e.ExeFilePath) && afn.Contains(e.ExeFilePath.ToLower()));
+                !string.IsNullOrEmpty(e.ExeFilePath) && appPath.Contains(e.ExeFilePath.ToLower()));
         }
 
         /// <summary>
@@ -1099,8 +1096,8 @@ namespace Checker.UI
                     if (e.Result == ButtonResult.Ok)
                         Program.RunInUIThread(() =>
                         {
-                            var browser = new WindowLogin();
-                            browser.Show();
+                            var windowLogin = new WindowLogin();
+                            windowLogin.Show();
                         });
                 });
 
